@@ -8,7 +8,6 @@ using System.Windows.Forms;
 using System.Collections;
 
 using ThoughtWorks.QRCode.Codec;
-using ThoughtWorks.QRCode.ExceptionHandler;
 namespace 鹊桥采集
 {
     /// <summary>

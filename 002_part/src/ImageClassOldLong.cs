@@ -1,5 +1,3 @@
-using GDIcon;
-using IrisSkin2;
 using MySql.Data.MySqlClient;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -13,7 +11,6 @@ using System.Text;
 using System.Web;
 using System.Windows.Forms;
 using ThoughtWorks.QRCode.Codec;
-using 千帆cps.Controls;
 
 namespace 鹊桥采集
 {
