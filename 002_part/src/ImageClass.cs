@@ -129,7 +129,7 @@ namespace 鹊桥采集
             // Substring(0, 2) keeps only the drive part of the startup path, for example "D:" from
             // "D:\tools\app". Results therefore go to D:\qianyuweixinimg\ whichever folder the
             // program runs from.
-            string imagePath = Application.StartupPath.Substring(0, 2) + @"\qianyuweixinimg\" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".jpg";
+            string imagePath = Application.StartupPath.Substring(0, 2) + @"/qianyuweixinimg/" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".jpg";
 
 
             // File.Copy does not overwrite, so the qianyuweixinimg folder must already exist at
@@ -159,7 +159,7 @@ namespace 鹊桥采集
 
             Image image = Image.FromFile(ChuShiTuPianPath);
             Image image2 = ZoomPicture(image, 470, 620);
-            string Step2UrlPath = Application.StartupPath.Substring(0, 2) + @"\qianyuweixinimg\" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".jpg";
+            string Step2UrlPath = Application.StartupPath.Substring(0, 2) + @"/qianyuweixinimg/" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".jpg";
             // Save without a format writes PNG for a freshly created bitmap. This keeps the
             // transparent bands from ZoomPicture despite the .jpg name, so the template shows
             // through them when the file is pasted.
@@ -174,7 +174,7 @@ namespace 鹊桥采集
             // the File.Copy below, because File.Copy does not overwrite an existing file.
             File.Delete(Step2UrlPath);
 
-            string imagePath = Application.StartupPath.Substring(0, 2) + @"\qianyuweixinimg\" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".jpg";
+            string imagePath = Application.StartupPath.Substring(0, 2) + @"/qianyuweixinimg/" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".jpg";
 
 
             File.Copy(Step2Url, imagePath);
@@ -205,7 +205,7 @@ namespace 鹊桥采集
 
                 Image image2 = ZoomPicture(image, 470, 620);
 
-                string Step2UrlPath = Application.StartupPath.Substring(0, 2) + @"\qianyuweixinimg\" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".jpg";
+                string Step2UrlPath = Application.StartupPath.Substring(0, 2) + @"/qianyuweixinimg/" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".jpg";
 
                 image2.Save(Step2UrlPath);
 
@@ -218,7 +218,7 @@ namespace 鹊桥采集
                 // one-second naming and can have the same name.
                 File.Delete(Step2UrlPath);
 
-                string imagePath = Application.StartupPath.Substring(0, 2) + @"\qianyuweixinimg\" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".jpg";
+                string imagePath = Application.StartupPath.Substring(0, 2) + @"/qianyuweixinimg/" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".jpg";
 
 
                 File.Copy(Step2Url, imagePath);
@@ -255,7 +255,7 @@ namespace 鹊桥采集
                 // This 470x460 box is shorter than the 470x620 box the long layouts use.
                 Image image2 = ZoomPicture(image, 470, 460);
 
-                string Step2UrlPath = Application.StartupPath.Substring(0, 2) + @"\qianyuweixinimg\" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".jpg";
+                string Step2UrlPath = Application.StartupPath.Substring(0, 2) + @"/qianyuweixinimg/" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".jpg";
 
                 image2.Save(Step2UrlPath);
 
@@ -270,7 +270,7 @@ namespace 鹊桥采集
                 // one-second naming and can have the same name.
                 File.Delete(Step2UrlPath);
 
-                string imagePath = Application.StartupPath.Substring(0, 2) + @"\qianyuweixinimg\" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".jpg";
+                string imagePath = Application.StartupPath.Substring(0, 2) + @"/qianyuweixinimg/" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".jpg";
 
 
                 File.Copy(Step2Url, imagePath);
@@ -318,7 +318,7 @@ namespace 鹊桥采集
                 g.DrawImage(waterimg, new Rectangle(int.Parse(list[0].ToString()), int.Parse(list[1].ToString()), waterimg.Width, waterimg.Height));
                 waterimg.Dispose(); waterimg = null;
                 g.Dispose(); g = null;
-                returnUrl = Path.GetDirectoryName(path) + "\\" + time + extion;
+                returnUrl = Path.GetDirectoryName(path) + "/" + time + extion;
 
                 MemoryStream stream = new MemoryStream();
                 // The file is written as PNG data whatever its extension, so a .jpg template
@@ -493,7 +493,7 @@ namespace 鹊桥采集
             g = null;
 
 
-            returnUrl = Path.GetDirectoryName(path) + "\\" + time + extion;
+            returnUrl = Path.GetDirectoryName(path) + "/" + time + extion;
             MemoryStream stream = new MemoryStream();
             image.Save(stream, ImageFormat.Png);
             stream.Position = 0;
@@ -554,7 +554,7 @@ namespace 鹊桥采集
             g = null;
 
 
-            returnUrl = Path.GetDirectoryName(path) + "\\" + time + extion;
+            returnUrl = Path.GetDirectoryName(path) + "/" + time + extion;
             MemoryStream stream = new MemoryStream();
             image.Save(stream, ImageFormat.Png);
             stream.Position = 0;
@@ -618,7 +618,7 @@ namespace 鹊桥采集
             g = null;
 
 
-            returnUrl = Path.GetDirectoryName(path) + "\\" + time + extion;
+            returnUrl = Path.GetDirectoryName(path) + "/" + time + extion;
             MemoryStream stream = new MemoryStream();
             image.Save(stream, ImageFormat.Png);
             stream.Position = 0;
@@ -680,7 +680,7 @@ namespace 鹊桥采集
             g = null;
 
 
-            returnUrl = Path.GetDirectoryName(path) + "\\" + time + extion;
+            returnUrl = Path.GetDirectoryName(path) + "/" + time + extion;
             MemoryStream stream = new MemoryStream();
             image.Save(stream, ImageFormat.Png);
             stream.Position = 0;
@@ -768,7 +768,7 @@ namespace 鹊桥采集
                 brush.Dispose();
                 brush = null;
 
-                returnUrl = Path.GetDirectoryName(path) + "\\" + time + extion;
+                returnUrl = Path.GetDirectoryName(path) + "/" + time + extion;
 
                 MemoryStream stream = new MemoryStream();
                 image.Save(stream, ImageFormat.Png);
@@ -837,7 +837,7 @@ namespace 鹊桥采集
                 g.Dispose();
                 g = null;
 
-                returnUrl = Path.GetDirectoryName(path) + "\\" + time + extion;
+                returnUrl = Path.GetDirectoryName(path) + "/" + time + extion;
 
                 MemoryStream stream = new MemoryStream();
                 image.Save(stream, ImageFormat.Png);
@@ -946,7 +946,7 @@ namespace 鹊桥采集
                     DateTime dt = System.DateTime.Now;
                     string time = dt.Year.ToString() + dt.Month.ToString() + dt.Day.ToString() + dt.Hour.ToString() + dt.Minute.ToString() + dt.Second.ToString() + dt.Millisecond.ToString();
 
-                    returnUrl = Path.GetDirectoryName(imgPath) + "\\" + time + extion;
+                    returnUrl = Path.GetDirectoryName(imgPath) + "/" + time + extion;
 
                     Bitmap img = new Bitmap(imgPath);
 
@@ -1069,7 +1069,7 @@ namespace 鹊桥采集
             Image img = new Bitmap(x, 100, 100);
 
 
-            string returnUrl = Path.GetDirectoryName(savePath) + "\\" + time + ".bmp";
+            string returnUrl = Path.GetDirectoryName(savePath) + "/" + time + ".bmp";
 
             MemoryStream stream = new MemoryStream();
             img.Save(stream, ImageFormat.Bmp);
@@ -1111,7 +1111,7 @@ namespace 鹊桥采集
             // gives a 270x270 code.
             Image img = new Bitmap(x, y.Width * 2 / 5 - 30, y.Width * 2 / 5 - 30);
 
-            string returnUrl = Path.GetDirectoryName(savePath) + "\\" + time + ".bmp";
+            string returnUrl = Path.GetDirectoryName(savePath) + "/" + time + ".bmp";
 
             MemoryStream stream = new MemoryStream();
             img.Save(stream, ImageFormat.Bmp);

@@ -48,7 +48,7 @@ namespace 鹊桥采集
             #region  主图加水印
 
             //主图加标志  TOP
-            string strImg1 = this.ImageWatermark(strImg3, Application.StartupPath + @"\config\erweimatmp1111.png", "TOTAL");
+            string strImg1 = this.ImageWatermark(strImg3, Application.StartupPath + @"/config/erweimatmp1111.png", "TOTAL");
 
             //字体水印
             string strLetter = this.LetterWatermark_400_400_Moban1111(strImg1, "", Color.Black, @"LB_Moban", 160, 0, 0, "");
@@ -117,7 +117,7 @@ namespace 鹊桥采集
 
                 // img still holds the source file open, so the result goes to a new file beside
                 // it. It keeps the source extension but always holds PNG data.
-                resultPath = Path.GetDirectoryName(path) + "\\" + fileName + extensionName;
+                resultPath = Path.GetDirectoryName(path) + "/" + fileName + extensionName;
 
                 //先保存到内存 
                 System.IO.MemoryStream ms = new System.IO.MemoryStream();
@@ -310,7 +310,7 @@ namespace 鹊桥采集
                 brush.Dispose();
                 brush = null;
 
-                resultPath = Path.GetDirectoryName(path) + "\\" + fileName + extensionName;
+                resultPath = Path.GetDirectoryName(path) + "/" + fileName + extensionName;
 
                 //先保存到内存 
                 System.IO.MemoryStream ms = new System.IO.MemoryStream();
@@ -388,7 +388,7 @@ namespace 鹊桥采集
                 g.Dispose();
                 g = null;
 
-                resultPath = Path.GetDirectoryName(path) + "\\" + fileName + extensionName;
+                resultPath = Path.GetDirectoryName(path) + "/" + fileName + extensionName;
 
                 //先保存到内存 
                 System.IO.MemoryStream ms = new System.IO.MemoryStream();
@@ -457,7 +457,7 @@ namespace 鹊桥采集
                 g.Dispose();
                 g = null;
 
-                resultPath = Path.GetDirectoryName(path) + "\\" + fileName + extensionName;
+                resultPath = Path.GetDirectoryName(path) + "/" + fileName + extensionName;
 
                 //先保存到内存 
                 System.IO.MemoryStream ms = new System.IO.MemoryStream();
@@ -579,7 +579,7 @@ namespace 鹊桥采集
                 {
                     DateTime now = System.DateTime.Now;
                     string fileName = now.Year.ToString() + now.Month.ToString() + now.Day.ToString() + now.Hour.ToString() + now.Minute.ToString() + now.Second.ToString() + now.Millisecond.ToString();
-                    fileNameOut = Path.GetDirectoryName(imgPath) + "\\" + fileName + extensionName;
+                    fileNameOut = Path.GetDirectoryName(imgPath) + "/" + fileName + extensionName;
 
                     Bitmap bit = new Bitmap(imgPath);
                     Image img = bit;
@@ -698,7 +698,7 @@ namespace 鹊桥采集
             Image img1 = new Bitmap(img, iWater.Width * 2 / 5 - 40, iWater.Width * 2 / 5 - 40);
 
             // Saved as BMP in the folder of savePath, under a name taken from the current time.
-            string strSaveFile = Path.GetDirectoryName(savePath) + "\\" + fileName + ".bmp";
+            string strSaveFile = Path.GetDirectoryName(savePath) + "/" + fileName + ".bmp";
 
             //先保存到内存 
             System.IO.MemoryStream ms = new System.IO.MemoryStream();

@@ -53,7 +53,7 @@ namespace 鹊桥采集
 
             // "TOTAL" lays the template at (0, 400), where the white band starts for a 400-high
             // picture. The text rows and the QR position assume the same 400 + 260 layout.
-            string addiWaterMarkPath = ImageWatermark(picStr, Application.StartupPath + "\\config\\erweimatmp.png", "TOTAL");
+            string addiWaterMarkPath = ImageWatermark(picStr, Application.StartupPath + "/config/erweimatmp.png", "TOTAL");
             string letterPath = LetterWatermark_400_400_Moban(addiWaterMarkPath, title, System.Drawing.Color.Black, "LB_Moban", 160, yuanJia, cut, quanHouJia, ruanwen);
 
           
@@ -85,7 +85,7 @@ namespace 鹊桥采集
 
          
 
-            string addiWaterMarkPath = ImageWatermark(picStr, Application.StartupPath + "\\config\\erweimatmp1111.png", "TOTAL");
+            string addiWaterMarkPath = ImageWatermark(picStr, Application.StartupPath + "/config/erweimatmp1111.png", "TOTAL");
 
             string letterPath = LetterWatermark_400_400_Moban1111(addiWaterMarkPath, "", System.Drawing.Color.Black, "LB_Moban"
                 , 160, 0, 0,"");
@@ -146,7 +146,7 @@ namespace 鹊桥采集
                 g = null;
 
                 //保存文件 
-                savepath = System.IO.Path.GetDirectoryName(path) + "\\" + newname + ex;
+                savepath = System.IO.Path.GetDirectoryName(path) + "/" + newname + ex;
 
                 MemoryStream ms = new MemoryStream();
                 // Re-encoding through a memory stream gives an image detached from the source
@@ -364,7 +364,7 @@ namespace 鹊桥采集
                 b = null;
 
                 //保存文件 
-                savepath = System.IO.Path.GetDirectoryName(path) + "\\" + newname + ex;
+                savepath = System.IO.Path.GetDirectoryName(path) + "/" + newname + ex;
 
                 MemoryStream ms = new MemoryStream();
                 img.Save(ms, ImageFormat.Png);
@@ -456,7 +456,7 @@ namespace 鹊桥采集
                 g.Dispose();
                 g = null;
                 //保存文件 
-                savepath = System.IO.Path.GetDirectoryName(path) + "\\" + newname + ex;
+                savepath = System.IO.Path.GetDirectoryName(path) + "/" + newname + ex;
 
                 MemoryStream ms = new MemoryStream();
                 img.Save(ms, ImageFormat.Png);
@@ -565,7 +565,7 @@ namespace 鹊桥采集
                 g.Dispose();
                 g = null;
                 //保存文件 
-                savepath = System.IO.Path.GetDirectoryName(path) + "\\" + newname + ex;
+                savepath = System.IO.Path.GetDirectoryName(path) + "/" + newname + ex;
 
                 MemoryStream ms = new MemoryStream();
                 img.Save(ms, ImageFormat.Png);
@@ -625,7 +625,7 @@ namespace 鹊桥采集
                 g.Dispose();
                 g = null;
                 //保存文件 
-                savepath = System.IO.Path.GetDirectoryName(path) + "\\" + newname + ex;
+                savepath = System.IO.Path.GetDirectoryName(path) + "/" + newname + ex;
 
                 MemoryStream ms = new MemoryStream();
                 img.Save(ms, ImageFormat.Png);
@@ -749,7 +749,7 @@ namespace 鹊桥采集
                       nowTime.Minute.ToString() +
                       nowTime.Second.ToString() +
                       nowTime.Millisecond.ToString();
-                    tempMmepath = Path.GetDirectoryName(imgPath) + "\\" + newName + ex;
+                    tempMmepath = Path.GetDirectoryName(imgPath) + "/" + newName + ex;
 
                     Bitmap sourceImage = new Bitmap(imgPath);
                     Image tempMadeImage = sourceImage;
@@ -870,7 +870,7 @@ namespace 鹊桥采集
 
 
             //放入备用文件夹，作为缩放二维码
-            string savePicPath = Path.GetDirectoryName(savePath) + "\\" + newName + ".bmp";
+            string savePicPath = Path.GetDirectoryName(savePath) + "/" + newName + ".bmp";
 
             MemoryStream ms = new MemoryStream();
             ScaledQrcodeImage.Save(ms, ImageFormat.Bmp);
@@ -913,7 +913,7 @@ namespace 鹊桥采集
 
 
             //放入备用文件夹，作为缩放二维码
-            string savePicPath = Path.GetDirectoryName(savePath) + "\\" + newName + ".bmp";
+            string savePicPath = Path.GetDirectoryName(savePath) + "/" + newName + ".bmp";
 
             MemoryStream ms = new MemoryStream();
             ScaledQrcodeImage.Save(ms, ImageFormat.Bmp);

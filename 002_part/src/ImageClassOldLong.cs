@@ -121,7 +121,7 @@ namespace 鹊桥采集
             File.Delete(NewBRImgPath);
 
             //获取初始路径
-            string SavePath = System.Windows.Forms.Application.StartupPath.Substring(0, 2) + @"\qianyuweixinimg\" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".jpg";
+            string SavePath = System.Windows.Forms.Application.StartupPath.Substring(0, 2) + @"/qianyuweixinimg/" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".jpg";
 
             // The output name has one-second resolution and File.Copy does not overwrite, so two
             // calls within the same second throw. The qianyuweixinimg folder on the startup drive
@@ -146,7 +146,7 @@ namespace 鹊桥采集
             Image img = ZoomPicture(bitmap1, 470, 620);
 
             //照片重画一下把左右两边的白边加上
-            string NewChuShiTuPianPath = System.Windows.Forms.Application.StartupPath.Substring(0, 2) + @"\qianyuweixinimg\" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".jpg";
+            string NewChuShiTuPianPath = System.Windows.Forms.Application.StartupPath.Substring(0, 2) + @"/qianyuweixinimg/" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".jpg";
             // Save(string) writes in the bitmap's own format, not the format the .jpg extension
             // suggests.
             img.Save(NewChuShiTuPianPath);
@@ -164,7 +164,7 @@ namespace 鹊桥采集
             File.Delete(NewChuShiTuPianPath);
 
             //获取初始路径
-            string SavePath = System.Windows.Forms.Application.StartupPath.Substring(0, 2) + @"\qianyuweixinimg\" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".jpg";
+            string SavePath = System.Windows.Forms.Application.StartupPath.Substring(0, 2) + @"/qianyuweixinimg/" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".jpg";
 
             File.Copy(finilyImgPath, SavePath);
             File.Delete(finilyImgPath);
@@ -284,7 +284,7 @@ namespace 鹊桥采集
                 graphi = null;
                 // The output goes into the background image's folder and keeps its extension, but
                 // the content is PNG.
-                watrPath = System.IO.Path.GetDirectoryName(path) + "\\" + timeStr + ext;
+                watrPath = System.IO.Path.GetDirectoryName(path) + "/" + timeStr + ext;
 
                 //解决png图片无法加高质量
                 MemoryStream ms = new MemoryStream();
@@ -453,7 +453,7 @@ namespace 鹊桥采集
             graphics = null;
             brush.Dispose();
             brush = null;
-            wordPath = System.IO.Path.GetDirectoryName(path) + "\\" + timeStr + ext;
+            wordPath = System.IO.Path.GetDirectoryName(path) + "/" + timeStr + ext;
             //解决带字水印png图片无法加高质量
             MemoryStream ms = new MemoryStream();
             image.Save(ms, System.Drawing.Imaging.ImageFormat.Png);
@@ -506,7 +506,7 @@ namespace 鹊桥采集
             graphics = null;
             brush.Dispose();
             brush = null;
-            wordPath = System.IO.Path.GetDirectoryName(path) + "\\" + timeStr + ext;
+            wordPath = System.IO.Path.GetDirectoryName(path) + "/" + timeStr + ext;
             //解决带字水印png图片无法加高质量
             MemoryStream ms = new MemoryStream();
             image.Save(ms, System.Drawing.Imaging.ImageFormat.Png);
@@ -591,7 +591,7 @@ namespace 鹊桥采集
                 graphics = null;
                 brush.Dispose();
                 brush = null;
-                wordPath = System.IO.Path.GetDirectoryName(path) + "\\" + timeStr + ext;
+                wordPath = System.IO.Path.GetDirectoryName(path) + "/" + timeStr + ext;
                 //解决带字水印png图片无法加高质量
                 MemoryStream ms = new MemoryStream();
                 image.Save(ms, System.Drawing.Imaging.ImageFormat.Png);
@@ -656,7 +656,7 @@ namespace 鹊桥采集
 
                 graphics.Dispose();
                 graphics = null;
-                wordPath = System.IO.Path.GetDirectoryName(path) + "\\" + timeStr + ext;
+                wordPath = System.IO.Path.GetDirectoryName(path) + "/" + timeStr + ext;
                 //解决带字水印png图片无法加高质量
                 MemoryStream ms = new MemoryStream();
                 image.Save(ms, System.Drawing.Imaging.ImageFormat.Png);
@@ -761,7 +761,7 @@ namespace 鹊桥采集
                         dt.Day.ToString() + dt.Hour.ToString() +
                         dt.Minute.ToString() + dt.Second.ToString() +
                         dt.Millisecond.ToString();
-                    savePath = System.IO.Path.GetDirectoryName(imgPath) + "\\" + timeStr + ext;
+                    savePath = System.IO.Path.GetDirectoryName(imgPath) + "/" + timeStr + ext;
                     // new Bitmap(path) keeps the file open until it is disposed.
                     Bitmap bitm = new Bitmap(imgPath);
                     Image img = bitm;
@@ -872,7 +872,7 @@ namespace 鹊桥采集
             Image backImg = Image.FromFile(savePath);
             // A fixed 100x100 size is used for the Small and Long templates.
             Image pic = new Bitmap(erweimaImg, 100, 100);
-            string newSavePath = System.IO.Path.GetDirectoryName(savePath) + "\\" + timeStr + ".bmp";
+            string newSavePath = System.IO.Path.GetDirectoryName(savePath) + "/" + timeStr + ".bmp";
             //解决产生的png图片中二维码会有黑点问题
             MemoryStream ms = new MemoryStream();
             pic.Save(ms, System.Drawing.Imaging.ImageFormat.Bmp);
@@ -913,7 +913,7 @@ namespace 鹊桥采集
             //二维码稍微小于背景图宽度
             Image pic = new Bitmap(erweimaImg, backImg.Width * 2 / 5-30, backImg.Width * 2 / 5-30);
             // The name carries .bmp, and the content is BMP as well.
-            string newSavePath = System.IO.Path.GetDirectoryName(savePath) + "\\" + timeStr +".bmp";
+            string newSavePath = System.IO.Path.GetDirectoryName(savePath) + "/" + timeStr +".bmp";
             //解决产生的png图片中二维码会有黑点问题
             MemoryStream ms = new MemoryStream();
             pic.Save(ms, System.Drawing.Imaging.ImageFormat.Bmp);

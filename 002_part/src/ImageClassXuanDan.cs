@@ -70,7 +70,7 @@ namespace 鹊桥采集
                 waterimg = null;
                 g.Dispose();
                 g = null;
-                savepath = System.IO.Path.GetDirectoryName(path) + "\\" + strFileName + extension;
+                savepath = System.IO.Path.GetDirectoryName(path) + "/" + strFileName + extension;
                 System.IO.MemoryStream ms = new System.IO.MemoryStream();
 
                 // The image is encoded to PNG in memory and decoded again, and that copy is what
@@ -127,7 +127,7 @@ namespace 鹊桥采集
                 g.Dispose();
                 g = null;
                 // Only the directory of savePath is used; the file name comes from the timestamp.
-                savepath = System.IO.Path.GetDirectoryName(savePath) + "\\" + strFileName + extension;
+                savepath = System.IO.Path.GetDirectoryName(savePath) + "/" + strFileName + extension;
                 System.IO.MemoryStream ms = new System.IO.MemoryStream();
 
                 img.Save(ms, ImageFormat.Png);
@@ -181,7 +181,7 @@ namespace 鹊桥采集
                 g = null;
                 // The output name is always "erweima" plus the source extension, so each call
                 // overwrites the previous result in that directory.
-                savepath = System.IO.Path.GetDirectoryName(savePath) + "\\" + "erweima" + extension;
+                savepath = System.IO.Path.GetDirectoryName(savePath) + "/" + "erweima" + extension;
                 System.IO.MemoryStream ms = new System.IO.MemoryStream();
 
                 img.Save(ms, ImageFormat.Png);
@@ -361,7 +361,7 @@ namespace 鹊桥采集
                 brush.Dispose();
                 brush = null;
 
-                savepath = System.IO.Path.GetDirectoryName(path) + "\\" + strFileName + extension;
+                savepath = System.IO.Path.GetDirectoryName(path) + "/" + strFileName + extension;
                 System.IO.MemoryStream ms = new System.IO.MemoryStream();
 
                 tempImg.Save(ms, ImageFormat.Png);
@@ -445,7 +445,7 @@ namespace 鹊桥采集
                 brush.Dispose();
                 brush = null;
 
-                savepath = System.IO.Path.GetDirectoryName(savePath) + "\\" + strFileName + extension;
+                savepath = System.IO.Path.GetDirectoryName(savePath) + "/" + strFileName + extension;
                 System.IO.MemoryStream ms = new System.IO.MemoryStream();
 
                 tempImg.Save(ms, ImageFormat.Png);
@@ -521,7 +521,7 @@ namespace 鹊桥采集
                 g.DrawString(ruanwen, font, brushBorder, new Rectangle(0, tempImg.Height - whiteSpace + 8 * Convert.ToInt32(afterWidth.Height) - 15, tempImg.Width, whiteSpace), stringflot);
                 g.Dispose();  //GDI+ 生成的对象在程序运行期间不会终止，因此当处理完图片之后必须调用它的Dispose，以便及时回收相关内存
                 g = null;
-                savepath = System.IO.Path.GetDirectoryName(path) + "\\" + strFileName + extension;
+                savepath = System.IO.Path.GetDirectoryName(path) + "/" + strFileName + extension;
                 System.IO.MemoryStream ms = new System.IO.MemoryStream();
 
                 tempImg.Save(ms, ImageFormat.Png);
@@ -598,7 +598,7 @@ namespace 鹊桥采集
                 g.DrawString("100元", fontBoder2, brush, new Rectangle(32, 530, tempImg.Width * 3 / 5, whiteSpace), stringflot);
                 g.Dispose();  //GDI+ 生成的对象在程序运行期间不会终止，因此当处理完图片之后必须调用它的Dispose，以便及时回收相关内存
                 g = null;
-                savepath = System.IO.Path.GetDirectoryName(path) + "\\" + strFileName + extension;
+                savepath = System.IO.Path.GetDirectoryName(path) + "/" + strFileName + extension;
                 System.IO.MemoryStream ms = new System.IO.MemoryStream();
 
                 tempImg.Save(ms, ImageFormat.Png);
@@ -720,7 +720,7 @@ namespace 鹊桥采集
 
                     // startPath is used as the directory itself, while the other methods here take
                     // the directory of a file path.
-                    resultSavePath = startPath + "\\" + strFileName + extension;
+                    resultSavePath = startPath + "/" + strFileName + extension;
 
                     //根据图片的分辨率 进行分支
                     System.Drawing.Bitmap originalImg = new System.Drawing.Bitmap(imgPath);
@@ -845,7 +845,7 @@ namespace 鹊桥采集
             System.Drawing.Image image = new Bitmap(img, tempImg.Width * 2 / 5 - 30, tempImg.Width * 2 / 5 - 30);
             
 			// The QR image is written as BMP under a timestamp name next to the template.
-			string savepath=System.IO.Path.GetDirectoryName(savePath) + "\\" + strFileName + ".bmp";
+			string savepath=System.IO.Path.GetDirectoryName(savePath) + "/" + strFileName + ".bmp";
                 System.IO.MemoryStream ms = new System.IO.MemoryStream();
                 
                 image.Save(ms, ImageFormat.Bmp);
@@ -893,7 +893,7 @@ namespace 鹊桥采集
 
             // The fixed name "erweima.bmp" means each call overwrites the previous QR code in that
             // directory.
-            string savepath = System.IO.Path.GetDirectoryName(savePath) + "\\" + "erweima" + ".bmp";
+            string savepath = System.IO.Path.GetDirectoryName(savePath) + "/" + "erweima" + ".bmp";
             System.IO.MemoryStream ms = new System.IO.MemoryStream();
        
             image.Save(ms, ImageFormat.Bmp);
@@ -940,7 +940,7 @@ namespace 鹊桥采集
             // the Bitmap constructor throw.
             System.Drawing.Image image = new Bitmap(img, tempImg.Width * 2 / 5 - 40, tempImg.Width * 2 / 5 - 40);
 
-            string savepath = System.IO.Path.GetDirectoryName(savePath) + "\\" + strFileName + ".bmp";
+            string savepath = System.IO.Path.GetDirectoryName(savePath) + "/" + strFileName + ".bmp";
             System.IO.MemoryStream ms = new System.IO.MemoryStream();
 
             image.Save(ms, ImageFormat.Bmp);
