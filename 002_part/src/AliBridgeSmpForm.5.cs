@@ -19,7 +19,6 @@ using System.Threading;
 using System.Web;
 using System.Windows.Forms;
 using 鹊桥采集;
-using Com.Taobao.Api.Domain;
 using System.Runtime.CompilerServices;
 
 namespace 鹊桥采集
@@ -36,7 +35,7 @@ namespace 鹊桥采集
         private string errMsg;
         private DBAccessSvcItemUrl dbSvcItemUrl = new DBAccessSvcItemUrl();
         private Button buttonLoadQQGrpList;
-        private OpenFileDialog openFileDialog1;
+        private System.Windows.Forms.OpenFileDialog openFileDialog1;
         private DataGridView dataGridViewFollowSnd;
         private Button buttonFollowSend;
         private TextBox textBoxFollowSndInteval;

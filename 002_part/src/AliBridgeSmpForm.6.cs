@@ -14,7 +14,6 @@ using ThoughtWorks.QRCode.Codec;
 using System.Net;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using TopSdk.WirelessShareSdk;
 
 namespace 鹊桥采集
 {

@@ -10,12 +10,9 @@ using mshtml;
 using common;
 using System.Collections;
 using Microsoft.Win32;
-using 千语淘客助手.common;
 using System.Data.SQLite;
 using MySql.Data.MySqlClient;
 using ThoughtWorks.QRCode.Codec;
-using ThoughtWorks.QRCode.Codec.Data;
-using TaoApi.Tools;
 
 
 namespace 鹊桥采集 {

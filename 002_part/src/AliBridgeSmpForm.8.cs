@@ -3,12 +3,8 @@ using System.Collections;
 using System.Drawing.Imaging;
 using Newtonsoft.Json;
 using System.Windows.Forms;
-using and9.common;
-using 鹊桥采集.Properties;
-using and9.common.htmlparser;
 using Microsoft.Win32;
 using System.Media;
-using TbCommissionToolCore20;
 using System.Diagnostics.Contracts;
 
 namespace 鹊桥采集
@@ -45,8 +41,6 @@ namespace 鹊桥采集
     /// </summary>
     //添加关注之后自动显示信息的添加之后关注的
     public delegate void AddDataGridViewAutoFollowDelegate(ArrayList followSndList);
-    //返回按钮控制删除转化的信息
-    public delegate void BtnCtlDelegate(int btnIdx, bool enable);
     //控制按钮组的
     public delegate void BtnGrpSndDelegate(int btnIdx, bool enable, string txt);
     //见函数CheckShowHotShare
@@ -61,13 +55,6 @@ namespace 鹊桥采集
     public delegate void CopySndContentDelegate(string content);
     //删除关注和分享
     public delegate void DeleteDataGridViewFollowSndDelegate(string fid);
-    //禁用一建分享按钮
-    public delegate void DisableAliBtnDelegate();
-    //监控当前页面状况
-    public delegate void EnUpDataDelegate();
-    //控制一建分享按钮
-    public delegate void EnableAliBtnDelegate();
-    public delegate void EnableCltBtnDelegate(int type, bool enable);
     public delegate void EnableOdrLinkBtnDelegate(bool enable);
     public delegate void FollowSendBtnCtlDelegate(int btnIdx, bool enable);
     /// <summary>
@@ -75,7 +62,6 @@ namespace 鹊桥采集
     /// back the delegate's result.
     /// </summary>
     public delegate string GetFormTitleDelegate();
-    public delegate void HideWaitingPicDelegate();
     public delegate void MsgDelegate(string txt);
     public delegate void SetControlTextDelegate(int controlIdx, string txt);
     public delegate void SetFormStateDelegate(FormWindowState formState);
@@ -86,8 +72,6 @@ namespace 鹊桥采集
     //显示失败信息的
     public delegate void ShowFailDataGridViewFollowSndDelegate(string fid);
     public delegate void ShowHideFormDelegate(bool able);
-    //显示热点信息的
-    public delegate void ShowHotShareDelegate(ArrayList hotShareList);
     public delegate void ShowHotTxtDelegate(LinkLabel lb, HotShare hotShare);
     public delegate void ShowOnlineMemNumLblDelegate(string txt);
     public delegate void UrlConvertDelegate(string html);

@@ -1,7 +1,6 @@
 namespace 鹊桥采集
 {
     using common;
-    using IrisSkin2;
     using Newtonsoft.Json;
     using System;
     using System.Collections;
@@ -388,7 +387,7 @@ namespace 鹊桥采集
                 this.cmClkRdbBySttUp = true;
                 this.loadConfig();
                 this.cmClkRdbBySttUp = false;
-                this.pictureBoxWaiting.Image = Image.FromFile(this.basePath + @"\config\waiting.gif");
+                this.pictureBoxWaiting.Image = Image.FromStream(File.OpenRead(this.basePath + @"\config\waiting.gif"));
                 this.contextMenuStripTask.Items.Add("退出");
                 this.contextMenuStripTask.Items[0].Click += new EventHandler(this.Exit_Click);
                 this.initWbSndContent();

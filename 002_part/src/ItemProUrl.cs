@@ -1,0 +1,11 @@
+namespace 鹊桥采集
+{
+    /// <summary>
+    /// The promotion link and tao-kouling made for an item (see itemUrlTrans).
+    /// </summary>
+    public class ItemProUrl
+    {
+        public string proUrl = "";
+        public string taokouling = "";
+    }
+}
