@@ -233,8 +233,7 @@ namespace 鹊桥采集
 
         /// <summary>
         /// Reads config\config.ini (UTF-8, one key=value a line, keys named after the fields and controls they fill;
-        /// booleans are 1/0) into initbl, then into the fields and controls. A PID mm_member_site_adzone also gives
-        /// the site and adzone ids.
+        /// booleans are 1/0) into initbl, then into the fields and controls.
         /// </summary>
         public void loadConfig()
         {
@@ -258,19 +257,7 @@ namespace 鹊桥采集
                 this.alimamaCmPid = cfg("alimamaCmPid", this.alimamaCmPid);
                 this.alimamaWxPid = cfg("alimamaWxPid", this.alimamaWxPid);
                 this.alimamaBrdgPid = cfg("alimamaBrdgPid", this.alimamaBrdgPid);
-                string[] pid = this.alimamaCmPid.Split('_');
-                if (pid.Length == 4)
-                {
-                    this.alimamaMemberId = pid[1];
-                    this.cmSiteId = pid[2];
-                    this.cmAdzoneId = pid[3];
-                }
-                pid = this.alimamaWxPid.Split('_');
-                if (pid.Length == 4)
-                {
-                    this.wxSiteId = pid[2];
-                    this.wxAdzoneId = pid[3];
-                }
+                setPidIds();
                 this.appCmsReson = cfg("appCmsReson", this.appCmsReson);
                 this.shortUrlType = cfg("shortUrlType", this.shortUrlType);
                 this.couponitemcmb = cfg("couponitemcmb", this.couponitemcmb);
@@ -308,6 +295,12 @@ namespace 鹊桥采集
                 this.checkBoxNoLnkNoFw.Checked = cfg("checkBoxNoLnkNoFw", false);
                 this.checkBoxQQGrpFw.Checked = cfg("checkBoxQQGrpFw", false);
                 this.followSndType = cfg("followSndType", this.followSndType);
+                this.textBoxAlimamaAccount.Text = this.alimamaAccount;
+                this.textBoxAlimamaPassword.Text = this.alimamaPassword;
+                this.textBoxCmPid.Text = this.alimamaCmPid;
+                this.textBoxWxPid.Text = this.alimamaWxPid;
+                this.textBoxBrdgPid.Text = this.alimamaBrdgPid;
+                this.textBoxAppCmsReson.Text = this.appCmsReson;
                 RadioButton[] followModes = getFollowModeRadios();
                 if (this.followSndType >= 0 && this.followSndType < followModes.Length)
                 {
@@ -319,6 +312,26 @@ namespace 鹊桥采集
                 message("[loadConfig]出错：" + e.ToString());
             }
             this.initCheckBoxCouponItemCheck = false;
+        }
+
+        /// <summary>
+        /// A PID mm_member_site_adzone gives the member, site and adzone ids.
+        /// </summary>
+        private void setPidIds()
+        {
+            string[] pid = this.alimamaCmPid.Split('_');
+            if (pid.Length == 4)
+            {
+                this.alimamaMemberId = pid[1];
+                this.cmSiteId = pid[2];
+                this.cmAdzoneId = pid[3];
+            }
+            pid = this.alimamaWxPid.Split('_');
+            if (pid.Length == 4)
+            {
+                this.wxSiteId = pid[2];
+                this.wxAdzoneId = pid[3];
+            }
         }
 
         private RadioButton[] getFollowModeRadios()
@@ -333,6 +346,13 @@ namespace 鹊桥采集
         {
             try
             {
+                this.alimamaAccount = this.textBoxAlimamaAccount.Text.Trim();
+                this.alimamaPassword = this.textBoxAlimamaPassword.Text;
+                this.alimamaCmPid = this.textBoxCmPid.Text.Trim();
+                this.alimamaWxPid = this.textBoxWxPid.Text.Trim();
+                this.alimamaBrdgPid = this.textBoxBrdgPid.Text.Trim();
+                this.appCmsReson = this.textBoxAppCmsReson.Text.Trim();
+                setPidIds();
                 this.ordercmbMainAcc = this.textBoxOrderMainAcc.Text.Trim();
                 this.wxMode = this.checkBoxWxPromot.Checked;
                 RadioButton[] followModes = getFollowModeRadios();
@@ -374,6 +394,12 @@ namespace 鹊桥采集
             {
                 message("[saveConfig]出错：" + e.ToString());
             }
+        }
+
+        private void buttonSaveConfig_Click(object sender, EventArgs e)
+        {
+            saveConfig();
+            message("保存设置成功！");
         }
 
         /// <summary>
