@@ -8,5 +8,11 @@ namespace common
         public string itemid = "";
         public string itemname = "";
         public string tklnk = ""; 
+        public string couponUrl = "";
+        public string itemUrl = "";
+        public string itemdesc2in1 = "";
+        public string itemintrodesc = "";
+        public string ulandUrl = "";
+        public KoulingAndShortUrl koulingAndShortUrl = new KoulingAndShortUrl();
     }
 }
