@@ -33,6 +33,11 @@ namespace 鹊桥采集
         /// </summary>
         private bool hotShareNotified = false;
 
+        /// <summary>
+        /// 每个爆款列表上次没有权限时服务器给的内容
+        /// </summary>
+        private string[] refusedHotShare = new string[5];
+
         #region 爆款
 
         /// <summary>
@@ -116,9 +121,15 @@ namespace 鹊桥采集
                 {
                     return;
                 }
-                // 付费检查：没有权限的帐号不更新爆款
+                // 付费检查：没有权限的帐号不更新爆款，同样的列表不再重复检查
+                string feedStrs = String.Join(";", hotShareStrs);
+                if (feedStrs.Equals(refusedHotShare[hottype]))
+                {
+                    return;
+                }
                 if (!checkHotShareAuth(hottype))
                 {
+                    refusedHotShare[hottype] = feedStrs;
                     return;
                 }
                 ArrayList newList = new ArrayList();
