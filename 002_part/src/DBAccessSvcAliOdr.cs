@@ -5,7 +5,7 @@ using System.Data;
 using System.Collections;
 using System.IO;
 using common;
-using ExcelUtil;
+using static 鹊桥采集.ExcelUtil;
 
 namespace 鹊桥采集
 {

@@ -22,8 +22,13 @@ namespace 鹊桥采集
         {
             if (conn == null)
             {
-                conn = new SQLiteConnection("Data Source=" + basePath + "\\config\\alibridge.db;Version=3;Pooling=true");
+                // Native SQLite does not map backslashes as Mono's MONO_IOMAP does: use the host's separator.
+                string dbFile = (basePath + "\\config\\alibridge.db").Replace('\\', System.IO.Path.DirectorySeparatorChar);
+                bool isNew = !System.IO.File.Exists(dbFile);
+                conn = new SQLiteConnection("Data Source=" + dbFile + ";Version=3;Pooling=true");
                 conn.Open();
+                // A new file gets its tables from config\alibridge.sql.
+                if (isNew) new SQLiteCommand(System.IO.File.ReadAllText(System.IO.Path.ChangeExtension(dbFile, ".sql")), conn).ExecuteNonQuery();
             }
         }
 

@@ -1,0 +1,2 @@
+-- config\其他数据库.mdb (DBAccessSvcOther) is made from the template 淘清仓淘抢购.mdb where that is there, else empty;
+-- the code creates its table taokeqq itself.

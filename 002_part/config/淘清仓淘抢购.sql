@@ -1,0 +1,5 @@
+-- 淘抢购/淘清仓 store config\淘清仓淘抢购.mdb (DBAccessSvcTaoQiangQing), also the template of 其他数据库.mdb.
+CREATE TABLE hicmsplan (itemId varchar(50), hid varchar(50), CampaignID varchar(50), CampaignName varchar(255), CampaignType varchar(20), AvgCommission float, ShopKeeperID varchar(50), userNumberId varchar(50), Exist varchar(10), AppStatus varchar(10), Properties varchar(50), RefuseReson varchar(255), CampaignComments varchar(255));
+CREATE TABLE tqqupd (datatype varchar(20), upddatatime varchar(30), foldername varchar(255));
+CREATE TABLE taobaoqiang (dataBatchId varchar(50), dataStartTime varchar(30), dataEndTime varchar(30), itemId varchar(50), qiangTitle varchar(255), originalPrice varchar(20), promoPrice varchar(20), totalNum int, cmsplanrate float, brdgid varchar(50), brdgcmsrate float, picurl varchar(255));
+CREATE TABLE taobaoqing (itemId varchar(50), title varchar(255), actPrice varchar(20), sellerId varchar(50), totalNum int, cmsplanrate float, brdgid varchar(50), brdgcmsrate float, picurl varchar(255));

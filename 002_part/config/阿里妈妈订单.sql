@@ -1,0 +1,3 @@
+-- Order store config\阿里妈妈订单.mdb (DBAccessSvcAliOdr); the code creates campaign, qqgroupmember and alifeeorder itself.
+CREATE TABLE aliorder (oid int NOT NULL AUTO_INCREMENT, taobaoTradeId varchar(50), auctionId varchar(50), auctionTitle varchar(255), exShopTitle varchar(255), payStatus varchar(10), auctionNum varchar(10), totalAlipayFeeString varchar(20), feeString varchar(20), discountAndSubsidyToString varchar(20), tbTradeCreateTime varchar(30), payPubTime varchar(30), terminalType varchar(20), promotPosition varchar(100) NOT NULL, alimamaAccount varchar(50), PRIMARY KEY (oid));
+CREATE TABLE sendtask (taskid int NOT NULL AUTO_INCREMENT, taskdt varchar(20), taskname varchar(255), PRIMARY KEY (taskid));

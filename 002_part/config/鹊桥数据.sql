@@ -1,0 +1,3 @@
+-- Old bridge store config\鹊桥数据.mdb (DBAccessSvcAliBrdg), whose data the window moves into alibridge.db.
+CREATE TABLE bridgeitem (biid int NOT NULL AUTO_INCREMENT, eventId varchar(50), itemId varchar(50), itemTitle varchar(255), sellerId varchar(50), commissionRate float, isSoldOut int, discountPrice float, auctionPrice varchar(20), discountRate varchar(20), soldQuantity int, mall int, actCmsRate float, actEarn float, excellence int, startTime int, movflg int, PRIMARY KEY (biid));
+CREATE TABLE bridgeinfo (beid int NOT NULL AUTO_INCREMENT, eventId varchar(50), startTime int, endTime int, avgCommission float, shareRate float, movflg int, PRIMARY KEY (beid));
