@@ -360,19 +360,19 @@ namespace 鹊桥采集
             this.buttonOpenQQPlus = put(tp, new Button(), 425, 125, 60, 26, "打开");
             this.buttonOpenQQPlus.Click += new System.EventHandler(this.buttonOpenQQPlus_Click);
             lbl(tp, 8, 160, "阿里妈妈账号");
-            this.textBoxAlimamaAccount = put(tp, new TextBox(), 100, 159, 150, 21, "");
+            this.textBoxAlimamaAccount = put(tp, new TextBox(), 110, 159, 140, 21, "");
             lbl(tp, 260, 160, "密码");
             this.textBoxAlimamaPassword = put(tp, new TextBox(), 300, 159, 120, 21, "");
             this.textBoxAlimamaPassword.PasswordChar = '*';
             lbl(tp, 8, 190, "通用推广PID");
-            this.textBoxCmPid = put(tp, new TextBox(), 100, 189, 320, 21, "");
+            this.textBoxCmPid = put(tp, new TextBox(), 110, 189, 320, 21, "");
             lbl(tp, 8, 220, "微信推广PID");
-            this.textBoxWxPid = put(tp, new TextBox(), 100, 219, 320, 21, "");
+            this.textBoxWxPid = put(tp, new TextBox(), 110, 219, 320, 21, "");
             lbl(tp, 8, 250, "鹊桥PID");
-            this.textBoxBrdgPid = put(tp, new TextBox(), 100, 249, 320, 21, "");
+            this.textBoxBrdgPid = put(tp, new TextBox(), 110, 249, 320, 21, "");
             lbl(tp, 8, 280, "申请理由");
-            this.textBoxAppCmsReson = put(tp, new TextBox(), 100, 279, 320, 21, "");
-            this.buttonSaveConfig = put(tp, new Button(), 100, 310, 90, 26, "保存");
+            this.textBoxAppCmsReson = put(tp, new TextBox(), 110, 279, 320, 21, "");
+            this.buttonSaveConfig = put(tp, new Button(), 110, 310, 90, 26, "保存");
             this.buttonSaveConfig.Click += new System.EventHandler(this.buttonSaveConfig_Click);
 
             this.ResumeLayout(false);
