@@ -315,10 +315,11 @@ namespace 鹊桥采集
         }
 
         /// <summary>
-        /// A PID mm_member_site_adzone gives the member, site and adzone ids.
+        /// A PID mm_member_site_adzone gives the member, site and adzone ids; the bridge data is kept per bridge PID.
         /// </summary>
         private void setPidIds()
         {
+            BridgeFileUtil.PID = this.alimamaBrdgPid;
             string[] pid = this.alimamaCmPid.Split('_');
             if (pid.Length == 4)
             {
