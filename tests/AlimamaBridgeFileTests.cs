@@ -12,6 +12,7 @@ namespace tests
         [Fact]
         public void WriteAndReadBack()
         {
+            AlimamaSvcTests.RestoreAppSettings();
             string json, old = BridgeFileUtil.PID, pid = "mm_t" + DateTime.Now.Ticks;
             AlimamaSvc.getAliBridgeItems("E1001", pid, "c=1", out json);
             BridgeFileUtil.PID = pid;

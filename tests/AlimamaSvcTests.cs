@@ -1,6 +1,8 @@
 using System;
 using System.Collections;
+using System.Configuration;
 using System.Linq;
+using System.Reflection;
 using common;
 using Xunit;
 
@@ -12,6 +14,20 @@ namespace tests
         // An own session, so the campaigns it joins are its own.
         readonly string ck = "cookie2=t" + DateTime.Now.Ticks;
         string e;
+
+        public AlimamaSvcTests()
+        {
+            RestoreAppSettings();
+        }
+
+        // Mono: in the runner's AppDomain (no entry assembly) the first System.Web HttpUtility.UrlEncode of any test swaps in
+        // System.Web's configuration system, which has no appSettings; put the client one back (tests.dll.config).
+        internal static void RestoreAppSettings()
+        {
+            if (ConfigurationManager.AppSettings["ALIMAMA_HOST"] != null) return;
+            Type t = typeof(ConfigurationManager).Assembly.GetType("System.Configuration.ClientConfigurationSystem");
+            typeof(ConfigurationManager).GetField("configSystem", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, Activator.CreateInstance(t, true));
+        }
 
         [Fact]
         public void BridgeEventsPageByPage()
@@ -41,7 +57,7 @@ namespace tests
         [Fact]
         public void PromotionLinksWithOwnPid()
         {
-            string shop = System.Configuration.ConfigurationManager.AppSettings["TAOBAO_HOST"] + "/shop/view_shop.htm?user_number_id=2001";
+            string shop = ConfigurationManager.AppSettings["TAOBAO_HOST"] + "/shop/view_shop.htm?user_number_id=2001";
             string lnk = AlimamaSvc.urlTrans("11", "22", shop, ck);
             Assert.EndsWith("/taobao/shop/view_shop.htm?user_number_id=2001&ali_trackid=2:mm_10001_11_22", TaobaoSvc.GetHttpURL(lnk, lnk));
             lnk = AlimamaSvc.getItemShortTKLnk(AlimamaSvc.getItemTkJson("520000003", "22", "11", ck));

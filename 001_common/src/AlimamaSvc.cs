@@ -18,7 +18,7 @@ namespace common
     /// </summary>
     public static class AlimamaSvc
     {
-        static string host = ConfigurationManager.AppSettings["ALIMAMA_HOST"];
+        static string host { get { return ConfigurationManager.AppSettings["ALIMAMA_HOST"]; } }
 
         static string request(string path, string postData, string cookie)
         {

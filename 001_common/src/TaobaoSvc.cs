@@ -12,7 +12,7 @@ namespace common
     /// </summary>
     public static class TaobaoSvc
     {
-        static string host = ConfigurationManager.AppSettings["TAOBAO_HOST"];
+        static string host { get { return ConfigurationManager.AppSettings["TAOBAO_HOST"]; } }
 
         /// <summary>
         /// Follows the link's redirects and returns the address it finally leads to (the last one

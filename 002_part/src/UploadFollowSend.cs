@@ -396,7 +396,7 @@ namespace 鹊桥采集
                 // is used.
                 if (!haodanku_json.Contains("数据已获取完毕或获取数据失败"))
                 {
-                    AliBridgeForm.HaoDanKuObj haodanku_obj = JsonConvert.DeserializeObject<AliBridgeForm.HaoDanKuObj>(haodanku_json);
+                    AliBridgeSmpForm.HaoDanKuObj haodanku_obj = JsonConvert.DeserializeObject<AliBridgeSmpForm.HaoDanKuObj>(haodanku_json);
                     String image_haodanku_url = "http://img.haodanku.com/" + haodanku_obj.data.itempic_copy;
                     WebRequest req_haodanku = WebRequest.Create(image_haodanku_url);
                     Stream s_haodanku = req_haodanku.GetResponse().GetResponseStream();
@@ -423,7 +423,7 @@ namespace 鹊桥采集
                             {
                                 image_haodanku.Save(sourceFilename);
                             }
-                            WebRequest req = WebRequest.Create(sourceFilename);
+                            WebRequest req = WebRequest.Create(Path.GetFullPath(sourceFilename));
                             Stream s = req.GetResponse().GetResponseStream();
                             System.Drawing.Image image = System.Drawing.Image.FromStream(s);
                             // A square image stops processing: result is "" and false is returned,
@@ -467,7 +467,7 @@ namespace 鹊桥采集
                                     //替换html
                                     html = html.Replace(imgSrc, "http://" + CUtil.QY_SEVER_HOST + "/" + uploadResult + "/" + destFilename);
 
-                                    System.Drawing.Image upImage = System.Drawing.Image.FromFile(destDir);
+                                    System.Drawing.Image upImage = System.Drawing.Image.FromFile(Path.GetFullPath(destDir));
                                     // The display width is capped at 500 px: an 800 px image gets
                                     // width="500", while a 320 px one keeps 320.
                                     if (upImage.Width > 500)
@@ -1091,7 +1091,7 @@ namespace 鹊桥采集
         {
             try
             {
-                String fullBase = Path.GetFullPath(baseDir).TrimEnd('\\') + "\\";
+                String fullBase = Path.GetFullPath(baseDir).TrimEnd('\\', '/') + Path.DirectorySeparatorChar;
                 String fullPath = Path.GetFullPath(path);
                 return fullPath.Length > fullBase.Length && fullPath.StartsWith(fullBase, StringComparison.OrdinalIgnoreCase);
             }
