@@ -88,8 +88,17 @@ namespace tests
 
             // Favourites of the publisher (priority 9) and the top list (priority 0) land in the follow folder.
             new Thread(UploadFollowSend.downloadFollowSend2) { IsBackground = true }.Start("m\tu\t" + user);
-            new Thread(UploadFollowSend.downloadFollowSendXuandan) { IsBackground = true }.Start(DateTime.Now.Hour);
-            VendorSignInTests.WaitFor(() => FollowFolders("0.txt", item, true).Length == 2);
+            Thread top = new Thread(UploadFollowSend.downloadFollowSendXuandan) { IsBackground = true };
+            top.Start(DateTime.Now.Hour);
+            try
+            {
+                VendorSignInTests.WaitFor(() => FollowFolders("0.txt", item, true).Length == 2);
+            }
+            finally
+            {
+                // Its catch sleeps 30 min, where the test domain's unload cannot abort it: a second interrupt there ends it.
+                for (int i = 0; i < 5 && !top.Join(300); i++) top.Interrupt();
+            }
             Assert.Equal(new[] { "0", "9" }, FollowFolders("0.txt", item).Select(d => FileUtil.readFile(Path.Combine(d, "priority.txt"))).OrderBy(p => p));
             Assert.All(FollowFolders("0.txt", item), d => Assert.Contains("券后【20.5】元", FileUtil.readFile(Path.Combine(d, "content.html"))));
         }

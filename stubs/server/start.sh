@@ -9,6 +9,8 @@ done
 EXE=bin/Debug/net48/server.exe
 [ -f "$EXE" ] || dotnet build server.csproj -nologo -v q
 if [ -f /tmp/stub-server.pid ] && kill -0 "$(cat /tmp/stub-server.pid)" 2>/dev/null; then exit 0; fi
+# Each start begins with an empty store (data/ beside the exe).
+rm -rf bin/Debug/net48/data
 nohup mono "$EXE" > /tmp/stub-server.log 2>&1 &
 echo $! > /tmp/stub-server.pid
 for i in $(seq 1 60); do
