@@ -19,7 +19,7 @@ namespace StubServer
         // The server's store: a folder of files beside the exe.
         public static string DataDir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data");
         // Top folders whose files are served as they are.
-        static string[] FileFolders = { "hotshare", "selhotshare", "sharehotshare", "mutualhotshare", "sendtask", "topitem" };
+        static string[] FileFolders = { "hotshare", "selhotshare", "sharehotshare", "mutualhotshare", "sendtask", "topitem", "ordercmb" };
 
         public static void Main(string[] args)
         {

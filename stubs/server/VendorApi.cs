@@ -25,7 +25,8 @@ namespace StubServer
             {
                 case "/software.php": return Software(f, host);
                 case "/taokouling.php": return Taokouling(f);
-                case "/taourl.php": return TaoUrl(f, host);
+                case "/taourl.php":
+                case "/shorturl.php": return TaoUrl(f, host, path == "/taourl.php" ? "taoshorturl" : "shorturl");
                 case "/bridge.php": return Bridge(f);
                 case "/ordercmb.php": return OrderCmb(f);
                 case "/ordercmbupfile.php": return SaveUpload("ordercmb/" + Safe(f["pusername"]), file) ? "ok" : "ng";
@@ -139,11 +140,12 @@ namespace StubServer
             return "result=ok&taokouling=￥" + Code("kouling.txt", url, 11) + "￥";
         }
 
-        static string TaoUrl(NameValueCollection f, string host)
+        // taourl.php answers taoshorturl, shorturl.php (the short-link domain of syscfg) shorturl.
+        static string TaoUrl(NameValueCollection f, string host, string key)
         {
             string url = f["url"] ?? "";
             if (f["type"] != "shorturl" || !url.StartsWith("http")) return "result=ng&errmsg=网址不正确";
-            return "result=ok&taoshorturl=http://" + host + "/t/" + Code("shorturl.txt", url, 8);
+            return "result=ok&" + key + "=http://" + host + "/t/" + Code("shorturl.txt", url, 8);
         }
 
         /// <summary>
@@ -186,17 +188,26 @@ namespace StubServer
             {
                 case "setmainacc":
                     if (user == "" || puser == "") return "result=ng&errmsg=账号为空";
-                    Write("ordercmb/mainacc/" + Safe(user), puser);
+                    Write("ordermain/" + Safe(user), puser);
                     return "result=ok";
                 case "addtask":
                     List<string> subs = SubAccounts(puser);
                     foreach (string sub in subs) Write("tasks/" + Safe(sub) + ".ordertask", puser);
                     return subs.Count == 0 ? "result=nosubacc" : "result=ok";
                 case "completeupload":
-                    string main = Read("ordercmb/mainacc/" + Safe(user));
+                    string main = Read("ordermain/" + Safe(user));
                     string zip = Program.StorePath("ordercmb/" + Safe(main) + "/" + Safe(user) + "_" + Safe(f["filename"]) + ".zip");
                     if (main == "" || !File.Exists(zip)) return "result=ng&errmsg=订单文件不存在";
                     Write("tasks/" + Safe(main) + ".orderdltask", user);
+                    return "result=ok";
+                case "getsubfiles":
+                    // The order files sub-accounts uploaded for this main account (served under /ordercmb/<user>/).
+                    string mine = Program.StorePath("ordercmb/" + Safe(user));
+                    return "result=ok&files=" + (mine != null && Directory.Exists(mine) ? string.Join(",", Directory.GetFiles(mine).Select(Path.GetFileName)) : "");
+                case "completedownload":
+                    string done = Program.StorePath("ordercmb/" + Safe(user) + "/" + Safe(f["filename"]));
+                    if (done == null || !File.Exists(done)) return "result=ng&errmsg=订单文件不存在";
+                    File.Delete(done);
                     return "result=ok";
             }
             return "result=ng&errmsg=未知请求";
@@ -204,7 +215,7 @@ namespace StubServer
 
         static List<string> SubAccounts(string main)
         {
-            string dir = Program.StorePath("ordercmb/mainacc");
+            string dir = Program.StorePath("ordermain");
             if (main == "" || !Directory.Exists(dir)) return new List<string>();
             return Directory.GetFiles(dir).Where(p => File.ReadAllText(p) == main).Select(Path.GetFileName).ToList();
         }
@@ -316,11 +327,13 @@ namespace StubServer
                 if (until < DateTime.Now) return "result=ng&errmsg=您没有查看爆款的权限，请先开通VIP";
                 return "result=ok&timeleft=" + (int)(until - DateTime.Now).TotalDays;
             }
-            if (f["type"] == "downlastdayhot")
+            if (f["type"] == "gethotshare" || f["type"] == "downlastdayhot")
             {
-                string since = DateTime.Now.AddDays(-1).ToString("yyyyMMddHHmmss");
-                return string.Join(";", HotShares().Where(h => h[1] == f["hottype"] && string.Compare(h[0], since) >= 0)
-                    .Select(h => "hid:" + h[0] + ",hottype:" + h[1] + ",itemid:" + h[3] + ",title:" + h[4].Replace(",", "，") + ",price:" + h[6] + ",cmsRate:" + h[7] + ",hot:" + h[10] + ","));
+                // The list of one hot-share folder, newest first; downlastdayhot only the last day's.
+                string since = f["type"] == "gethotshare" ? "" : DateTime.Now.AddDays(-1).ToString("yyyyMMddHHmmss");
+                string folder = Folder(f["hottype"] ?? "");
+                return string.Join(";", HotShares().Where(h => folder != null && Folder(h[1]) == folder && string.Compare(h[0], since) >= 0).OrderByDescending(h => h[0]).Take(100)
+                    .Select(h => "hid:" + h[0] + ",hottype:" + f["hottype"] + ",itemid:" + h[3] + ",title:" + h[4].Replace(",", "，") + ",price:" + h[6] + ",cmsRate:" + h[7] + ",hot:" + h[10] + ","));
             }
             return "result=ng&errmsg=未知请求";
         }
