@@ -23,10 +23,12 @@ namespace 鹊桥采集
         }
 
         /// <summary>
-        /// Single-instance guard: a second start of the program tells the user and exits.
+        /// Single-instance guard: a second start of the program tells the user and exits (a named
+        /// mutex; Mono keeps those inside one process). A second call in the same process passes.
         /// </summary>
         public static void checkDupStart()
         {
+            if (dupStartMutex != null) return;
             bool createdNew;
             dupStartMutex = new Mutex(true, "鹊桥采集_" + Application.StartupPath.GetHashCode(), out createdNew);
             if (!createdNew)
