@@ -659,7 +659,7 @@ namespace 鹊桥采集
                 foreach (String file in files)
                 {
                     if (!file.EndsWith(".lnk")) continue;
-                    String subfile = file.Substring(file.LastIndexOf("\\") + 1);
+                    String subfile = Path.GetFileName(file);
                     String subgrf = subfile.Substring(0, subfile.IndexOf("."));
                     realList.Add(subgrf);
                 }

@@ -124,7 +124,7 @@ namespace 鹊桥采集
                                 // BridgeFileUtil.PID is static and is not put back afterwards. A
                                 // match leaves it on the matching folder. With no match it stays
                                 // on the last folder tried, not on oldPid.
-                                BridgeFileUtil.PID = dp.Substring(dp.LastIndexOf("\\") + 1);
+                                BridgeFileUtil.PID = Path.GetFileName(dp);
                                 urlItem = BridgeFileUtil.getBridgeItemUrl(eventId, itemId);
                                 if (urlItem != null)
                                 {
@@ -207,9 +207,8 @@ namespace 鹊桥采集
                         return;
                     }
                     string pPath = textBoxQQPlusPath.Text;
-                    // If the path has no backslash, Substring(0, -1) throws and the catch below
-                    // reports it.
-                    common.FileUtil.writeToFile(pPath.Substring(0, pPath.LastIndexOf("\\")) + "\\config\\mainprocesspath.txt", this.basePath + "\\千语淘客助手.exe");
+                    // The robot's folder is the chosen file's folder ('\\' on Windows, '/' under Mono).
+                    common.FileUtil.writeToFile(Path.GetDirectoryName(pPath) + "\\config\\mainprocesspath.txt", this.basePath + "\\千语淘客助手.exe");
                     this.qqPlusThread = new Thread(new ThreadStart(this.checkQQPlusFollowProcess));
                     this.qqPlusThread.Start();
                 }
@@ -424,7 +423,7 @@ namespace 鹊桥采集
                 this.textBoxQQPlusPath.Text = this.openFileDialog1.FileName;
                 if (this.textBoxQQPlusPath.Text.EndsWith("QQPlus.exe") || this.textBoxQQPlusPath.Text.EndsWith("Coco.exe"))
                 {
-                    string fPath = this.textBoxQQPlusPath.Text.Substring(0, this.textBoxQQPlusPath.Text.LastIndexOf("\\"));
+                    string fPath = Path.GetDirectoryName(this.textBoxQQPlusPath.Text);
                     string mdbFile = fPath + "\\config\\QQ群智能机器人.mdb";
                     if (File.Exists(mdbFile))
                     {
@@ -1026,7 +1025,7 @@ namespace 鹊桥采集
                         sortFwDir.Sort();
                         foreach (string fp in sortFwDir)
                         {
-                            string fpName = fp.Substring(fp.LastIndexOf("\\") + 1);
+                            string fpName = Path.GetFileName(fp);
                             // Only today's folders are kept. On 20161212, "20161211…" is deleted.
                             if (!fpName.StartsWith(DateTime.Now.ToString("yyyyMMdd")))
                             {

@@ -593,7 +593,14 @@ namespace 鹊桥采集
 
         public void richTextBoxSts_LinkClicked(object sender, LinkClickedEventArgs e)
         {
+            try
+            {
             Process.Start(e.LinkText);
+            }
+            catch (Exception ex)
+            {
+                this.message("[richTextBoxSts_LinkClicked]出错，" + ex.ToString());
+            }
         }
 
         private void showVipExp()
