@@ -1,0 +1,176 @@
+using System;
+using System.Collections;
+using System.Diagnostics;
+using System.IO;
+using System.Reflection;
+using System.Runtime.ExceptionServices;
+using System.Threading;
+using System.Windows.Forms;
+using common;
+using Xunit;
+using 鹊桥采集;
+
+namespace tests
+{
+    // The follow-send page (jobs 21, 23, 24): the window is built and driven on its own STA thread.
+    public class WindowFollowSendTests
+    {
+        const BindingFlags All = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance;
+        readonly string id = Guid.NewGuid().ToString("N").Substring(0, 8);
+        static readonly string FollowDir = Path.Combine(Directory.GetCurrentDirectory(), "config", "临时文件夹", "follow");
+
+        // Signs in as user (saved account), reads ini as config\config.ini, runs body on the window's thread.
+        internal static void WithWindow(string user, string ini, Action<AliBridgeSmpForm> body)
+        {
+            string dir = Path.Combine(Application.StartupPath, "config");
+            string account = Path.Combine(dir, "account.txt"), iniFile = Path.Combine(dir, "config.ini");
+            File.WriteAllText(account, user + "\npwd\n");
+            File.WriteAllText(iniFile, ini);
+            ExceptionDispatchInfo error = null;
+            Thread t = new Thread(() =>
+            {
+                AliBridgeSmpForm form = null;
+                try { form = new AliBridgeSmpForm(); body(form); }
+                catch (Exception e) { error = ExceptionDispatchInfo.Capture(e is TargetInvocationException ? e.InnerException : e); }
+                finally { if (form != null) form.Dispose(); }
+            });
+            t.SetApartmentState(ApartmentState.STA);
+            t.Start();
+            bool done = t.Join(180000);
+            File.Delete(account);
+            File.Delete(iniFile);
+            Assert.True(done, "the window test did not finish");
+            if (error != null) error.Throw();
+        }
+
+        internal static T F<T>(AliBridgeSmpForm f, string name) { return (T)typeof(AliBridgeSmpForm).GetField(name, All).GetValue(f); }
+        internal static void Set(AliBridgeSmpForm f, string name, object v) { typeof(AliBridgeSmpForm).GetField(name, All).SetValue(f, v); }
+        internal static object Call(AliBridgeSmpForm f, string name, params object[] args) { return typeof(AliBridgeSmpForm).GetMethod(name, All).Invoke(f, args); }
+        internal static void Click(AliBridgeSmpForm f, string handler) { Call(f, handler, null, EventArgs.Empty); }
+        internal static string Status(AliBridgeSmpForm f) { return F<RichTextBox>(f, "richTextBoxSts").Text; }
+
+        // Handles the window's messages (worker threads hand their work to it) until done or timeout.
+        internal static bool Pump(Func<bool> done, int ms = 30000)
+        {
+            Stopwatch sw = Stopwatch.StartNew();
+            while (!done() && sw.ElapsedMilliseconds < ms) { Application.DoEvents(); Thread.Sleep(50); }
+            return done();
+        }
+
+        static int Row(DataGridView grid, string text)
+        {
+            for (int i = 0; i < grid.Rows.Count; i++)
+                if (((FollowSendItem)grid[0, i].Tag).fcontent.Contains(text)) return i;
+            return -1;
+        }
+
+        // Job 21 (main-account mode) and the grid's 删除 menu: the post reaches the grid, 删除 marks it skipped.
+        [Fact]
+        public void ListeningLoadsTheMainAccountsPostAndTheGridMenuSkipsIt()
+        {
+            string main = "wm" + id, text = "跟发" + id, err;
+            Assert.True(UploadFollowSend.uploadFollowSend(main, "<DIV>" + text + "</DIV>", false, out err), err);
+            WithWindow("wf" + id, "", f =>
+            {
+                F<TextBox>(f, "textBoxFwMainUser").Text = main;
+                F<RadioButton>(f, "radioButtonSvrFollow").Checked = true;
+                Click(f, "buttonFollowSend_Click");
+                DataGridView grid = F<DataGridView>(f, "dataGridViewFollowSnd");
+                Assert.True(Pump(() => Row(grid, text) >= 0), Status(f));
+                string fid = ((FollowSendItem)grid[0, Row(grid, text)].Tag).fid;
+                grid.CurrentCell = grid[0, Row(grid, text)];
+                F<ContextMenuStrip>(f, "contextMenuStripFwSnd").Items[0].PerformClick();
+                Assert.True(File.Exists(Path.Combine(FollowDir, fid, "2.txt")));
+                Assert.Equal(-1, Row(grid, text));
+                Click(f, "buttonStpFollowSend_Click");
+                Assert.True(F<Thread>(f, "followContentThread").Join(5000));
+                Assert.True(F<Button>(f, "buttonFollowSend").Enabled);
+            });
+        }
+
+        // Jobs 21 (QQ robot mode) and 24: both need VIP; a paid account gets the robot's path file and keeps the box ticked.
+        [Fact]
+        public void QQRobotModeAndMainAccountModeNeedVip()
+        {
+            string user = "wv" + id, robot = Path.Combine(Directory.GetCurrentDirectory(), "robot" + id), coco = Path.Combine(robot, "Coco.exe");
+            string pathFile = Path.Combine(robot, "config", "mainprocesspath.txt");
+            Directory.CreateDirectory(Path.Combine(robot, "config"));
+            File.WriteAllText(coco, "");
+            try
+            {
+                WithWindow(user, "", f =>
+                {
+                    F<TextBox>(f, "textBoxQQPlusPath").Text = coco;
+                    F<RadioButton>(f, "radioButtonQQFollow").Checked = true;
+                    Click(f, "buttonFollowSend_Click");
+                    Assert.False(File.Exists(pathFile));
+                    Assert.Contains("VIP", Status(f));
+                    new HttpService().post("http://" + CUtil.QY_SEVER_HOST + ":80/software.php", "type=setpaid&user=" + user + "&expiredate=2099-12-31");
+                    Click(f, "buttonFollowSend_Click");
+                    Assert.True(File.Exists(pathFile), Status(f));
+                    Assert.False(F<Button>(f, "buttonFollowSend").Enabled);
+                    F<CheckBox>(f, "checkBoxFollowSend").Checked = true;
+                    Assert.True(F<CheckBox>(f, "checkBoxFollowSend").Checked);
+                    Click(f, "buttonStpFollowSend_Click");
+                });
+            }
+            finally
+            {
+                Directory.Delete(robot, true);
+            }
+        }
+
+        // Job 23: a post is sent to each QQ group, whose chat window the stand-in desktop never has (the code's
+        // not-found branch), then marked sent; in WeChat mode no WeChat window is found either.
+        [Fact]
+        public void GroupSendMarksThePostSentAndFindsNoChatWindow()
+        {
+            string grp = "群" + id, lnk = Path.Combine(Application.StartupPath, "群快捷方式", grp + ".lnk");
+            string fid = DateTime.Now.ToString("yyyyMMdd") + "w" + id;
+            Directory.CreateDirectory(Path.GetDirectoryName(lnk));
+            File.WriteAllText(lnk, "");
+            Directory.CreateDirectory(Path.Combine(FollowDir, fid));
+            try
+            {
+                WithWindow("wg" + id, "alimamaCmPid=mm_1_2_3\r\nalimamaWxPid=mm_1_2_4\r\ncheckBoxChgFwSndPid=0\r\n", f =>
+                {
+                    Call(f, "addDataGridViewFollowSnd", new ArrayList { new FollowSendItem { fid = fid, fcontent = "<DIV>群发" + id + "</DIV>" } });
+                    Click(f, "buttonFollowSndStart_Click");
+                    Assert.True(Pump(() => File.Exists(Path.Combine(FollowDir, fid, "1.txt")) && Status(f).Contains("没有找到QQ群【" + grp + "】的聊天窗口")), Status(f));
+                    Assert.Equal(0, F<DataGridView>(f, "dataGridViewFollowSnd").Rows.Count);
+                    Click(f, "buttonFollowSndStop_Click");
+                    Assert.True(F<Thread>(f, "followThread").Join(5000));
+                    Assert.True(F<Button>(f, "buttonFollowSndStart").Enabled);
+
+                    Set(f, "wxMode", true);
+                    Assert.Equal(0, Call(f, "sendFollow", new FollowSendItem { fid = fid, fcontent = "微信" }));
+                    Assert.True(Pump(() => Status(f).Contains("没有找到微信窗口")), Status(f));
+                });
+            }
+            finally
+            {
+                File.Delete(lnk);
+                Directory.Delete(Path.Combine(FollowDir, fid), true);
+            }
+        }
+
+        // Job 23's repeat rule: an item sent within notfwdupInteval hours is held back; other days' entries are dropped.
+        [Fact]
+        public void RecentlySentItemIsHeldBack()
+        {
+            WithWindow("wd" + id, "", f =>
+            {
+                Set(f, "notfwdupInteval", 1);
+                F<ArrayList>(f, "fwSendItemList").Add(new DupFw { itemid = "old" + id, fwsendtime = DateTime.Now.AddDays(-1).ToString("yyyyMMddHHmmss") });
+                Call(f, "addDupFw", "i" + id);
+                Assert.False((bool)Call(f, "checkDupFw", "i" + id));
+                Assert.True((bool)Call(f, "checkDupFw", "j" + id));
+                Call(f, "loadDupFw");
+                var ids = new System.Collections.Generic.List<string>();
+                foreach (DupFw d in F<ArrayList>(f, "fwSendItemList")) ids.Add(d.itemid);
+                Assert.Contains("i" + id, ids);
+                Assert.DoesNotContain("old" + id, ids);
+            });
+        }
+    }
+}

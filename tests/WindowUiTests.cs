@@ -1,0 +1,115 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using System.Windows.Forms;
+using Xunit;
+using 鹊桥采集;
+using static tests.WindowFollowSendTests;
+
+namespace tests
+{
+    // The window's smaller jobs (36-39, 41, 42).
+    public class WindowUiTests
+    {
+        readonly string id = Guid.NewGuid().ToString("N").Substring(0, 8);
+
+        // Job 38: groups come from the shortcut folder in the saved order; new ones follow, gone ones leave the order file.
+        [Fact]
+        public void QQGroupListFollowsTheSavedOrder()
+        {
+            string lnkDir = Path.Combine(Application.StartupPath, "群快捷方式"), orderFile = Path.Combine(Application.StartupPath, "config", "QQ群顺序.txt");
+            string a = "a" + id, b = "b" + id;
+            Encoding gb = Encoding.GetEncoding("GB2312");
+            Directory.CreateDirectory(lnkDir);
+            File.WriteAllText(Path.Combine(lnkDir, a + ".lnk"), "");
+            File.WriteAllText(Path.Combine(lnkDir, b + ".lnk"), "");
+            File.WriteAllText(orderFile, b + "\r\ngone" + id + "\r\n", gb);
+            try
+            {
+                WithWindow("wq" + id, "", f =>
+                {
+                    DataGridView grid = F<DataGridView>(f, "dataGridViewQQGrp");
+                    Assert.Equal(new[] { b, a }, grid.Rows.Cast<DataGridViewRow>().Select(r => (string)r.Cells[0].Value).Where(n => n.EndsWith(id)));
+                });
+                Assert.Equal(new[] { b, a }, File.ReadAllLines(orderFile, gb).Where(n => n.EndsWith(id)));
+            }
+            finally
+            {
+                File.Delete(Path.Combine(lnkDir, a + ".lnk"));
+                File.Delete(Path.Combine(lnkDir, b + ".lnk"));
+            }
+        }
+
+        // Jobs 36 and 37: the editors' menus; paste sends Ctrl+V to the editor (Mono's WebBrowser has no document for
+        // copy and clear, which end in their error branch here).
+        [Fact]
+        public void EditorMenusPaste()
+        {
+            WithWindow("we" + id, "", f =>
+            {
+                ContextMenuStrip ct = F<ContextMenuStrip>(f, "contextMenuStripCtEdit"), ut = F<ContextMenuStrip>(f, "contextMenuStripUrlTrans");
+                Assert.Equal(new[] { "粘贴图文", "复制全部", "清空" }, ct.Items.Cast<ToolStripItem>().Select(i => i.Text));
+                Assert.Equal(new[] { "粘贴", "清空" }, ut.Items.Cast<ToolStripItem>().Select(i => i.Text));
+                ct.Items[0].PerformClick();
+                ut.Items[0].PerformClick();
+                Assert.Equal(2, Status(f).Split('\n').Count(l => l.EndsWith("粘贴图文成功！")));
+            });
+        }
+
+        // Job 39: closing hides the window (it stays alive in the tray); a left click on the tray icon shows it again.
+        [Fact]
+        public void CloseHidesToTrayAndTrayClickRestores()
+        {
+            WithWindow("wt" + id, "", f =>
+            {
+                f.Show();
+                f.WindowState = FormWindowState.Minimized;
+                f.Close();
+                Assert.False(f.Visible);
+                Assert.False(f.IsDisposed);
+                Call(f, "notifyIconTask_MouseClick", null, new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0));
+                Assert.True(f.Visible);
+                Assert.Equal(FormWindowState.Normal, f.WindowState);
+                Assert.Equal("退出", F<ContextMenuStrip>(f, "contextMenuStripTask").Items[0].Text);
+            });
+        }
+
+        // Job 41: the Ctrl+F12 hot key (WM_HOTKEY id 10) stops the group send and resets its buttons.
+        [Fact]
+        public void CtrlF12StopsSending()
+        {
+            WithWindow("wk" + id, "", f =>
+            {
+                Thread sending = new Thread(() => Thread.Sleep(60000)) { IsBackground = true };
+                sending.Start();
+                Set(f, "autoSendThread", sending);
+                f.BtnGrpSnd(1, false, "正在发送");
+                f.BtnGrpSnd(3, true, "停止");
+                object[] args = { Message.Create(f.Handle, 0x312, (IntPtr)10, IntPtr.Zero) };
+                Call(f, "WndProc", args);
+                Assert.True(sending.Join(5000));
+                Assert.True(F<bool>(f, "FORCE_STOP"));
+                Assert.True(F<Button>(f, "buttonGrpSnd").Enabled);
+                Assert.Equal("发送", F<Button>(f, "buttonGrpSnd").Text);
+                Assert.False(F<Button>(f, "buttonGrpSndStop").Enabled);
+            });
+        }
+
+        // Job 42: hovering over the order-download dates limits them to the last 90 days.
+        [Fact]
+        public void OrderDatePickersKeepToTheLastNinetyDays()
+        {
+            WithWindow("wp" + id, "", f =>
+            {
+                Click(f, "dateTimePickerDlStt_MouseHover");
+                foreach (string name in new[] { "dateTimePickerDlStt", "dateTimePickerDlEnd" })
+                {
+                    Assert.Equal(DateTime.Today, F<DateTimePicker>(f, name).MaxDate.Date);
+                    Assert.Equal(DateTime.Today.AddDays(-90), F<DateTimePicker>(f, name).MinDate.Date);
+                }
+            });
+        }
+    }
+}
