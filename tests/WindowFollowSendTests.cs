@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
 using System.Threading;
@@ -88,7 +89,7 @@ namespace tests
             });
         }
 
-        // Jobs 21 (QQ robot mode) and 24: both need VIP; a paid account gets the robot's path file and keeps the box ticked.
+        // Jobs 21 (QQ robot mode), 22 and 24 need VIP; a paid account gets the robot's path file and keeps the box ticked.
         [Fact]
         public void QQRobotModeAndMainAccountModeNeedVip()
         {
@@ -103,8 +104,9 @@ namespace tests
                     F<TextBox>(f, "textBoxQQPlusPath").Text = coco;
                     F<RadioButton>(f, "radioButtonQQFollow").Checked = true;
                     Click(f, "buttonFollowSend_Click");
+                    Click(f, "buttonOpenQQPlus_Click"); // job 22: refused before its file dialog
                     Assert.False(File.Exists(pathFile));
-                    Assert.Contains("VIP", Status(f));
+                    Assert.Equal(2, Status(f).Split('\n').Count(l => l.Contains("VIP")));
                     new HttpService().post("http://" + CUtil.QY_SEVER_HOST + ":80/software.php", "type=setpaid&user=" + user + "&expiredate=2099-12-31");
                     Click(f, "buttonFollowSend_Click");
                     Assert.True(File.Exists(pathFile), Status(f));
