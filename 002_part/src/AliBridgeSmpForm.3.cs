@@ -519,7 +519,7 @@ namespace 鹊桥采集
                 ArrayList infos = oldDbsvc.selectBridgeInfoByEventId(eventId, out errMsg);
                 foreach (AliBridgeInfo info in infos)
                 {
-                    dbSvcAliBrdg.insertBridgeInfo(info, out errMsg);//这个数据我也一并移到新库中
+                    isInsert = dbSvcAliBrdg.insertBridgeInfo(info, out errMsg);//这个数据我也一并移到新库中
                     if (!isInsert)
                     {
                         if (!errMsg.Contains("UNIQUE constraint failed: bridgeinfo.eventId"))
@@ -718,6 +718,7 @@ namespace 鹊桥采集
                         }
                         if (!logined)
                         {
+                            trans.Commit();
                             enableCollectBtn();
                             message("登录阿里妈妈失败，退出采集！");
                             loginded = false;
@@ -1028,6 +1029,7 @@ namespace 鹊桥采集
                 message("检查阿里妈妈登录！");
                 if (!AlimamaSvc.checkAlimamaLogin(aliCookie))
                 {
+                    trans.Rollback();
                     enableCollectBtn();
                     message("没有登录阿里妈妈！");
                     loginded = false;
@@ -1041,6 +1043,7 @@ namespace 鹊桥采集
                 ArrayList brdgInfos = AlimamaSvc.getAliBridgeInfoDetail(eventId, aliCookie);
                 if (brdgInfos.Count == 0)
                 {
+                    trans.Rollback();
                     message("鹊桥【" + eventId + "】不存在！");
                     enableCollectBtn();
                     return;

@@ -219,6 +219,8 @@ namespace 鹊桥采集
                 string localFolder = getHotShareLocalFolder(hotShare.hottype);
                 string hotShareFolder2 = localFolder + "\\" + hotShare.hid;
                 if (!Directory.Exists(hotShareFolder2)) Directory.CreateDirectory(hotShareFolder2);
+                // 爆款文件是GB2312（Mono的默认编码是UTF-8）
+                webClient.Encoding = Encoding.GetEncoding("GB2312");
                 string hothtml = webClient.DownloadString(hotShareFolder + "/" + hotShare.hid + "/hot.html");
 
                 int curidx = 0;
@@ -266,6 +268,8 @@ namespace 鹊桥采集
                 isLoadHotShare = true;
                 string hotShareFolder2 = selhotShareLocalFolder + "\\" + hotShare.hid;
                 if (!Directory.Exists(hotShareFolder2)) Directory.CreateDirectory(hotShareFolder2);
+                // 爆款文件是GB2312（Mono的默认编码是UTF-8）
+                webClient.Encoding = Encoding.GetEncoding("GB2312");
                 string hothtml = webClient.DownloadString(selhotShareFolderURL + "/" + hotShare.hid + "/hot.html");
                 hothtml = hothtml.Replace("<img", "<IMG");
                 int curidx = 0;

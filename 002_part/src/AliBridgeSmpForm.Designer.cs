@@ -45,6 +45,7 @@ namespace 鹊桥采集
         private TextBox textBoxManulBrdgId;
         private TextBox textBoxOrderMainAcc;
         private TextBox textBoxHotShareKW;
+        private TextBox textBoxSchBrdg;
         private CheckBox checkBoxFcMnDl;
         private CheckBox checkBoxLoadDataNow;
         private CheckBox checkBoxFollowSend;
@@ -210,11 +211,18 @@ namespace 鹊桥采集
             this.buttonSaveToSvr.Click += new System.EventHandler(this.buttonSaveToSvr_Click);
             this.checkBoxLoadDataNow = put(this.groupBoxQyAdmin, new CheckBox(), 115, 14, 100, 22, "立即上传");
             this.checkBoxLoadDataNow.Visible = false;
+            // The first three searches read textBoxSchBrdg, the commission search textBoxLowestCms.
             this.buttonSchByItemId = put(tp, new Button(), 8, 38, 100, 26, "按产品ID查询");
+            this.buttonSchByItemId.Click += new System.EventHandler(this.buttonSchByItemId_Click);
             this.buttonSchByBrdgId = put(tp, new Button(), 113, 38, 100, 26, "按鹊桥ID查询");
+            this.buttonSchByBrdgId.Click += new System.EventHandler(this.buttonSchByBrdgId_Click);
             this.buttonSchByKW = put(tp, new Button(), 218, 38, 100, 26, "按关键字查询");
+            this.buttonSchByKW.Click += new System.EventHandler(this.buttonSchByKW_Click);
             this.buttonSchByCms = put(tp, new Button(), 323, 38, 100, 26, "按佣金查询");
+            this.buttonSchByCms.Click += new System.EventHandler(this.buttonSchByCms_Click);
             this.buttonCpPromotLnk = put(tp, new Button(), 428, 38, 100, 26, "复制推广链接");
+            lbl(tp, 540, 42, "查询内容");
+            this.textBoxSchBrdg = put(tp, new TextBox(), 605, 40, 200, 21, "");
             this.dataGridViewBrdg = grid(tp, new DataGridView(), 5, 70, 980, 385);
 
             // 1: send content, link conversion and QQ groups (Util.TABIDX_SNDHP).
@@ -259,9 +267,15 @@ namespace 鹊桥采集
             this.comboBoxOrderSts = put(tp, new ComboBox(), 370, 40, 90, 21, null);
             this.comboBoxOrderSts.DropDownStyle = ComboBoxStyle.DropDownList;
             this.buttonSchAliOdr = put(tp, new Button(), 465, 38, 90, 26, "查询");
+            this.buttonSchAliOdr.Click += new System.EventHandler(this.buttonSchAliOdr_Click);
             this.buttonClrOdrSchCond = put(tp, new Button(), 560, 38, 90, 26, "清空条件");
             this.buttonBatch = put(tp, new Button(), 655, 38, 90, 26, "批量处理");
-            this.buttonLoadOrders = put(tp, new Button(), 750, 38, 90, 26, "导入订单");
+            this.buttonLoadOrders = put(tp, new Button(), 750, 38, 90, 26, "加载订单");
+            this.buttonLoadOrders.Click += new System.EventHandler(this.buttonLoadOrders_Click);
+            foreach (DateTimePicker dtp in new[] { this.dateTimePickerDlStt, this.dateTimePickerDlEnd, this.dateTimePickerSchStt, this.dateTimePickerSchEnd })
+            {
+                dtp.Format = DateTimePickerFormat.Short;
+            }
             lbl(tp, 8, 74, "主账号");
             this.textBoxOrderMainAcc = put(tp, new TextBox(), 60, 72, 120, 21, "");
             this.buttonSetMainAcc = put(tp, new Button(), 185, 70, 90, 26, "设定主账号");

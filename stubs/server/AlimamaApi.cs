@@ -201,7 +201,7 @@ namespace StubServer
                             string time = date(o) + " " + o[8];
                             return Obj("taobaoTradeId", o[1], "auctionId", o[2], "auctionTitle", it[3], "exShopTitle", Shop(it[2])[3], "payStatus", o[4],
                                 "auctionNum", o[3], "totalAlipayFeeString", o[5], "feeString", o[6], "discountAndSubsidyToString", "", "tbTradeCreateTime", time,
-                                "payPubTime", o[4] == "订单结算" ? time : "", "terminalType", o[9]);
+                                "payPubTime", o[4] == "3" ? time : "", "terminalType", o[9]);
                         }))));
                     }
             }

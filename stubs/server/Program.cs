@@ -64,6 +64,8 @@ namespace StubServer
             string reply = VendorApi.Handle(path, form, file, ctx.Request.Url.Host);
             if (reply == null) reply = ItemSites.Handle(path, form);
             if (reply != null) { Reply(ctx, 200, reply); return; }
+            string target = VendorApi.ShortLink(path);
+            if (target != null) { ctx.Response.Redirect(target); return; }
             string rel = Uri.UnescapeDataString(path).TrimStart('/');
             string top = rel.Split('/')[0];
             string full = Array.IndexOf(FileFolders, top) >= 0 ? StorePath(rel) : null;

@@ -1,4 +1,4 @@
-// Stand-in: the vendor's server pages (software.php, taokouling.php, taourl.php, bridge.php, ordercmb*.php, followsend*.php, uploadfile.php, hotshare.php, updhotshare.php, list.php).
+// Stand-in: the vendor's server pages (software.php, taokouling.php, taourl.php, bridge.php, ordercmb*.php, followsend*.php, uploadfile.php, hotshare.php, updhotshare.php, list.php) and the public short-link services.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -36,6 +36,8 @@ namespace StubServer
                 case "/hotshare.php": return HotShareApi(f);
                 case "/updhotshare.php": return AddHotShare(f);
                 case "/list.php": return List(f);
+                case "/short_url/shorten.json": return ShortenJson(f, host);
+                case "/create.php": return DwzCreate(f, host);
             }
             return null;
         }
@@ -135,7 +137,8 @@ namespace StubServer
             else
             {
                 url = f["url"] ?? "";
-                if (!url.Contains("taobao.com") && !url.Contains("tmall.com")) return "result=ng&errmsg=不是淘宝链接";
+                // The Taobao stand-in's pages (/taobao/… on this server) count as Taobao's.
+                if (!url.Contains("taobao.com") && !url.Contains("tmall.com") && !url.Contains("/taobao/")) return "result=ng&errmsg=不是淘宝链接";
             }
             return "result=ok&taokouling=￥" + Code("kouling.txt", url, 11) + "￥";
         }
@@ -146,6 +149,32 @@ namespace StubServer
             string url = f["url"] ?? "";
             if (f["type"] != "shorturl" || !url.StartsWith("http")) return "result=ng&errmsg=网址不正确";
             return "result=ok&" + key + "=http://" + host + "/t/" + Code("shorturl.txt", url, 8);
+        }
+
+        // The public short-link services the window can choose (shortUrlType 0 and 1), reached under their
+        // own host names (start.sh maps them here); their links are this server's /t/ links too.
+        static string ShortenJson(NameValueCollection f, string host)
+        {
+            string url = f["url_long"] ?? "";
+            if (!url.StartsWith("http")) return "{\"error\":\"url_long is invalid\",\"error_code\":21506}";
+            return "[{\"url_short\":\"http://" + host + "/t/" + Code("shorturl.txt", url, 8) + "\",\"type\":0}]";
+        }
+
+        static string DwzCreate(NameValueCollection f, string host)
+        {
+            string url = f["url"] ?? "";
+            if (!url.StartsWith("http")) return "{\"status\":-1,\"err_msg\":\"invalid url\"}";
+            return "{\"tinyurl\":\"http:\\/\\/" + host + "\\/t\\/" + Code("shorturl.txt", url, 8) + "\",\"status\":0}";
+        }
+
+        /// <summary>
+        /// Where a /t/ short link of this server leads; null when the code is unknown.
+        /// </summary>
+        public static string ShortLink(string path)
+        {
+            if (!path.StartsWith("/t/")) return null;
+            string line = Lines("shorturl.txt").FirstOrDefault(l => l.StartsWith(path.Substring(3) + "\t"));
+            return line == null ? null : line.Substring(line.IndexOf('\t') + 1);
         }
 
         /// <summary>

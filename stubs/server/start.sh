@@ -3,7 +3,7 @@
 set -e
 cd "$(dirname "$0")"
 # Host names that the first commit fixes reach this machine.
-for h in www.xuandan.com api.xuandan.com v2.api.haodanku.com img.haodanku.com hot.selhot.example; do
+for h in www.xuandan.com api.xuandan.com v2.api.haodanku.com img.haodanku.com hot.selhot.example api.t.sina.com.cn www.dwz.cn; do
   grep -qE "[[:space:]]$h([[:space:]]|\$)" /etc/hosts || echo "127.0.0.1 $h" >> /etc/hosts
 done
 EXE=bin/Debug/net48/server.exe

@@ -1,0 +1,252 @@
+using System;
+using System.Collections;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using common;
+using Xunit;
+using 鹊桥采集;
+
+namespace tests
+{
+    /// <summary>
+    /// The main window running its message loop on its own STA thread (saved account, given config.ini); members are
+    /// reached by reflection and the window's methods run on its thread, as its controls would run them.
+    /// </summary>
+    static class BrdgWin
+    {
+        const BindingFlags ALL = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance;
+        public static string Config = Path.Combine(Application.StartupPath, "config");
+
+        public static AliBridgeSmpForm Open(string user, string ini)
+        {
+            File.WriteAllText(Path.Combine(Config, "account.txt"), user + "\npwd\n");
+            File.WriteAllText(Path.Combine(Config, "config.ini"), ini);
+            AliBridgeSmpForm form = null;
+            ManualResetEvent shown = new ManualResetEvent(false);
+            Thread t = new Thread(() => { form = new AliBridgeSmpForm(); form.Shown += (s, e) => shown.Set(); Application.Run(form); });
+            t.SetApartmentState(ApartmentState.STA);
+            t.IsBackground = true;
+            t.Start();
+            bool ok = shown.WaitOne(120000);
+            File.Delete(Path.Combine(Config, "account.txt"));
+            File.Delete(Path.Combine(Config, "config.ini"));
+            Assert.True(ok, "the window did not open");
+            AlimamaSvcTests.RestoreAppSettings();
+            Set(form, "aliCookie", "session=" + user); // as the login program hands it back
+            return form;
+        }
+
+        public static T Get<T>(object o, string name) { return (T)o.GetType().GetField(name, ALL).GetValue(o); }
+        public static void Set(object o, string name, object v) { o.GetType().GetField(name, ALL).SetValue(o, v); }
+        public static T On<T>(Control c, Func<T> f) { return (T)c.Invoke(f); }
+
+        public static object Call(AliBridgeSmpForm form, string method, params object[] args)
+        {
+            return form.Invoke(new Func<object>(() => typeof(AliBridgeSmpForm).GetMethod(method, ALL).Invoke(form, args)));
+        }
+
+        public static void Click(AliBridgeSmpForm form, string handler) { Call(form, handler, null, EventArgs.Empty); }
+
+        public static void Text(AliBridgeSmpForm form, string control, string text) { form.Invoke(new Action(() => Get<Control>(form, control).Text = text)); }
+
+        public static void Until(Func<bool> done, int seconds = 90)
+        {
+            for (int i = 0; i < seconds * 10 && !done(); i++) Thread.Sleep(100);
+            Assert.True(done(), "timed out");
+        }
+
+        /// <summary>Answers the message box the window shows with OK.</summary>
+        public static void AnswerOk()
+        {
+            Func<Form> box = () => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "MessageBoxForm");
+            Until(() => box() != null);
+            Form b = box();
+            b.Invoke(new Action(() => b.DialogResult = DialogResult.OK));
+        }
+
+        public static string[][] Rows(AliBridgeSmpForm form, string grid)
+        {
+            DataGridView g = Get<DataGridView>(form, grid);
+            return On(g, () => g.Rows.Cast<DataGridViewRow>().Select(r => r.Cells.Cast<DataGridViewCell>().Select(c => c.Value + "").ToArray()).ToArray());
+        }
+
+        public static string Status(AliBridgeSmpForm form) { RichTextBox r = Get<RichTextBox>(form, "richTextBoxSts"); return On(r, () => r.Text); }
+
+        public static void Close(AliBridgeSmpForm form) { form.Invoke(new Action(() => { form.Dispose(); Application.ExitThread(); })); }
+    }
+
+    public class WindowBridgeTests
+    {
+        const string INI = "alimamaCmPid=mm_1_22_333\r\nalimamaBrdgPid=mm_1_22_555\r\n";
+        static string dbFile = Path.Combine(BrdgWin.Config, "alibridge.db");
+
+        static void Clean(DBSqlLiteSvcAliBrdg db, string like)
+        {
+            string e;
+            db.updateBySql("delete from bridgeitem where eventId like '" + like + "'", out e);
+            db.updateBySql("delete from bridgeinfo where eventId like '" + like + "'", out e);
+        }
+
+        static int Committed(string eventId)
+        {
+            DBSqlLiteSvcAliBrdg other = new DBSqlLiteSvcAliBrdg();
+            string e;
+            int n = other.selectBridgeItemsByEventId(eventId, "", out e).Count;
+            other.conn.Close();
+            return n;
+        }
+
+        // Job 12: with admin.txt the smart collection is on; it keeps every running event and the items paying at least 最低佣金.
+        [Fact]
+        public void SmartCollectKeepsEventsAndItemsAboveTheLowestCommission()
+        {
+            string admin = Path.Combine(Application.StartupPath, "admin.txt");
+            File.WriteAllText(admin, "");
+            AliBridgeSmpForm form = BrdgWin.Open("brdg8a", INI);
+            File.Delete(admin);
+            DBSqlLiteSvcAliBrdg db = BrdgWin.Get<DBSqlLiteSvcAliBrdg>(form, "dbSvcAliBrdg");
+            Button stt = BrdgWin.Get<Button>(form, "buttonStt");
+            try
+            {
+                Assert.True(stt.Enabled);
+                Clean(db, "E1%");
+                BrdgWin.Click(form, "buttonStt_Click");
+                BrdgWin.Until(() => stt.Enabled);
+                string e;
+                Assert.Equal(11, db.selectBridgeInfos("select * from bridgeinfo where eventId like 'E1%'", out e).Count);
+                Assert.Equal(new[] { "E1001", "E1002" }, db.selectBridgeItemsByItemId("520000001", "order by eventId", out e).Cast<AliBridgeItem>().Select(i => i.eventId));
+                Assert.Empty(db.selectBridgeItemsByItemId("520000002", "", out e)); // 25% < 30%
+                Assert.Equal(1, Committed("E1002"));
+                Assert.True(File.Exists(Path.Combine(BrdgWin.Config, "鹊桥数据", "mm_1_22_555", "E1002.json")));
+            }
+            finally
+            {
+                Clean(db, "E1%");
+                BrdgWin.Close(form);
+            }
+        }
+
+        // Job 13: one event by its ID, all its items whatever their commission; an unknown ID leaves no transaction
+        // open, so what is collected after it is committed.
+        [Fact]
+        public void CollectByIdKeepsAllItemsOfTheEventAfterAnUnknownId()
+        {
+            AliBridgeSmpForm form = BrdgWin.Open("brdg8a", INI);
+            DBSqlLiteSvcAliBrdg db = BrdgWin.Get<DBSqlLiteSvcAliBrdg>(form, "dbSvcAliBrdg");
+            Button dl = BrdgWin.Get<Button>(form, "buttonDlByBrdgID");
+            try
+            {
+                Clean(db, "E1003");
+                foreach (string id in new[] { "E9999", "E1003" })
+                {
+                    BrdgWin.Text(form, "textBoxManulBrdgId", id);
+                    BrdgWin.Click(form, "buttonDlByBrdgID_Click");
+                    BrdgWin.Until(() => dl.Enabled);
+                }
+                Assert.Equal(1, Committed("E1003"));
+                string e;
+                Assert.Equal(10, ((AliBridgeItem)db.selectBridgeItemsByEventId("E1003", "", out e)[0]).actCmsRate); // 20% of a 50% share
+            }
+            finally
+            {
+                Clean(db, "E1003");
+                BrdgWin.Close(form);
+            }
+        }
+
+        // Job 14: 优化数据库 compacts the bridge store.
+        [Fact]
+        public void CompressShrinksTheBridgeStore()
+        {
+            AliBridgeSmpForm form = BrdgWin.Open("brdg8a", INI);
+            DBSqlLiteSvcAliBrdg db = BrdgWin.Get<DBSqlLiteSvcAliBrdg>(form, "dbSvcAliBrdg");
+            Button compress = BrdgWin.Get<Button>(form, "buttonCompressDb");
+            try
+            {
+                string e;
+                for (int i = 0; i < 300; i++) db.insertBridgeItem(new AliBridgeItem { eventId = "C8A", itemId = "i" + i, itemTitle = new string('x', 500) }, out e);
+                Clean(db, "C8A");
+                long before = new FileInfo(dbFile).Length;
+                BrdgWin.Click(form, "buttonCompressDb_Click");
+                BrdgWin.Until(() => compress.Enabled);
+                Assert.True(new FileInfo(dbFile).Length < before);
+            }
+            finally
+            {
+                BrdgWin.Close(form);
+            }
+        }
+
+        // Job 15: the move copies the old store into the SQLite one (rows an interrupted move copied already are
+        // passed over), empties the old store and says so.
+        [Fact]
+        public void MoveCopiesTheOldStoreAndEmptiesIt()
+        {
+            AliBridgeSmpForm form = BrdgWin.Open("brdg8a", INI);
+            DBSqlLiteSvcAliBrdg db = BrdgWin.Get<DBSqlLiteSvcAliBrdg>(form, "dbSvcAliBrdg");
+            Type t = typeof(DBSqlLiteSvcAliBrdg).Assembly.GetType("鹊桥采集.DBAccessSvcAliBrdg");
+            object old = Activator.CreateInstance(t);
+            Func<string, object[], object> call = (m, a) => t.GetMethod(m).Invoke(old, a);
+            try
+            {
+                string e;
+                AliBridgeItem item = new AliBridgeItem { eventId = "M8A", itemId = "it1", itemTitle = "旧商品" };
+                call("insertBridgeItem", new object[] { item, null });
+                call("insertBridgeInfo", new object[] { new AliBridgeInfo { eventId = "M8A", endTime = 20301231, shareRate = 50 }, null });
+                db.insertBridgeItem(item, out e);
+                Assert.False((bool)BrdgWin.Call(form, "checkMove"));
+                BrdgWin.AnswerOk(); // 数据移植完成，重启软件！
+                old = Activator.CreateInstance(t);
+                Assert.Equal(20301231, ((AliBridgeInfo)db.selectBridgeInfoByEventId("M8A", out e)[0]).endTime);
+                Assert.Single(db.selectBridgeItemsByEventId("M8A", "", out e));
+                Assert.True((bool)call("isMoved", new object[1]));
+                Assert.Empty((ArrayList)call("selectBridgeInfos", new object[] { "select * from bridgeinfo", null }));
+            }
+            finally
+            {
+                Clean(db, "M8A");
+                BrdgWin.Close(form);
+                File.Delete(Path.Combine(BrdgWin.Config, "鹊桥数据.mdb"));
+            }
+        }
+
+        // The four bridge searches fill the grid in initdataBrdgGridView's columns (share and end date from the event).
+        [Fact]
+        public void SearchesFillTheBridgeGrid()
+        {
+            AliBridgeSmpForm form = BrdgWin.Open("brdg8a", INI);
+            DBSqlLiteSvcAliBrdg db = BrdgWin.Get<DBSqlLiteSvcAliBrdg>(form, "dbSvcAliBrdg");
+            try
+            {
+                string e;
+                db.insertBridgeInfo(new AliBridgeInfo { eventId = "S8A1", shareRate = 50, endTime = 20301231 }, out e);
+                db.insertBridgeInfo(new AliBridgeInfo { eventId = "S8A2", shareRate = 40, endTime = 20301230 }, out e);
+                db.insertBridgeItem(new AliBridgeItem { eventId = "S8A1", itemId = "81", itemTitle = "八A保温杯", commissionRate = 60, actCmsRate = 30, mall = 1, startTime = 20301201 }, out e);
+                db.insertBridgeItem(new AliBridgeItem { eventId = "S8A2", itemId = "81", itemTitle = "八A保温杯", commissionRate = 99, actCmsRate = 29.6, startTime = 20301202 }, out e);
+                db.insertBridgeItem(new AliBridgeItem { eventId = "S8A1", itemId = "82", itemTitle = "八A雨伞", commissionRate = 10, actCmsRate = 5, startTime = 20301201 }, out e);
+                Func<string, string, string[][]> search = (text, button) =>
+                {
+                    BrdgWin.Text(form, "textBoxSchBrdg", text);
+                    BrdgWin.Click(form, button);
+                    return BrdgWin.Rows(form, "dataGridViewBrdg");
+                };
+                string[][] rows = search("https://item.taobao.com/item.htm?id=81&spm=1", "buttonSchByItemId_Click");
+                Assert.Equal(new[] { "S8A1", "81", "天猫", "八A保温杯", "60", "50", "30", "0", "0", "0", "2030-12-01", "2030-12-31" }, rows[0]);
+                Assert.Equal("S8A2", rows[1][0]);
+                Assert.Equal(new[] { "81", "82" }, search("S8A1", "buttonSchByBrdgId_Click").Select(r => r[1]));
+                rows = search("八A", "buttonSchByKW_Click"); // one row an item, the event paying most
+                Assert.Equal(new[] { "S8A2/81", "S8A1/82" }, rows.Select(r => r[0] + "/" + r[1]));
+                BrdgWin.Text(form, "textBoxLowestCms", "90");
+                Assert.Equal(new[] { "S8A2" }, search("", "buttonSchByCms_Click").Select(r => r[0]));
+            }
+            finally
+            {
+                Clean(db, "S8A%");
+                BrdgWin.Close(form);
+            }
+        }
+    }
+}
