@@ -35,7 +35,7 @@ namespace tests
                 Assert.True(c.Upload("http://" + CUtil.QY_SELHOT_HOST + "/uploadfile.php", out rst) && rst == "ok", rst);
             }
             Assert.Equal("ok", new HttpService().postHotShare("http://" + CUtil.QY_SELHOT_HOST + "/updhotshare.php",
-                "type=addhotshare&hottype=" + hottype + "&hid=" + hid + "&username=pub&itemid=520000001&title=保温杯" + hottype + "&price=59&cmsRate=30"));
+                "type=addhotshare&hottype=" + hottype + "&hid=" + hid + "&username=pub&itemid=520000001&title=保温杯" + hottype + "&price=59&cmsRate=30&picurl=http://" + CUtil.QY_SELHOT_HOST + "/" + Folders[hottype] + "/" + hid + "/p.png"));
             Directory.Delete(dir, true);
         }
 

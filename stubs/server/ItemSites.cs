@@ -62,9 +62,10 @@ namespace StubServer
             }));
         }
 
+        // The most viewed hot shares that have a picture.
         static string Top500()
         {
-            List<string[]> top = VendorApi.HotShares().OrderByDescending(h => int.Parse(h[10])).ThenByDescending(h => h[0]).Take(500).ToList();
+            List<string[]> top = VendorApi.HotShares().Where(h => h[8] != "").OrderByDescending(h => int.Parse(h[10])).ThenByDescending(h => h[0]).Take(500).ToList();
             if (top.Count == 0) return JsonConvert.SerializeObject(new { error = 1, msg = "暂无数据" });
             return JsonConvert.SerializeObject(new
             {
