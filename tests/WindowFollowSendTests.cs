@@ -106,7 +106,7 @@ namespace tests
                     Click(f, "buttonFollowSend_Click");
                     Click(f, "buttonOpenQQPlus_Click"); // job 22: refused before its file dialog
                     Assert.False(File.Exists(pathFile));
-                    Assert.Equal(2, Status(f).Split('\n').Count(l => l.Contains("VIP")));
+                    Assert.Equal(2, Status(f).Split('\n').Count(l => l.Contains("您还不是VIP会员")));
                     new HttpService().post("http://" + CUtil.QY_SEVER_HOST + ":80/software.php", "type=setpaid&user=" + user + "&expiredate=2099-12-31");
                     Click(f, "buttonFollowSend_Click");
                     Assert.True(File.Exists(pathFile), Status(f));
