@@ -246,6 +246,7 @@ namespace 鹊桥采集
             sp = page(this.tabControlSnd, "QQ群");
             this.dataGridViewQQGrp = grid(sp, new DataGridView(), 0, 0, 300, 395);
             this.buttonLoadQQGrpList = put(sp, new Button(), 8, 402, 100, 26, "加载群列表");
+            this.buttonLoadQQGrpList.Click += (s, e) => { loadQQGrpList(); saveQQGrpOrderList(); };
 
             // 2: Alimama orders.
             tp = page(this.tabControlMain, "阿里妈妈订单");
