@@ -283,19 +283,16 @@ namespace StubServer
             if (seed == null) throw new FileNotFoundException("alimama-seed.txt");
         }
 
-        // Query string and form body, decoded as UTF-8.
+        // Query string and form body, decoded as UTF-8 (Program.Form); a key without '=' keeps "" as its value.
         static Dictionary<string, string> Params(HttpListenerRequest req)
         {
-            string raw = req.RawUrl.Contains("?") ? req.RawUrl.Substring(req.RawUrl.IndexOf('?') + 1) : "";
-            if (req.HasEntityBody)
-                using (StreamReader sr = new StreamReader(req.InputStream, Encoding.UTF8)) raw += "&" + sr.ReadToEnd();
+            Upload file;
+            System.Collections.Specialized.NameValueCollection f = Program.Form(req, out file);
             Dictionary<string, string> q = new Dictionary<string, string>();
-            foreach (string kv in raw.Split('&'))
+            foreach (string k in f.AllKeys)
             {
-                if (kv == "") continue;
-                int i = kv.IndexOf('=');
-                Func<string, string> dec = s => Uri.UnescapeDataString(s.Replace('+', ' '));
-                q[dec(i < 0 ? kv : kv.Substring(0, i))] = i < 0 ? "" : dec(kv.Substring(i + 1));
+                if (k == null) foreach (string bare in f.GetValues(k)) q[bare] = "";
+                else q[k] = f.GetValues(k).Last();
             }
             return q;
         }

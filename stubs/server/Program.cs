@@ -102,7 +102,7 @@ namespace StubServer
         /// Query and form values; multipart bodies give the fields of their "data" field
         /// ("k=v&amp;k=v") and their file.
         /// </summary>
-        static NameValueCollection Form(HttpListenerRequest req, out Upload file)
+        public static NameValueCollection Form(HttpListenerRequest req, out Upload file)
         {
             file = null;
             NameValueCollection form = HttpUtility.ParseQueryString(req.Url.Query, Encoding.UTF8);
