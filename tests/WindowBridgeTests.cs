@@ -23,7 +23,7 @@ namespace tests
         public static AliBridgeSmpForm Open(string user, string ini)
         {
             File.WriteAllText(Path.Combine(Config, "account.txt"), user + "\npwd\n");
-            File.WriteAllText(Path.Combine(Config, "config.ini"), ini);
+            File.WriteAllText(Path.Combine(Config, "config.ini"), "alimamaAccount=" + user + "\r\ncheckBoxAutoLogin=1\r\n" + ini);
             AliBridgeSmpForm form = null;
             ManualResetEvent shown = new ManualResetEvent(false);
             Thread t = new Thread(() => { form = new AliBridgeSmpForm(); form.Shown += (s, e) => shown.Set(); Application.Run(form); });
@@ -35,7 +35,7 @@ namespace tests
             File.Delete(Path.Combine(Config, "config.ini"));
             Assert.True(ok, "the window did not open");
             AlimamaSvcTests.RestoreAppSettings();
-            Set(form, "aliCookie", "session=" + user); // as the login program hands it back
+            Until(() => Status(form).Contains("【登录成功】")); // the start-up's Alimama sign-in
             return form;
         }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.ComponentModel;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -32,7 +33,7 @@ namespace tests
         }
 
         // Runs act on the thread of a new window signed in as user with config.ini = ini, once its start-up
-        // jobs have answered (getSysVerb sets the follow-send link).
+        // jobs have answered (getSysVerb sets the follow-send link and its label).
         internal static void InWindow(string user, string ini, Action<AliBridgeSmpForm> act)
         {
             string dir = Path.Combine(Application.StartupPath, "config");
@@ -48,7 +49,7 @@ namespace tests
                     AliBridgeSmpForm f = new AliBridgeSmpForm();
                     try
                     {
-                        Until(() => F(f, "fwQQGrpLnk") != null && ((string)F(f, "fwQQGrpLnk")).StartsWith("http"));
+                        Until(() => F(f, "fwQQGrpLnk") != null && ((string)F(f, "fwQQGrpLnk")).StartsWith("http") && ((LinkLabel)F(f, "linkLabelFwQQGrp")).Text != "");
                         AlimamaSvcTests.RestoreAppSettings();
                         act(f);
                     }
@@ -99,21 +100,39 @@ namespace tests
             });
         }
 
-        // Jobs 25-27: the Moments button converts a 2-in-1 post with the WeChat 2-in-1 template; the 2-in-1 tao-kouling is copied.
+        // Jobs 25-27 from the sign-in: 登录阿里妈妈 with no Alimama account comes back unsigned, with the saved account the
+        // login program hands the session back; the post pasted into the conversion pane is converted by the Moments
+        // button with the WeChat 2-in-1 template into the pane and the clipboard; the 2-in-1 tao-kouling is copied.
         [Fact]
-        public void MomentsContentAndTwoInOneKouling()
+        public void SignInThenMomentsContentFromThePaneAndTwoInOneKouling()
         {
             string user = NewUser("cv");
             InWindow(user, "alimamaCmPid=mm_10001_22_333\r\nalimamaWxPid=mm_10001_44_555\r\ncheckBoxWxPromot=1\r\n", f =>
             {
-                S(f, "aliCookie", "ck=" + user);
+                Func<bool> loginClosed = () => Process.GetProcessesByName("AlimamaLogin").Length == 0;
+                M(f, "buttonLoginAlimama_Click", null, EventArgs.Empty);
+                Assert.True(Until(() => Log(f).Contains("登录窗口被手动关闭，并且没有登录成功！")) && Until(loginClosed), Log(f));
+                ((TextBox)F(f, "textBoxAlimamaAccount")).Text = user;
+                M(f, "buttonSaveConfig_Click", null, EventArgs.Empty);
+                M(f, "buttonLoginAlimama_Click", null, EventArgs.Empty);
+                Assert.True(Until(() => Log(f).Contains("【登录成功】")), Log(f));
+                Until(loginClosed);
+
+                f.Show();
+                Process.Start("xdotool", "windowfocus " + f.Handle).WaitForExit(); // as a click on the window
+                Until(() => Form.ActiveForm == f);
+                ((TabControl)F(f, "tabControlMain")).SelectedIndex = Util.TABIDX_SNDHP;
+                ((TabControl)F(f, "tabControlSnd")).SelectedIndex = 1;
+                Control pane = (Control)F(f, "webBrowserConvert");
+                Clipboard.SetText("<DIV>不锈钢保温杯 限时特价<BR>领券下单：https://uland.taobao.com/quan/edetail?activityId=a0001&amp;itemId=520000001&amp;pid=mm_99_1_2</DIV>");
+                ((ContextMenuStrip)F(f, "contextMenuStripUrlTrans")).Items[0].PerformClick();
+                Assert.True(Until(() => pane.Text.StartsWith("<DIV>")), pane.Text);
                 M(f, "buttonPengyouQuan_Click", null, EventArgs.Empty);
-                Assert.Equal(4, F(f, "convertType"));
-                // Mono's WebBrowser has no document: the post convertUrl would read is handed on here.
-                M(f, "convertUrlContent", "<DIV>不锈钢保温杯 限时特价<BR>领券下单：https://uland.taobao.com/quan/edetail?activityId=a0001&amp;itemId=520000001&amp;pid=mm_99_1_2</DIV>");
-                string kouling = (string)F(f, "ulandTaokouLing"), html = (string)F(f, "changeUrlHtml");
+                Assert.True(Until(() => Log(f).Contains("转换链接完成")), Log(f));
+                string kouling = (string)F(f, "ulandTaokouLing");
                 Assert.Matches("^￥\\w+￥$", kouling);
-                Assert.Equal("不锈钢保温杯 限时特价<BR>原价59元，券后49元（10元券）<BR>复制这条信息" + kouling + "，打开【手机淘宝】领券下单<BR>领券下单：https://" + CUtil.QY_SEVER_HOST + "/t/", html.Substring(0, html.LastIndexOf('/') + 1));
+                Assert.Equal("不锈钢保温杯 限时特价<BR>原价59元，券后49元（10元券）<BR>复制这条信息" + kouling + "，打开【手机淘宝】领券下单<BR>领券下单：https://" + CUtil.QY_SEVER_HOST + "/t/", pane.Text.Substring(0, pane.Text.LastIndexOf('/') + 1));
+                Assert.Contains("<!--StartFragment-->" + pane.Text + "<!--EndFragment-->", (string)Clipboard.GetData(DataFormats.Html));
                 M(f, "buttonCp2in1Tkl_Click", null, EventArgs.Empty);
                 Assert.Equal("复制这条信息，" + kouling + "，打开【手机淘宝】即可【领券购买】", Clipboard.GetText());
             });

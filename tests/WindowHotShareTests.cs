@@ -46,7 +46,7 @@ namespace tests
         }
 
         // Jobs 9 and 32-35: a paid account's poller fills the four tabs and marks the new one in the title; the tabs
-        // switch the grid; a click, the "最新爆款" button and dlHot download a hot share with its picture; search passes the list page to the browser.
+        // switch the grid; a click, the "最新爆款" button and dlHot download a hot share with its picture; search shows the list page of the keyword in the viewer.
         [Fact]
         public void PaidAccountsPollerFillsTheTabsAndHotSharesDownload()
         {
@@ -70,6 +70,8 @@ namespace tests
                 grid.CurrentCell = grid[0, grid.Rows.Cast<DataGridViewRow>().First(r => r.Tag == mine(2)).Index];
                 M(f, "dataGridViewHotShare_Click", grid, EventArgs.Empty);
                 Assert.Contains("<p>爆款" + stamp + "2<IMG src=\"file:///", Local(f, 2, stamp + 2));
+                Control viewer = (Control)F(f, "webBrowserHotShare");
+                Assert.Equal(Local(f, 2, stamp + 2), viewer.Text);
 
                 M(f, "button1_Click", null, EventArgs.Empty);
                 Assert.Equal(0, tabs.SelectedIndex);
@@ -79,11 +81,12 @@ namespace tests
                 f.dlHot();
                 Assert.Contains("爆款" + stamp + "1", Local(f, 1, stamp + 1));
 
-                // Mono's WebBrowser does not load the list page; the search gets past Navigate to setSelHotBtn.
                 Button send = (Button)F(f, "buttonSelHot");
                 send.Enabled = true;
+                ((TextBox)F(f, "textBoxHotShareKW")).Text = "保温杯2";
                 M(f, "buttonSchHotShare_Click", null, EventArgs.Empty);
                 Assert.False(send.Enabled);
+                Assert.True(Until(() => viewer.Text.Contains(stamp + "2") && !viewer.Text.Contains(stamp + "1")), viewer.Text);
             });
         }
     }

@@ -42,19 +42,35 @@ namespace tests
             }
         }
 
-        // Jobs 36 and 37: the editors' menus; paste sends Ctrl+V to the editor (Mono's WebBrowser has no document for
-        // copy and clear, which end in their error branch here).
+        // Jobs 36 and 37: the editors' menus. Text pasted into the send pane is copied by 复制全部 and sent by 发送 (to
+        // the not-found branch: no WeChat here), and 清空 empties it; the conversion pane's menu pastes too.
         [Fact]
-        public void EditorMenusPaste()
+        public void EditorMenusPasteCopyClearAndSend()
         {
-            WithWindow("we" + id, "", f =>
+            WithWindow("we" + id, "checkBoxWxPromot=1\r\n", f =>
             {
                 ContextMenuStrip ct = F<ContextMenuStrip>(f, "contextMenuStripCtEdit"), ut = F<ContextMenuStrip>(f, "contextMenuStripUrlTrans");
+                Control send = F<Control>(f, "webBrowserSendContent"), convert = F<Control>(f, "webBrowserConvert");
                 Assert.Equal(new[] { "粘贴图文", "复制全部", "清空" }, ct.Items.Cast<ToolStripItem>().Select(i => i.Text));
                 Assert.Equal(new[] { "粘贴", "清空" }, ut.Items.Cast<ToolStripItem>().Select(i => i.Text));
+                f.Show();
+                System.Diagnostics.Process.Start("xdotool", "windowfocus " + f.Handle).WaitForExit(); // as a click on the window
+                Pump(() => Form.ActiveForm == f);
+                F<TabControl>(f, "tabControlMain").SelectedIndex = 1;
+                Clipboard.SetText("<DIV>保温杯" + id + "</DIV>");
                 ct.Items[0].PerformClick();
+                Assert.True(Pump(() => send.Text == "<DIV>保温杯" + id + "</DIV>"), send.Text);
+                ct.Items[1].PerformClick();
+                Assert.Contains("<!--StartFragment--><DIV>保温杯" + id + "</DIV><!--EndFragment-->", (string)Clipboard.GetData(DataFormats.Html));
+                F<Button>(f, "buttonGrpSnd").PerformClick();
+                Assert.True(Pump(() => Status(f).Contains("没有找到微信窗口，请先登录微信！")));
+                Assert.Equal(send.Text, F<string>(f, "sendWxContent"));
+                ct.Items[2].PerformClick();
+                Assert.Equal("", send.Text);
+                F<TabControl>(f, "tabControlSnd").SelectedIndex = 1;
+                Clipboard.SetText("<DIV>保温杯" + id + "</DIV>");
                 ut.Items[0].PerformClick();
-                Assert.Equal(2, Status(f).Split('\n').Count(l => l.EndsWith("粘贴图文成功！")));
+                Assert.True(Pump(() => convert.Text == "<DIV>保温杯" + id + "</DIV>"), convert.Text);
             });
         }
 
@@ -76,7 +92,7 @@ namespace tests
             });
         }
 
-        // Job 41: the Ctrl+F12 hot key (WM_HOTKEY id 10) stops the group send and resets its buttons.
+        // Job 41: Ctrl+F12 pressed on the display (the hot key registered at start-up) stops the group send and resets its buttons.
         [Fact]
         public void CtrlF12StopsSending()
         {
@@ -87,8 +103,8 @@ namespace tests
                 Set(f, "autoSendThread", sending);
                 f.BtnGrpSnd(1, false, "正在发送");
                 f.BtnGrpSnd(3, true, "停止");
-                object[] args = { Message.Create(f.Handle, 0x312, (IntPtr)10, IntPtr.Zero) };
-                Call(f, "WndProc", args);
+                System.Diagnostics.Process.Start("xdotool", "key ctrl+F12").WaitForExit();
+                Assert.True(Pump(() => Status(f).Contains("按CTRL+F12，停止！")));
                 Assert.True(sending.Join(5000));
                 Assert.True(F<bool>(f, "FORCE_STOP"));
                 Assert.True(F<Button>(f, "buttonGrpSnd").Enabled);

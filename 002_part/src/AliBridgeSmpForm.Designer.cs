@@ -232,6 +232,7 @@ namespace 鹊桥采集
             this.webBrowserSendContent = put(sp, new WebBrowser(), 0, 0, 980, 395, null);
             this.webBrowserSendContent.ContextMenuStrip = this.contextMenuStripCtEdit;
             this.buttonGrpSnd = put(sp, new Button(), 8, 402, 90, 26, "发送");
+            this.buttonGrpSnd.Click += (s, e) => { this.sendWxContent = this.sendQQContent = this.webBrowserSendContent.Document.Body.InnerHtml; new System.Threading.Thread(this.autoSendWeixin) { IsBackground = true }.Start(); };
             this.buttonGrpSndPause = put(sp, new Button(), 103, 402, 90, 26, "暂停");
             this.buttonGrpSndPause.Enabled = false;
             this.buttonGrpSndStop = put(sp, new Button(), 198, 402, 90, 26, "停止");

@@ -3,5 +3,5 @@
 set -e
 cd "$(dirname "$0")"
 for d in ../../002_part/bin/Debug/net48 ../../tests/bin/Debug/net48; do
-  mkdir -p "$d" && gcc -shared -fPIC -O2 -o "$d/libwin32.so" win32.c -ldl
+  mkdir -p "$d" && gcc -shared -fPIC -O2 -o "$d/libwin32.so" win32.c -ldl -lX11 -lpthread
 done
