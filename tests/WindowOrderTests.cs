@@ -51,6 +51,31 @@ namespace tests
             }
         }
 
+        // 下载订单 twice over the same dates keeps each order once.
+        [Fact]
+        public void DownloadTwiceKeepsEachOrderOnce()
+        {
+            AliBridgeSmpForm form = BrdgWin.Open("odr8a", "alimamaAccount=mama8a\r\n");
+            DBAccessSvcAliOdr db = BrdgWin.Get<DBAccessSvcAliOdr>(form, "dbSvcAliOdr");
+            Button dl = BrdgWin.Get<Button>(form, "buttonUpdAliOder");
+            try
+            {
+                Clean(db, "T900000%");
+                form.Invoke(new Action(() => BrdgWin.Get<DateTimePicker>(form, "dateTimePickerDlStt").Value = DateTime.Now.AddDays(-1)));
+                for (int i = 0; i < 2; i++)
+                {
+                    BrdgWin.Click(form, "buttonUpdAliOder_Click");
+                    BrdgWin.Until(() => dl.Enabled);
+                }
+                Assert.Equal(new[] { "T9000001/mama8a", "T9000002/mama8a" }, Ids(db, "T900000%"));
+            }
+            finally
+            {
+                Clean(db, "T900000%");
+                BrdgWin.Close(form);
+            }
+        }
+
         // 查询: orders created in the search dates of the chosen status; 有效订单 leaves out 失效, third-party orders count.
         [Fact]
         public void SearchTakesTheDatesAndStatus()

@@ -95,6 +95,13 @@ namespace 鹊桥采集
                     // so inserting the same object twice stores "993".
                     lDb.payStatus = "9" + lDb.payStatus;
                 }
+                // An order already stored (same taobaoTradeId and auctionId) gives way to its newer state.
+                using (OleDbCommand cmd = new OleDbCommand("DELETE FROM aliorder WHERE taobaoTradeId=? AND auctionId=?", conn))
+                {
+                    addParam(cmd, lDb.taobaoTradeId);
+                    addParam(cmd, lDb.auctionId);
+                    cmd.ExecuteNonQuery();
+                }
                 String insertDate = "INSERT INTO aliorder(" +
                     "taobaoTradeId, " +
                     "auctionId, " +
