@@ -348,6 +348,30 @@ namespace 鹊桥采集
             }
         }
 
+        private void linkLabelFwQQGrp_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
+        {
+            try
+            {
+                System.Diagnostics.Process.Start(fwQQGrpLnk);
+            }
+            catch (Exception ex)
+            {
+                message("[linkLabelFwQQGrp_LinkClicked]出错，" + ex.ToString());
+            }
+        }
+
+        private void linkLabelFwIntro_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
+        {
+            try
+            {
+                System.Diagnostics.Process.Start(fwQyFwIntroLnk);
+            }
+            catch (Exception ex)
+            {
+                message("[linkLabelFwIntro_LinkClicked]出错，" + ex.ToString());
+            }
+        }
+
         private void linkLabelVipCharge_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
         {
             try

@@ -305,7 +305,9 @@ namespace 鹊桥采集
             this.checkBoxFollowSend = put(tp, new CheckBox(), 600, 10, 140, 22, "主帐号跟发模式");
             this.checkBoxFollowSend.CheckedChanged += new System.EventHandler(this.checkBoxFollowSend_CheckedChanged);
             this.linkLabelFwQQGrp = put(tp, new LinkLabel(), 600, 46, 180, 18, "");
+            this.linkLabelFwQQGrp.LinkClicked += new LinkLabelLinkClickedEventHandler(this.linkLabelFwQQGrp_LinkClicked);
             this.linkLabelFwIntro = put(tp, new LinkLabel(), 785, 46, 180, 18, "");
+            this.linkLabelFwIntro.LinkClicked += new LinkLabelLinkClickedEventHandler(this.linkLabelFwIntro_LinkClicked);
             this.groupBox44 = put(tp, new GroupBox(), 5, 78, 980, 48, "跟发设置");
             lbl(this.groupBox44, 8, 18, "券数量≥");
             this.textBoxFwCouponLwNum = put(this.groupBox44, new TextBox(), 72, 17, 40, 21, "10");
