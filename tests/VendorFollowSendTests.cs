@@ -71,6 +71,17 @@ namespace tests
         }
 
         [Fact]
+        public void FollowSendPostTagsCarryTheirOwnPictureSizes()
+        {
+            string err, html = "<img src=\"file:///" + Photo("a.png", 10, 10) + "\"><img src=\"file:///" + Photo("b.png", 300, 200) + "\">" + id;
+            Assert.True(UploadFollowSend.uploadFollowSend("fm" + id, html, false, out err), err);
+            string file = Directory.GetFiles(Path.Combine(Directory.GetCurrentDirectory(), "config", "临时文件夹", "followsend"), "content.html", SearchOption.AllDirectories).Single(f => FileUtil.readFile(f).Contains(id));
+            ArrayList imgs = UploadFollowSend.getImglist(file, "x");
+            Assert.Equal(2, imgs.Count);
+            Assert.All(imgs.Cast<ImgDlInfo>(), i => Assert.Equal(new FileInfo(Path.Combine(Path.GetDirectoryName(file), i.imgFile)).Length, i.fsize));
+        }
+
+        [Fact]
         public void ItemPictureHotShareAndXuandanPollers()
         {
             string item = "6" + DateTime.Now.Ticks % 1000000000, user = "hs" + id, img = Photo("b.png", 60, 40), res, err;
@@ -131,5 +142,6 @@ namespace tests
             Assert.Equal(12, ((ImgDlInfo)imgs[0]).fsize);
             Assert.Contains("/config/临时文件夹/follow/" + fid + "/a.png\"", FileUtil.readFile(file));
         }
+
     }
 }

@@ -84,7 +84,7 @@ namespace 鹊桥采集
                 //复制图片到临时文件夹 并替换图片真实地址到代码中图片地址
                 int imgTagBeginIndex = 0;
 
-                // Every IMG tag first gets a {fsize} placeholder, filled below with the copied
+                // Every IMG tag first gets a {fsize} placeholder, filled below with its own copied
                 // file's byte count so the receiving side can check its downloads.
                 while ((imgTagBeginIndex = html.IndexOf("<IMG", imgTagBeginIndex)) != -1)
                 {
@@ -110,7 +110,8 @@ namespace 鹊桥采集
                             File.Copy(sourceFilename, destFilename);
 
                             html = html.Replace(imgSrc, "{LCL_DIR}" + destFilename.Substring(destFilename.LastIndexOf("\\") + 1));
-                            html = html.Replace("{fsize}", " fsize=\"" + new FileInfo(destFilename).Length + "\" ");
+                            int fsizeIdx = html.IndexOf("{fsize}", imgTagBeginIndex);
+                            html = html.Remove(fsizeIdx, 7).Insert(fsizeIdx, " fsize=\"" + new FileInfo(destFilename).Length + "\" ");
                         }
                         catch (Exception)
                         {
