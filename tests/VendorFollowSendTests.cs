@@ -143,5 +143,11 @@ namespace tests
             Assert.Contains("/config/临时文件夹/follow/" + fid + "/a.png\"", FileUtil.readFile(file));
         }
 
+        [Fact]
+        public void ItemIdAfterABareId()
+        {
+            Assert.Equal("123", UploadFollowSend.getItemId("https://h/a.htm?itemid=123&x=1"));
+        }
+
     }
 }

@@ -865,11 +865,12 @@ namespace 鹊桥采集
                 String id_url = url.Replace("&amp;", "&").Replace("&nbsp;", "&");
 
                 int startIndex = id_url.IndexOf("?id=");
+                int idLen = 4;
                 if (startIndex == -1) startIndex = id_url.IndexOf("&id=");
                 if (startIndex == -1) startIndex = id_url.IndexOf(";id=");
-                if (startIndex == -1) startIndex = id_url.IndexOf("id=");
+                if (startIndex == -1) { startIndex = id_url.IndexOf("id="); idLen = 3; }
                 if (startIndex == -1) return id_url;
-                startIndex = startIndex + 4;
+                startIndex = startIndex + idLen;
                 int endIndex = id_url.IndexOf("&", startIndex);
                 if (endIndex == -1) endIndex = id_url.Length;
                 return id_url.Substring(startIndex, endIndex - startIndex);
