@@ -149,5 +149,12 @@ namespace tests
             Assert.Equal("123", UploadFollowSend.getItemId("https://h/a.htm?itemid=123&x=1"));
         }
 
+        [Fact]
+        public void WebPictureBeforeALocalOneHasNoLocalFile()
+        {
+            string file = Path.Combine(dir, "content.html");
+            FileUtil.writeToFile(file, "<IMG src=\"http://h/a.png\"><IMG fsize=\"5\" src=\"{LCL_DIR}b.png\">", System.Text.Encoding.GetEncoding("GB2312"));
+            Assert.Equal("b.png", ((ImgDlInfo)Assert.Single(UploadFollowSend.getImglist(file, "x" + id))).imgFile);
+        }
     }
 }

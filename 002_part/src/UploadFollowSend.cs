@@ -1051,7 +1051,7 @@ namespace 鹊桥采集
             {
                 //判断图片是否是从本地拷贝的
                 int localFlgIdx = html.IndexOf("{LCL_DIR}", imgTagBeginIndex);
-                if (localFlgIdx == -1)
+                if (localFlgIdx == -1 || localFlgIdx > html.IndexOf(">", imgTagBeginIndex))
                 {
                     imgTagBeginIndex++;
                     continue;
