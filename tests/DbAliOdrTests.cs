@@ -63,6 +63,26 @@ namespace tests
         }
 
         [Fact]
+        public void FeeOrderGroupsAreThoseOfEachQuery()
+        {
+            DBAccessSvcAliOdr db = new DBAccessSvcAliOdr();
+            try
+            {
+                string e;
+                foreach (string a in new[] { "A1", "A1", "B1" })
+                    Assert.True(db.insertTuanZhangOrder(new ExcelUtil.AlimamaTuanZhangOrder { taobaoTradeId = "Z1", auctionId = a, tbTradeCreateTime = "2024-01-02 03:04:05", tbTradeClickTime = "2024-01-02 03:00:00" }, out e), e);
+                db.selectOrderBySqlDictionary("select * from alifeeorder", out e);
+                var groups = db.selectOrderBySqlDictionary("select * from alifeeorder", out e);
+                Assert.Equal(new[] { 2, 1 }, new[] { groups["A1"].Count, groups["B1"].Count });
+            }
+            finally
+            {
+                db.closeDbConn();
+                File.Delete("config/阿里妈妈订单.mdb");
+            }
+        }
+
+        [Fact]
         public void OldOrderStoreGetsThePromotionPositionColumn()
         {
             Directory.CreateDirectory("oldodr");

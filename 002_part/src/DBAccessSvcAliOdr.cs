@@ -1022,6 +1022,7 @@ namespace 鹊桥采集
                 }
 
                 List<AlimamaTuanZhangOrder> list = new List<AlimamaTuanZhangOrder>();
+                myDictionary = new Dictionary<string, List<AlimamaTuanZhangOrder>>();
                 OleDbDataReader reader = selectOrderCommand.ExecuteReader();
                 while (reader.Read())
                 {
@@ -1032,9 +1033,6 @@ namespace 鹊桥采集
                         AlimamaTuanZhangOrder alimamaOrder = setTuanZhangOrderBean(reader);
 
                         List<AlimamaTuanZhangOrder> listInner = new List<AlimamaTuanZhangOrder>();
-                        // myDictionary is a field that this method never clears. Each call adds to
-                        // the groups left by earlier calls, and a row read again is listed again.
-                        // The caller receives this same dictionary object.
                         if (myDictionary.TryGetValue(alimamaOrder.auctionId, out listInner))
                         {
                             listInner.Add(alimamaOrder);
