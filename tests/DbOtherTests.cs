@@ -35,6 +35,24 @@ namespace tests
         }
 
         [Fact]
+        public void TaoQiangQingStoreReturnsTheItemsHiddenPlans()
+        {
+            DBAccessSvcTaoQiangQing db = new DBAccessSvcTaoQiangQing();
+            try
+            {
+                string e;
+                Assert.True(db.insertHiCmsPlan(new CampaignBean { itemId = "i8", id = "h8", CampaignID = "c8", AvgCommission = 1.5 }, out e), e);
+                CampaignBean got = (CampaignBean)Assert.Single(db.selectHiCmsPlan("i8", out e));
+                Assert.Equal(new object[] { "h8", "c8", 1.5 }, new object[] { got.id, got.CampaignID, got.AvgCommission });
+            }
+            finally
+            {
+                db.closeDbConn();
+                File.Delete("config/淘清仓淘抢购.mdb");
+            }
+        }
+
+        [Fact]
         public void TaoQiangQingStoreKeepsItemsUpdatesAndPlansAndIsTheOtherStoresTemplate()
         {
             DBAccessSvcTaoQiangQing db = new DBAccessSvcTaoQiangQing();

@@ -118,9 +118,20 @@ namespace 鹊桥采集
                 OleDbDataReader read = myCommand.ExecuteReader();
                 while (read.Read())
                 {
-                    TQQUpd bean = new TQQUpd();
-                    bean.upddatatime = read["upddatatime"].ToString();
-                    bean.foldername = read["foldername"].ToString();
+                    common.CampaignBean bean = new common.CampaignBean();
+                    bean.itemId = read["itemId"].ToString();
+                    bean.id = read["hid"].ToString();
+                    bean.CampaignID = read["CampaignID"].ToString();
+                    bean.CampaignName = read["CampaignName"].ToString();
+                    bean.CampaignType = read["CampaignType"].ToString();
+                    bean.AvgCommission = double.Parse(read["AvgCommission"].ToString());
+                    bean.ShopKeeperID = read["ShopKeeperID"].ToString();
+                    bean.userNumberId = read["userNumberId"].ToString();
+                    bean.Exist = read["Exist"].ToString();
+                    bean.AppStatus = read["AppStatus"].ToString();
+                    bean.Properties = read["Properties"].ToString();
+                    bean.RefuseReson = read["RefuseReson"].ToString();
+                    bean.CampaignComments = read["CampaignComments"].ToString();
                     list.Add(bean);
                 }
                 read.Close();
