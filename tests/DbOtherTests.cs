@@ -35,6 +35,24 @@ namespace tests
         }
 
         [Fact]
+        public void OtherStoreOpenedOnAFileCompactsThatFile()
+        {
+            DBAccessSvcOther db = new DBAccessSvcOther(Directory.GetCurrentDirectory() + "\\config\\其他数据库.mdb");
+            try
+            {
+                string e;
+                Assert.True(db.insertTaokeQQ("q9", out e), e);
+                db.Compact();
+                Assert.True(db.checkTaokeQQ("q9", out e));
+            }
+            finally
+            {
+                db.closeDbConn();
+                File.Delete("config/其他数据库.mdb");
+            }
+        }
+
+        [Fact]
         public void TaoQiangQingStoreReturnsTheItemsHiddenPlans()
         {
             DBAccessSvcTaoQiangQing db = new DBAccessSvcTaoQiangQing();

@@ -58,8 +58,7 @@ namespace 鹊桥采集
         /// <param name="dbFile"></param>
         public DBAccessSvcOther(string dbFile)
         {
-            // Only dbFile is used to connect. mdbPathFile stays unset, and both the parameterless
-            // getConn and Compact read that field.
+            mdbPathFile = dbFile;
             getConn(dbFile);
         }
 
