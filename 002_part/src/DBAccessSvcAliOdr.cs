@@ -95,6 +95,13 @@ namespace 鹊桥采集
                     // so inserting the same object twice stores "993".
                     lDb.payStatus = "9" + lDb.payStatus;
                 }
+                // An order already stored (same taobaoTradeId and auctionId) gives way to its newer state.
+                using (OleDbCommand cmd = new OleDbCommand("DELETE FROM aliorder WHERE taobaoTradeId=? AND auctionId=?", conn))
+                {
+                    addParam(cmd, lDb.taobaoTradeId);
+                    addParam(cmd, lDb.auctionId);
+                    cmd.ExecuteNonQuery();
+                }
                 String insertDate = "INSERT INTO aliorder(" +
                     "taobaoTradeId, " +
                     "auctionId, " +
@@ -1015,6 +1022,7 @@ namespace 鹊桥采集
                 }
 
                 List<AlimamaTuanZhangOrder> list = new List<AlimamaTuanZhangOrder>();
+                myDictionary = new Dictionary<string, List<AlimamaTuanZhangOrder>>();
                 OleDbDataReader reader = selectOrderCommand.ExecuteReader();
                 while (reader.Read())
                 {
@@ -1025,9 +1033,6 @@ namespace 鹊桥采集
                         AlimamaTuanZhangOrder alimamaOrder = setTuanZhangOrderBean(reader);
 
                         List<AlimamaTuanZhangOrder> listInner = new List<AlimamaTuanZhangOrder>();
-                        // myDictionary is a field that this method never clears. Each call adds to
-                        // the groups left by earlier calls, and a row read again is listed again.
-                        // The caller receives this same dictionary object.
                         if (myDictionary.TryGetValue(alimamaOrder.auctionId, out listInner))
                         {
                             listInner.Add(alimamaOrder);

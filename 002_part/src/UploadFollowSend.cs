@@ -84,7 +84,7 @@ namespace 鹊桥采集
                 //复制图片到临时文件夹 并替换图片真实地址到代码中图片地址
                 int imgTagBeginIndex = 0;
 
-                // Every IMG tag first gets a {fsize} placeholder, filled below with the copied
+                // Every IMG tag first gets a {fsize} placeholder, filled below with its own copied
                 // file's byte count so the receiving side can check its downloads.
                 while ((imgTagBeginIndex = html.IndexOf("<IMG", imgTagBeginIndex)) != -1)
                 {
@@ -110,7 +110,8 @@ namespace 鹊桥采集
                             File.Copy(sourceFilename, destFilename);
 
                             html = html.Replace(imgSrc, "{LCL_DIR}" + destFilename.Substring(destFilename.LastIndexOf("\\") + 1));
-                            html = html.Replace("{fsize}", " fsize=\"" + new FileInfo(destFilename).Length + "\" ");
+                            int fsizeIdx = html.IndexOf("{fsize}", imgTagBeginIndex);
+                            html = html.Remove(fsizeIdx, 7).Insert(fsizeIdx, " fsize=\"" + new FileInfo(destFilename).Length + "\" ");
                         }
                         catch (Exception)
                         {
@@ -864,11 +865,12 @@ namespace 鹊桥采集
                 String id_url = url.Replace("&amp;", "&").Replace("&nbsp;", "&");
 
                 int startIndex = id_url.IndexOf("?id=");
+                int idLen = 4;
                 if (startIndex == -1) startIndex = id_url.IndexOf("&id=");
                 if (startIndex == -1) startIndex = id_url.IndexOf(";id=");
-                if (startIndex == -1) startIndex = id_url.IndexOf("id=");
+                if (startIndex == -1) { startIndex = id_url.IndexOf("id="); idLen = 3; }
                 if (startIndex == -1) return id_url;
-                startIndex = startIndex + 4;
+                startIndex = startIndex + idLen;
                 int endIndex = id_url.IndexOf("&", startIndex);
                 if (endIndex == -1) endIndex = id_url.Length;
                 return id_url.Substring(startIndex, endIndex - startIndex);
@@ -1049,7 +1051,7 @@ namespace 鹊桥采集
             {
                 //判断图片是否是从本地拷贝的
                 int localFlgIdx = html.IndexOf("{LCL_DIR}", imgTagBeginIndex);
-                if (localFlgIdx == -1)
+                if (localFlgIdx == -1 || localFlgIdx > html.IndexOf(">", imgTagBeginIndex))
                 {
                     imgTagBeginIndex++;
                     continue;
