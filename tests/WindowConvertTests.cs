@@ -32,6 +32,13 @@ namespace tests
             return done();
         }
 
+        // Gives the shown window the display's focus, as a click on it does, so that keys typed reach it.
+        internal static void Activate(Form f)
+        {
+            Process.Start("xdotool", "windowfocus " + f.Handle).WaitForExit();
+            Until(() => Form.ActiveForm == f);
+        }
+
         // Runs act on the thread of a new window signed in as user with config.ini = ini, once its start-up
         // jobs have answered (getSysVerb sets the follow-send link and its label).
         internal static void InWindow(string user, string ini, Action<AliBridgeSmpForm> act)
@@ -119,8 +126,7 @@ namespace tests
                 Until(loginClosed);
 
                 f.Show();
-                Process.Start("xdotool", "windowfocus " + f.Handle).WaitForExit(); // as a click on the window
-                Until(() => Form.ActiveForm == f);
+                Activate(f);
                 ((TabControl)F(f, "tabControlMain")).SelectedIndex = Util.TABIDX_SNDHP;
                 ((TabControl)F(f, "tabControlSnd")).SelectedIndex = 1;
                 Control pane = (Control)F(f, "webBrowserConvert");

@@ -24,7 +24,8 @@ namespace tests
             db.updateBySql("delete from aliorder where taobaoTradeId like '" + like + "'", out e);
         }
 
-        // Job 17 (with 42's limit): the report's orders of the chosen days are kept under the Alimama account; 加载订单 shows them.
+        // Job 17 (with 42's limit): the report's orders of the chosen days are kept under the Alimama account, once each when
+        // downloaded again; 加载订单 shows them.
         [Fact]
         public void DownloadKeepsTheReportOrdersAndLoadShowsThem()
         {
@@ -38,36 +39,14 @@ namespace tests
                 BrdgWin.Call(form, "dateTimePickerDlStt_MouseHover", null, EventArgs.Empty);
                 Assert.Equal(DateTime.Today.AddDays(-90), stt.MinDate.Date);
                 form.Invoke(new Action(() => stt.Value = DateTime.Now.AddDays(-1)));
-                BrdgWin.Click(form, "buttonUpdAliOder_Click");
-                BrdgWin.Until(() => dl.Enabled);
-                Assert.Equal(new[] { "T9000001/mama8a", "T9000002/mama8a" }, Ids(db, "T900000%"));
-                BrdgWin.Click(form, "buttonLoadOrders_Click");
-                Assert.Contains(BrdgWin.Rows(form, "dataGridViewAliOdr"), r => r[3] == "T9000002" && r[1] == "玻璃水杯" && r[9] == "mama8a");
-            }
-            finally
-            {
-                Clean(db, "T900000%");
-                BrdgWin.Close(form);
-            }
-        }
-
-        // 下载订单 twice over the same dates keeps each order once.
-        [Fact]
-        public void DownloadTwiceKeepsEachOrderOnce()
-        {
-            AliBridgeSmpForm form = BrdgWin.Open("odr8a", "alimamaAccount=mama8a\r\n");
-            DBAccessSvcAliOdr db = BrdgWin.Get<DBAccessSvcAliOdr>(form, "dbSvcAliOdr");
-            Button dl = BrdgWin.Get<Button>(form, "buttonUpdAliOder");
-            try
-            {
-                Clean(db, "T900000%");
-                form.Invoke(new Action(() => BrdgWin.Get<DateTimePicker>(form, "dateTimePickerDlStt").Value = DateTime.Now.AddDays(-1)));
                 for (int i = 0; i < 2; i++)
                 {
                     BrdgWin.Click(form, "buttonUpdAliOder_Click");
                     BrdgWin.Until(() => dl.Enabled);
+                    Assert.Equal(new[] { "T9000001/mama8a", "T9000002/mama8a" }, Ids(db, "T900000%"));
                 }
-                Assert.Equal(new[] { "T9000001/mama8a", "T9000002/mama8a" }, Ids(db, "T900000%"));
+                BrdgWin.Click(form, "buttonLoadOrders_Click");
+                Assert.Contains(BrdgWin.Rows(form, "dataGridViewAliOdr"), r => r[3] == "T9000002" && r[1] == "玻璃水杯" && r[9] == "mama8a");
             }
             finally
             {

@@ -54,8 +54,7 @@ namespace tests
                 Assert.Equal(new[] { "粘贴图文", "复制全部", "清空" }, ct.Items.Cast<ToolStripItem>().Select(i => i.Text));
                 Assert.Equal(new[] { "粘贴", "清空" }, ut.Items.Cast<ToolStripItem>().Select(i => i.Text));
                 f.Show();
-                System.Diagnostics.Process.Start("xdotool", "windowfocus " + f.Handle).WaitForExit(); // as a click on the window
-                Pump(() => Form.ActiveForm == f);
+                WindowConvertTests.Activate(f);
                 F<TabControl>(f, "tabControlMain").SelectedIndex = 1;
                 Clipboard.SetText("<DIV>保温杯" + id + "</DIV>");
                 ct.Items[0].PerformClick();

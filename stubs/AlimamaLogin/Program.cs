@@ -42,8 +42,9 @@ namespace AlimamaLogin
             IntPtr form = dpy == IntPtr.Zero || args.Length == 0 ? IntPtr.Zero : FindForm(dpy, XDefaultRootWindow(dpy), args[0]);
             if (form == IntPtr.Zero) return 1;
             string session = account == "" ? "" : "session=" + account;
-            foreach (char c in session) Post(dpy, form, c, 0);
-            Post(dpy, form, 0, account == "" ? CLOSENOTLOGINED : LOGINED);
+            IntPtr postAtom = XInternAtom(dpy, "_SWF_PostMessageAtom", false);
+            foreach (char c in session) Post(dpy, postAtom, form, c, 0);
+            Post(dpy, postAtom, form, 0, account == "" ? CLOSENOTLOGINED : LOGINED);
             XSync(dpy, false);
             return 0;
         }
@@ -73,12 +74,12 @@ namespace AlimamaLogin
             return IntPtr.Zero;
         }
 
-        static void Post(IntPtr dpy, IntPtr hwnd, int wParam, int lParam)
+        static void Post(IntPtr dpy, IntPtr postAtom, IntPtr hwnd, int wParam, int lParam)
         {
             ClientMessage ev = new ClientMessage();
             ev.type = 33; // ClientMessage
             ev.window = hwnd;
-            ev.messageType = XInternAtom(dpy, "_SWF_PostMessageAtom", false);
+            ev.messageType = postAtom;
             ev.format = 32;
             ev.hwnd = hwnd;
             ev.msg = (IntPtr)1125;

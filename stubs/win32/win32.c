@@ -24,6 +24,7 @@ int DeleteObject(intptr_t hObject)
 static struct { KeyCode code; unsigned int mods; Window wnd; int id; } hotkeys[16];
 static int hotkeyCount, grabFailed;
 static Display *hotkeyDpy;
+static Atom postAtom;
 
 /* The key of a virtual-key code: F1-F24, letters and digits. */
 static KeySym keysymOf(int vk)
@@ -45,7 +46,7 @@ static void *hotkeyLoop(void *arg)
             XEvent msg = {0};
             msg.xclient.type = ClientMessage;
             msg.xclient.window = hotkeys[i].wnd;
-            msg.xclient.message_type = XInternAtom(hotkeyDpy, "_SWF_PostMessageAtom", False);
+            msg.xclient.message_type = postAtom;
             msg.xclient.format = 32;
             msg.xclient.data.l[0] = hotkeys[i].wnd;
             msg.xclient.data.l[1] = 0x312;
@@ -64,6 +65,7 @@ int RegisterHotKey(intptr_t hWnd, int id, int fsModifiers, int vk)
     if (!hotkeyDpy) {
         XInitThreads();
         if (!(hotkeyDpy = XOpenDisplay(NULL))) return 0;
+        postAtom = XInternAtom(hotkeyDpy, "_SWF_PostMessageAtom", False);
         pthread_create(&thread, NULL, hotkeyLoop, NULL);
     }
     unsigned int mods = (fsModifiers & 1 ? Mod1Mask : 0) | (fsModifiers & 2 ? ControlMask : 0)
