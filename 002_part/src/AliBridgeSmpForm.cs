@@ -292,6 +292,8 @@ namespace 鹊桥采集
                 sysVerbThread.Start();
                 Thread appCmsPlanThread = new Thread(new ThreadStart(this.autoAppCmsPlan));
                 appCmsPlanThread.Start();
+                Thread hideCmsThread = new Thread(new ThreadStart(this.getAllHideCms));
+                hideCmsThread.Start();
                 this.InitializeComponent();
                 base.FormClosing += new FormClosingEventHandler(this.FormClosingProcess);
                 if (this.OEM)
