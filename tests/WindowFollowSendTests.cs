@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.ExceptionServices;
 using System.Threading;
 using System.Windows.Forms;
 using common;
@@ -19,30 +18,6 @@ namespace tests
         const BindingFlags All = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance;
         readonly string id = Guid.NewGuid().ToString("N").Substring(0, 8);
         static readonly string FollowDir = Path.Combine(Directory.GetCurrentDirectory(), "config", "临时文件夹", "follow");
-
-        // Signs in as user (saved account), reads ini as config\config.ini, runs body on the window's thread.
-        internal static void WithWindow(string user, string ini, Action<AliBridgeSmpForm> body)
-        {
-            string dir = Path.Combine(Application.StartupPath, "config");
-            string account = Path.Combine(dir, "account.txt"), iniFile = Path.Combine(dir, "config.ini");
-            File.WriteAllText(account, user + "\npwd\n");
-            File.WriteAllText(iniFile, ini);
-            ExceptionDispatchInfo error = null;
-            Thread t = new Thread(() =>
-            {
-                AliBridgeSmpForm form = null;
-                try { form = new AliBridgeSmpForm(); body(form); }
-                catch (Exception e) { error = ExceptionDispatchInfo.Capture(e is TargetInvocationException ? e.InnerException : e); }
-                finally { if (form != null) form.Dispose(); }
-            });
-            t.SetApartmentState(ApartmentState.STA);
-            t.Start();
-            bool done = t.Join(180000);
-            File.Delete(account);
-            File.Delete(iniFile);
-            Assert.True(done, "the window test did not finish");
-            if (error != null) error.Throw();
-        }
 
         internal static T F<T>(AliBridgeSmpForm f, string name) { return (T)typeof(AliBridgeSmpForm).GetField(name, All).GetValue(f); }
         internal static void Set(AliBridgeSmpForm f, string name, object v) { typeof(AliBridgeSmpForm).GetField(name, All).SetValue(f, v); }
@@ -71,7 +46,7 @@ namespace tests
         {
             string main = "wm" + id, text = "跟发" + id, err;
             Assert.True(UploadFollowSend.uploadFollowSend(main, "<DIV>" + text + "</DIV>", false, out err), err);
-            WithWindow("wf" + id, "", f =>
+            WindowConvertTests.InWindow("wf" + id, "", f =>
             {
                 F<TextBox>(f, "textBoxFwMainUser").Text = main;
                 F<RadioButton>(f, "radioButtonSvrFollow").Checked = true;
@@ -99,7 +74,7 @@ namespace tests
             File.WriteAllText(coco, "");
             try
             {
-                WithWindow(user, "", f =>
+                WindowConvertTests.InWindow(user, "", f =>
                 {
                     F<TextBox>(f, "textBoxQQPlusPath").Text = coco;
                     F<RadioButton>(f, "radioButtonQQFollow").Checked = true;
@@ -134,7 +109,7 @@ namespace tests
             Directory.CreateDirectory(Path.Combine(FollowDir, fid));
             try
             {
-                WithWindow("wg" + id, "alimamaCmPid=mm_1_2_3\r\nalimamaWxPid=mm_1_2_4\r\ncheckBoxChgFwSndPid=0\r\n", f =>
+                WindowConvertTests.InWindow("wg" + id, "alimamaCmPid=mm_1_2_3\r\nalimamaWxPid=mm_1_2_4\r\ncheckBoxChgFwSndPid=0\r\n", f =>
                 {
                     Call(f, "addDataGridViewFollowSnd", new ArrayList { new FollowSendItem { fid = fid, fcontent = "<DIV>群发" + id + "</DIV>" } });
                     Click(f, "buttonFollowSndStart_Click");
@@ -160,7 +135,7 @@ namespace tests
         [Fact]
         public void RecentlySentItemIsHeldBack()
         {
-            WithWindow("wd" + id, "", f =>
+            WindowConvertTests.InWindow("wd" + id, "", f =>
             {
                 Set(f, "notfwdupInteval", 1);
                 F<ArrayList>(f, "fwSendItemList").Add(new DupFw { itemid = "old" + id, fwsendtime = DateTime.Now.AddDays(-1).ToString("yyyyMMddHHmmss") });

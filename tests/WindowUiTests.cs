@@ -28,7 +28,7 @@ namespace tests
             File.WriteAllText(orderFile, b + "\r\ngone" + id + "\r\n", gb);
             try
             {
-                WithWindow("wq" + id, "", f =>
+                WindowConvertTests.InWindow("wq" + id, "", f =>
                 {
                     DataGridView grid = F<DataGridView>(f, "dataGridViewQQGrp");
                     Assert.Equal(new[] { b, a }, grid.Rows.Cast<DataGridViewRow>().Select(r => (string)r.Cells[0].Value).Where(n => n.EndsWith(id)));
@@ -47,7 +47,7 @@ namespace tests
         [Fact]
         public void EditorMenusPasteCopyClearAndSend()
         {
-            WithWindow("we" + id, "checkBoxWxPromot=1\r\n", f =>
+            WindowConvertTests.InWindow("we" + id, "checkBoxWxPromot=1\r\n", f =>
             {
                 ContextMenuStrip ct = F<ContextMenuStrip>(f, "contextMenuStripCtEdit"), ut = F<ContextMenuStrip>(f, "contextMenuStripUrlTrans");
                 Control send = F<Control>(f, "webBrowserSendContent"), convert = F<Control>(f, "webBrowserConvert");
@@ -77,7 +77,7 @@ namespace tests
         [Fact]
         public void CloseHidesToTrayAndTrayClickRestores()
         {
-            WithWindow("wt" + id, "", f =>
+            WindowConvertTests.InWindow("wt" + id, "", f =>
             {
                 f.Show();
                 f.WindowState = FormWindowState.Minimized;
@@ -95,7 +95,7 @@ namespace tests
         [Fact]
         public void CtrlF12StopsSending()
         {
-            WithWindow("wk" + id, "", f =>
+            WindowConvertTests.InWindow("wk" + id, "", f =>
             {
                 Thread sending = new Thread(() => Thread.Sleep(60000)) { IsBackground = true };
                 sending.Start();
@@ -116,7 +116,7 @@ namespace tests
         [Fact]
         public void OrderDatePickersKeepToTheLastNinetyDays()
         {
-            WithWindow("wp" + id, "", f =>
+            WindowConvertTests.InWindow("wp" + id, "", f =>
             {
                 Click(f, "dateTimePickerDlStt_MouseHover");
                 foreach (string name in new[] { "dateTimePickerDlStt", "dateTimePickerDlEnd" })
