@@ -52,6 +52,11 @@ namespace tests
                 // invitenum: the inviter's best group among those owned by mellevel (g: 2; x has 3 but another owner)
                 var x = (GiftExport)db.exportGift(sel, out e)[0];
                 Assert.Equal(new object[] { 2, "2019年05月06日", "张三", "杯子" }, new object[] { x.invitenum, x.date, x.uname, x.giftname });
+                // each export gives its reader's connection back: repeated exports hold no more server connections
+                Func<object> held = () => { using (var c = db.getCon2()) return new MySqlCommand("select count(*) from information_schema.processlist where user='db_user'", c).ExecuteScalar(); };
+                object before = held();
+                db.exportGift(sel, out e); db.exportGift(sel, out e);
+                Assert.Equal(before, held());
                 // a failed group count (-1) aborts the export with null
                 Sql("rename table qqgroup to qqgroup_off");
                 try { Assert.Null(db.exportGift(sel, out e)); Assert.Contains("qqgroup", e); }

@@ -5,6 +5,7 @@ using MySql.Data.MySqlClient;
 using System.Threading;
 using System.Windows.Forms;
 using System.Collections;
+using System.Configuration;
 
 namespace common
 {
@@ -29,8 +30,8 @@ namespace common
         public void getMySqlConn()
         {
         string host = "db.orders.example";
-        string user = "db_user";
-        string password = "db_password";
+        string user = ConfigurationManager.AppSettings["MYSQL_USER"];
+        string password = ConfigurationManager.AppSettings["MYSQL_PASSWORD"];
         string database = "OrderManage";
         // Character Set=utf8 sets the connection charset, so text columns are exchanged as UTF-8.
         string sqlstr = String.Format("server={0};uid={1};pwd={2};database={3};Character Set=utf8", host, user, password, database);
@@ -160,8 +161,8 @@ namespace common
             if (islocal == true)
             {
                 host = "localhost";
-                user = "root";
-                password = "";
+                user = ConfigurationManager.AppSettings["MYSQL_LOCAL_USER"];
+                password = ConfigurationManager.AppSettings["MYSQL_LOCAL_PASSWORD"];
                 database = "zzh";
             }
 
@@ -186,16 +187,16 @@ namespace common
 
         /// <summary>
         /// Reads product rows through conn and writes through a second connection, because
-        /// MySql.Data refuses a new command on a connection whose reader is still open. Any
-        /// exception is swallowed with no message. The completion box appears only after every row
+        /// MySql.Data refuses a new command on a connection whose reader is still open. An
+        /// exception is shown in the box instead. The completion box appears only after every row
         /// is written.
         /// </summary>
         public void updateProductUrl()
         {
-
+            MySqlConnection conn1 = null;
             try
             {
-                MySqlConnection conn1 = getCon2();
+                conn1 = getCon2();
 
                 string sql = "select pid,ProductId from product";
                 getMySqlConn();
@@ -221,7 +222,12 @@ namespace common
             }
             catch (System.Exception ex)
             {
-
+                closeMySqlConn();
+                MessageBox.Show(ex.Message);
+            }
+            finally
+            {
+                if (conn1 != null) conn1.Close();
             }
 
         }
@@ -412,9 +418,12 @@ namespace common
                     bao.gid = int.Parse(mySqlRdr["gid"].ToString());
                     bao.uname = mySqlRdr["uname"].ToString();
 
+                    MySqlConnection rdrConn = conn;
                     bao.invitenum = getMaxNumInQQGroup(mySqlRdr["qqnum"].ToString(),out errMsg);
+                    conn = rdrConn;
                     if (bao.invitenum == -1)
                     {
+                        closeMySqlConn();
                         return null;
                     }
                     bao.giftname = mySqlRdr["giftname"].ToString();
