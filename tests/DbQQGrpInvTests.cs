@@ -45,7 +45,8 @@ namespace tests
             Assert.True(db.insertUserPoi(new UserPoi { qq = "q1", poidatetime = "202401010000", poiamount = 50, remark = "r" }, out e), e);
             Assert.False(db.insertUserPoi(new UserPoi { qq = "q1", poidatetime = "202401010000", poiamount = 5, remark = "r" }, out e));
             Assert.Single(db.selectUserPoi("select * from adduserpoi", out e));
-            Assert.Equal(350, ((QQUser)db.bindUserPoi(new ArrayList { user }, out e)[0]).balance);
+            Assert.True(db.insertUserPoi(new UserPoi { qq = "q1", poidatetime = "202401020000", poiamount = 0.75f, remark = "r" }, out e), e);
+            Assert.Equal(351, ((QQUser)db.bindUserPoi(new ArrayList { user }, out e)[0]).balance);
 
             Assert.True(db.retunOrderFund(db.selectOrderByOId(1, out e), out e), e);
             Assert.Equal(1, ((AlimamaOrderPoi)db.selectOrderByOId(1, out e)[0]).refundStatus);
@@ -70,6 +71,9 @@ namespace tests
             try
             {
                 KeepsGroupsOrdersUsersAndPoints(db);
+                db.closeConn();
+                string e;
+                Assert.Empty(db.selectQQUser("select * from qquser", out e));
             }
             finally
             {

@@ -40,6 +40,9 @@ namespace tests
             try
             {
                 KeepsRefunds(db);
+                db.closeConn();
+                string e;
+                Assert.Empty(db.selectRefundQQ("select * from refund", out e));
             }
             finally
             {
@@ -68,8 +71,20 @@ namespace tests
         public void MissingStoresFail()
         {
             string e;
-            Assert.Null(new DBAccessSvcRefundBak(Directory.GetCurrentDirectory() + "\\nosuchdir\\x.mdb").selectRefundQQ("select * from refund", out e));
+            DBAccessSvcRefundBak later = new DBAccessSvcRefundBak(Directory.GetCurrentDirectory() + "\\nosuchdir\\refundbak.mdb");
+            Assert.Null(later.selectRefundQQ("select * from refund", out e));
             Assert.Contains("Could not find file", e);
+            Directory.CreateDirectory("nosuchdir");
+            File.Copy("config/refundbak.sql", "nosuchdir/refundbak.sql");
+            try
+            {
+                Assert.True(later.selectRefundQQ("select * from refund", out e) != null, e);
+            }
+            finally
+            {
+                later.closeConn();
+                Directory.Delete("nosuchdir", true);
+            }
             Assert.Throws<MySqlException>(() => new DBMysqlSvcRefundBak("127.0.0.1", "root", "", "no_such_db_here"));
         }
     }

@@ -62,22 +62,26 @@ namespace 鹊桥采集
 
         public void getConn()
         {
-            // The connection is created and opened only while conn is null.
+            // The connection is created and opened only while conn is null, and kept only once
+            // open, so a failed open is tried again on the next call.
             if (conn == null)
             {
                 string connstr = "Provider=Microsoft.Jet.OLEDB.4.0 ;Data Source=" + dbPath;
-                conn = new OleDbConnection(connstr);                
-                conn.Open();
+                OleDbConnection opened = new OleDbConnection(connstr);                
+                opened.Open();
+                conn = opened;
             }
         }
 
         public void closeConn()
         {
-            // Errors from closing are swallowed, including the one from a null conn.
+            // Errors from closing are swallowed, including the one from a null conn. conn is
+            // cleared so that the next command opens a new connection.
             try
             {
                 conn.Close();
                 conn.Dispose();
+                conn = null;
             }
             catch (Exception)
             {
@@ -1019,9 +1023,9 @@ namespace 鹊桥采集
                     int allpoi = 0;
                     try
                     {
-                        // poiamount is stored as text. A sum that is not a whole number, e.g. 2.5,
-                        // fails int.Parse and adds nothing for that user.
-                        allpoi = int.Parse(reader["allpoi"].ToString());
+                        // poiamount is stored as text. A sum that is not a whole number, e.g. 2.75,
+                        // is rounded to the nearest whole point.
+                        allpoi = (int)Math.Round(double.Parse(reader["allpoi"].ToString()));
                     }
                     catch
                     {

@@ -37,8 +37,10 @@ namespace 鹊桥采集
                 // dbPath must already exist.
                 String connectionString ="Provider=Microsoft.Jet.OLEDB.4.0 ;" +
                         "Data Source=" + dbPath;
-                conn = new OleDbConnection(connectionString);
-                conn.Open();
+                // conn is kept only once open, so a failed open is tried again on the next call.
+                OleDbConnection opened = new OleDbConnection(connectionString);
+                opened.Open();
+                conn = opened;
             }
         }
         public void closeConn()
@@ -47,6 +49,7 @@ namespace 鹊桥采集
             {
                 conn.Close();
                 conn.Dispose();
+                conn = null;
             }
             catch (Exception ex)
             {

@@ -949,8 +949,8 @@ namespace 鹊桥采集
                     try
                     {
                         // poiamount is a varchar column, so its sum need not be a whole number. A
-                        // sum such as 12.5 fails int.Parse and adds nothing.
-                        allpoi = int.Parse(reader["allpoi"].ToString());
+                        // sum such as 12.75 is rounded to the nearest whole point.
+                        allpoi = (int)Math.Round(double.Parse(reader["allpoi"].ToString()));
                     }
                     catch
                     {
