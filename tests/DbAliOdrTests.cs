@@ -93,6 +93,7 @@ namespace tests
                 string e;
                 Assert.False(db.checkColomnExist("aliorder", "promotPosition", out e));
                 Assert.True(db.insertOrder(new AlimamaOrder { taobaoTradeId = "T1", promotPosition = "pos" }, out e), e);
+                db.Compact();
                 Assert.Equal(new[] { "", "pos" }, db.selectOrderBySql("select * from aliorder order by oid", out e).Cast<AlimamaOrder>().Select(o => o.promotPosition));
             }
             finally

@@ -71,6 +71,27 @@ namespace tests
         }
 
         [Fact]
+        public void TaoQiangQingStoreOpenedOnAFileKeepsThatFileAfterAnError()
+        {
+            Directory.CreateDirectory("tqq");
+            File.Copy("config/淘清仓淘抢购.sql", "tqq/t.sql", true);
+            DBAccessSvcTaoQiangQing db = new DBAccessSvcTaoQiangQing(Directory.GetCurrentDirectory() + "\\tqq\\t.mdb");
+            try
+            {
+                string e;
+                Assert.True(db.insertHiCmsPlan(new CampaignBean { itemId = "i7", CampaignID = "c7" }, out e), e);
+                Assert.False(db.updateBySql("delete from nosuchtable", out e));
+                Assert.Single(db.selectHiCmsPlan("i7", out e));
+            }
+            finally
+            {
+                db.closeDbConn();
+                Directory.Delete("tqq", true);
+                File.Delete("config/淘清仓淘抢购.mdb");
+            }
+        }
+
+        [Fact]
         public void TaoQiangQingStoreKeepsItemsUpdatesAndPlansAndIsTheOtherStoresTemplate()
         {
             DBAccessSvcTaoQiangQing db = new DBAccessSvcTaoQiangQing();

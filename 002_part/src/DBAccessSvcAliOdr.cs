@@ -24,6 +24,10 @@ namespace 鹊桥采集
         /// </summary>
         private string basePath = Directory.GetCurrentDirectory();
         private OleDbConnection conn;
+        /// <summary>
+        /// The file this instance opens; reconnects and Compact use it.
+        /// </summary>
+        private String mdbPathFile;
         public OleDbCommand insertcmd = null;
         public OleDbCommand insertSendTaskCmd;
         public OleDbCommand insertHideCmsCmd;
@@ -38,31 +42,34 @@ namespace 鹊桥采集
 
         public DBAccessSvcAliOdr()
         {
+            mdbPathFile = basePath + "\\config\\阿里妈妈订单.mdb";
             getConn();
         }
 
         public DBAccessSvcAliOdr(String dbFile)
         {
+            mdbPathFile = dbFile;
             getConn(dbFile);
         }
 
 
         public void getConn()
         {
-            getConn(basePath + "\\config\\阿里妈妈订单.mdb");
+            getConn(mdbPathFile);
         }
 
 
         public void getConn(String dbFile)
         {
 
-            // A connection is opened only when none is held. A held but closed connection is not
-            // reopened, and a different dbFile is ignored while one is held.
+            // A connection is opened only when none is held, and kept only once open, so a failed
+            // open is tried again on the next call. A different dbFile is ignored while one is held.
             if (conn == null)
             {
                 String connStr = "Provider=Microsoft.Jet.OLEDB.4.0 ;Data Source=" + dbFile + ";Jet OLEDB:Database Password=YOUR_DB_PASSWORD";
-                conn = new OleDbConnection(connStr);
-                conn.Open();
+                OleDbConnection opened = new OleDbConnection(connStr);
+                opened.Open();
+                conn = opened;
             }
         }
 
@@ -795,11 +802,10 @@ namespace 鹊桥采集
 
         public void Compact()
         {
-            // This always compacts the default file under config, even when the instance was
-            // opened on another file, and the finally block reconnects to that default file. The
-            // missing-file exception is thrown before the try, so in that case no reconnect
-            // happens and conn is left as it was.
-            String DataSource = basePath + "\\config\\阿里妈妈订单.mdb";
+            // This compacts the file the instance was opened on, and the finally block reconnects
+            // to it. The missing-file exception is thrown before the try, so in that case no
+            // reconnect happens and conn is left as it was.
+            String DataSource = mdbPathFile;
             if (!File.Exists(DataSource))
             {
                 throw (new Exception("目标数据库不存在,无法压缩"));
@@ -846,7 +852,7 @@ namespace 鹊桥采集
             if (!checkTableExist("alifeeorder", out errMsg))
             {
                 String sql = "CREATE TABLE alifeeorder ("
-                        + "oid int NOT NULL AUTO_INCREMENT ,"
+                        + "oid COUNTER NOT NULL ,"
                        + "taobaoTradeId varchar ,"
                        + "tbTradeCreateTime DATETIME ,"
                        + "tbTradeClickTime DATETIME ,"

@@ -10,6 +10,8 @@ namespace 鹊桥采集
     {
         OleDbConnection conn;
         String basePath = Directory.GetCurrentDirectory();
+        // The file this instance opens; reconnects and Compact use it.
+        String mdbPathFile;
 
         public OleDbCommand myCommand;
 
@@ -19,17 +21,19 @@ namespace 鹊桥采集
 
         public DBAccessSvcTaoQiangQing()
         {
+            mdbPathFile = basePath + "\\config\\淘清仓淘抢购.mdb";
             getConn();
         }
 
         public DBAccessSvcTaoQiangQing(String dbFile)
         {
+            mdbPathFile = dbFile;
             getConn(dbFile);
         }
 
         public void getConn()
         {
-            getConn(basePath + "\\config\\淘清仓淘抢购.mdb");
+            getConn(mdbPathFile);
         }
 
         public void getConn(String dbFile)
@@ -532,7 +536,7 @@ namespace 鹊桥采集
 
         public void Compact()
         {
-            string filePath = basePath + "\\config\\淘清仓淘抢购.mdb";
+            string filePath = mdbPathFile;
             if (!File.Exists(filePath))
             {
                 throw new System.Exception("目标数据库不存在,无法压缩");

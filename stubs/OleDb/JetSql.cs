@@ -49,14 +49,14 @@ namespace System.Data.OleDb
             return conn;
         }
 
-        /// <summary>Rewrites the Jet/MySQL-only forms the code sends: MSysObjects, AUTO_INCREMENT, ADD ... NOT NULL.</summary>
+        /// <summary>Rewrites the Jet/MySQL-only forms the code sends: MSysObjects, AUTO_INCREMENT, COUNTER, ADD ... NOT NULL.</summary>
         public static string Translate(string sql)
         {
             if (Regex.IsMatch(sql, @"\bmsysobjects\b", RegexOptions.IgnoreCase))
             {
                 return "select name as Name from sqlite_master where type='table' and name not like 'sqlite%' order by name";
             }
-            sql = Regex.Replace(sql, @"\bint\s+not\s+null\s+auto_increment\b", "INTEGER NOT NULL", RegexOptions.IgnoreCase);
+            sql = Regex.Replace(sql, @"\b(?:int\s+not\s+null\s+auto_increment|counter\s+not\s+null)\b", "INTEGER NOT NULL", RegexOptions.IgnoreCase);
             Match m = Regex.Match(sql, @"^\s*alter\s+table\s+(\w+)\s+add\s+(?:column\s+)?(\w+)\s+(\w+(?:\(\d+\))?)\s+not\s+null\s*;?\s*$", RegexOptions.IgnoreCase);
             if (m.Success)
             {
