@@ -38,6 +38,10 @@ namespace tests
                 Assert.Single(db.selectBridgeItemIds("select distinct itemId from bridgeitem where excellence=1 and eventId='ev1'", out e));
                 Assert.Equal(new ArrayList { "ev1" }, db.selectEventIdFromBridgeInfo("ev1,ev2", out e));
                 Assert.Equal(20240110, ((AliBridgeInfo)db.selectBridgeInfoByEventId("ev1", out e)[0]).endTime);
+                Assert.True(db.insertBridgeItem(Item("ev2", "it2"), out e) && db.insertBridgeInfo(new AliBridgeInfo { eventId = "ev2" }, out e), e);
+                Assert.True(db.updateBySql("update bridgeitem set mall=null where eventId='ev2'", out e) && db.updateBySql("update bridgeinfo set endTime=null where eventId='ev2'", out e), e);
+                Assert.Empty(db.selectBridgeItemsByEventId("ev2", "", out e));
+                Assert.Empty(db.selectBridgeInfoByEventId("ev2", out e));
 
                 Assert.True(db.updateBySql("delete from bridgeitem where eventId in ('ev1')", out e), e);
                 db.Compact();

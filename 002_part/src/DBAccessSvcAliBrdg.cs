@@ -92,11 +92,12 @@ namespace 鹊桥采集
         }
         public ArrayList selectBridgeItems(string sql, out string errMsg)
         {
+            OleDbDataReader dr = null;
             try
             {
                 ArrayList dt = new ArrayList();
                 OleDbCommand cmd = new OleDbCommand(sql, conn);
-                OleDbDataReader dr = cmd.ExecuteReader();
+                dr = cmd.ExecuteReader();
                 while (dr.Read())
                 {
                     AliBridgeItem la = new AliBridgeItem();
@@ -124,6 +125,7 @@ namespace 鹊桥采集
             }
             catch (Exception ex)
             {
+                if (dr != null) dr.Close();
                 errMsg = "出错啦：" + ex.ToString();
                 return new ArrayList();
             }
@@ -207,11 +209,12 @@ namespace 鹊桥采集
         }
         public ArrayList selectBridgeInfos(string sql, out string errMsg)
         {
+            OleDbDataReader dr = null;
             try
             {
                 ArrayList dt = new ArrayList();
                 OleDbCommand cmd = new OleDbCommand(sql, conn);
-                OleDbDataReader dr = cmd.ExecuteReader();
+                dr = cmd.ExecuteReader();
                 while (dr.Read())
                 {
                     AliBridgeInfo la = new AliBridgeInfo();
@@ -229,6 +232,7 @@ namespace 鹊桥采集
             }
             catch (Exception ex)
             {
+                if (dr != null) dr.Close();
                 errMsg = "出错啦：" + ex.ToString();
                 return new ArrayList();
             }
@@ -285,6 +289,7 @@ namespace 鹊桥采集
                 {
                     cnt1 = Int32.Parse(dr["movflgcnt"].ToString());
                 }
+                dr.Close();
                 sql = "select count(*) as allcnt from bridgeitem;";
                 cmd = new OleDbCommand(sql, conn);
                 dr = cmd.ExecuteReader();
@@ -292,6 +297,7 @@ namespace 鹊桥采集
                 {
                     cnt2 = Int32.Parse(dr["allcnt"].ToString());
                 }
+                dr.Close();
                 int cnt3 = 0, cnt4 = 0;
                 sql = "select count(movflg) as movflgcnt from bridgeinfo where movflg=1;";
                 cmd = new OleDbCommand(sql, conn);
@@ -300,6 +306,7 @@ namespace 鹊桥采集
                 {
                     cnt3 = Int32.Parse(dr["movflgcnt"].ToString());
                 }
+                dr.Close();
                 sql = "select count(*) as allcnt from bridgeinfo;";
                 cmd = new OleDbCommand(sql, conn);
                 dr = cmd.ExecuteReader();
@@ -307,6 +314,7 @@ namespace 鹊桥采集
                 {
                     cnt4 = Int32.Parse(dr["allcnt"].ToString());
                 }
+                dr.Close();
                 if (cnt1 == cnt2 && cnt3 == cnt4)
                 {
                     errMsg = "";

@@ -164,8 +164,7 @@ namespace 鹊桥采集
             try
             {
 
-                // For an empty list sbQq stays null, so ToString throws. The call then returns
-                // null with errMsg set and the connection closed.
+                // For an empty list sbQq stays null, and the list is returned unchanged.
                 StringBuilder sbQq = null;
                 foreach (QQGroupMember q in qqGroupMemberList)
                 {
@@ -179,6 +178,11 @@ namespace 鹊桥采集
                     {
                         sbQq.Append(", '" + uin + "'");
                     }
+                }
+                if (sbQq == null)
+                {
+                    errMsg = "";
+                    return qqGroupMemberList;
                 }
                  // For example, uins 1 and 2 give: select qq from taokeqq where qq in ( '1', '2'
                  // ).

@@ -107,6 +107,7 @@ namespace 鹊桥采集
 
         public System.Collections.ArrayList selectBridgeItems(string sql, out String errMsg)
         {
+            SQLiteDataReader read = null;
             try
             {
                 System.Collections.ArrayList list = new System.Collections.ArrayList();
@@ -119,7 +120,7 @@ namespace 鹊桥采集
                 {
                     myCommand.CommandText = sql;
                 }
-                SQLiteDataReader read = myCommand.ExecuteReader();
+                read = myCommand.ExecuteReader();
                 while (read.Read())
                 {
                     common.AliBridgeItem ldb = new common.AliBridgeItem();
@@ -144,6 +145,7 @@ namespace 鹊桥采集
             }
             catch (Exception e)
             {
+                if (read != null) read.Close();
                 errMsg = "出错啦：" + e.ToString();
 
                 return new System.Collections.ArrayList();
@@ -268,6 +270,7 @@ namespace 鹊桥采集
 
         public System.Collections.ArrayList selectBridgeInfos(string sql, out String errMsg)
         {
+            SQLiteDataReader read = null;
             try
             {
                 System.Collections.ArrayList list = new System.Collections.ArrayList();
@@ -280,7 +283,7 @@ namespace 鹊桥采集
                 {
                     myCommand.CommandText = sql;
                 }
-                SQLiteDataReader read = myCommand.ExecuteReader();
+                read = myCommand.ExecuteReader();
                 while (read.Read())
                 {
                     common.AliBridgeInfo ldb = new common.AliBridgeInfo();
@@ -298,6 +301,7 @@ namespace 鹊桥采集
             }
             catch (Exception e)
             {
+                if (read != null) read.Close();
                 errMsg = "出错啦：" + e.ToString();
 
                 return new System.Collections.ArrayList();
