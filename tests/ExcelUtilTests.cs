@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using System.IO;
 using NPOI.HSSF.UserModel;
 using NPOI.SS.UserModel;
@@ -49,7 +50,7 @@ namespace tests
                 Assert.Equal("13", ((AlimamaOrder)list[1]).payStatus);
 
                 ExcelUtil.AlimamaTuanZhangOrder z = (ExcelUtil.AlimamaTuanZhangOrder)ExcelUtil.getTuanZhangOrderFromDLFile(fees, out e)[0];
-                Assert.Equal("Z1|A9|12|9.9|act1", string.Join("|", z.taobaoTradeId, z.auctionId, z.payStatus, z.payPrice, z.activityId));
+                Assert.Equal("Z1|A9|12|9.9|act1|", string.Join("|", z.taobaoTradeId, z.auctionId, z.payStatus, z.payPrice, z.activityId, z.tbTradeClickTime));
 
                 Assert.Null(ExcelUtil.getAliOrderFromDLFile(Path.GetFullPath("nosuch.xls"), out e));
                 Assert.NotEqual("", e);
@@ -57,6 +58,26 @@ namespace tests
             finally
             {
                 File.Delete(orders);
+                File.Delete(fees);
+            }
+        }
+
+        [Fact]
+        public void ImportLeavesTheUsersOwnExcelRunning()
+        {
+            File.Copy("/bin/sleep", "Excel", true);
+            Process excel = Process.Start(Path.GetFullPath("Excel"), "60");
+            string fees = Workbook(new XSSFWorkbook(), "fees.xlsx", new object[] { "订单编号" }, new object[] { "Z1" });
+            try
+            {
+                string e;
+                Assert.True(ExcelUtil.getTuanZhangOrderFromDLFile(fees, out e) != null, e);
+                Assert.False(excel.WaitForExit(500));
+            }
+            finally
+            {
+                if (!excel.HasExited) excel.Kill();
+                File.Delete("Excel");
                 File.Delete(fees);
             }
         }

@@ -63,9 +63,9 @@ namespace 鹊桥采集
                     alimamaFromAAliOrder.discountAndSubsidyToString = getCellValue(workSheet, ridx, getCsvIdx("佣金比率"));
                     alimamaFromAAliOrder.tbTradeCreateTime = getCellValue(workSheet, ridx, getCsvIdx("创建时间"));
                     alimamaFromAAliOrder.payPubTime = getCellValue(workSheet, ridx, getCsvIdx("结算时间"));
-                    // A result of 1 means the 推广位名称 header was not found, so the position is taken
+                    // A result of 0 means the 推广位名称 header was not found, so the position is taken
                     // from the 渠道昵称 column instead.
-                    if (getCsvIdx("推广位名称") == 1)
+                    if (getCsvIdx("推广位名称") == 0)
                     {
                         alimamaFromAAliOrder.promotPosition = getCellValue(workSheet, ridx, getCsvIdx("渠道昵称"));
                     }
@@ -75,8 +75,8 @@ namespace 鹊桥采集
                     }
                     alimamaFromAAliOrder.terminalType = getCellValue(workSheet, ridx, getCsvIdx("成交平台"));
                     // relationid is filled only when its header exists. Otherwise it keeps its
-                    // default rather than the column 1 value.
-                    if (getCsvIdx("关系id") != 1)
+                    // default.
+                    if (getCsvIdx("关系id") != 0)
                     {
                         alimamaFromAAliOrder.relationid = getCellValue(workSheet, ridx, getCsvIdx("关系id"));
                     }
@@ -225,9 +225,8 @@ namespace 鹊桥采集
             }
         }
         /// <summary>
-        /// Returns the 1-based column of the first header equal to title. An absent header also
-        /// returns 1, so callers then read column 1. A title that really sits in column 1 cannot be
-        /// told apart from a missing one.
+        /// Returns the 1-based column of the first header equal to title. An absent header returns
+        /// 0, whose cell getCellValue reads as empty.
         /// </summary>
         static int getCsvIdx(string title)
         {
@@ -238,14 +237,16 @@ namespace 鹊桥采集
                     return i + 1;
                 }
             }
-            return 1;
+            return 0;
         }
         /// <summary>
-        /// An empty cell yields "" rather than null. Other values are the ToString text of what
-        /// Excel returns, so number and date cells follow the .NET formatting of their type.
+        /// An empty cell, or column 0 of a missing header, yields "" rather than null. Other values
+        /// are the ToString text of what Excel returns, so number and date cells follow the .NET
+        /// formatting of their type.
         /// </summary>
         static string getCellValue(Excel.Worksheet workSheet, int ridx, int cidx)
         {
+            if (cidx == 0) return "";
             object tmp = ((Excel.Range)workSheet.Cells[ridx, cidx]).get_Value(missing);
             if (tmp == null) return "";
             else return tmp.ToString();
@@ -285,7 +286,8 @@ namespace 鹊桥采集
 
         /// <summary>
         /// Swallows every error so the finally blocks of the callers do not replace the returned
-        /// list or errMsg. Setting excelApp to null only clears the local parameter.
+        /// list or errMsg. Setting excelApp to null only clears the local parameter. Only the
+        /// instance opened here is released; other Excel processes on the machine are left alone.
         /// </summary>
         static void quitExcel(Excel.ApplicationClass excelApp)
         {
@@ -295,11 +297,9 @@ namespace 鹊桥采集
                 {
                     excelApp.Workbooks.Close();
                     excelApp.Quit();
+                    System.Runtime.InteropServices.Marshal.FinalReleaseComObject(excelApp);
                     excelApp = null;
                 }
-                // Runs even when excelApp is null. It ends every process named Excel on the
-                // machine, not only the instance opened here.
-                killAllExcelProcess();
             }
             catch
             {
