@@ -53,23 +53,36 @@ namespace tests
             File.Delete(path);
         }
 
+        // Two pictures built back to back from the start of a second, so both fall within it.
+        static string[] Twice(Func<string> build)
+        {
+            for (int s = DateTime.Now.Second; s == DateTime.Now.Second; ) System.Threading.Thread.Sleep(1);
+            return new[] { build(), build() };
+        }
+
         [Fact]
         public void ImageClassBuildsWeChatPictureInEachLayout()
         {
             var c = new ImageClass();
-            string e;
-            Check(c.mergeImgIntroSmall("天猫", Photo("a.jpg", 400, 400), "标题", 99, 89.5, Link), 520, 773);
-            Check(c.mergeImgIntroLong("天猫", Photo("b.jpg", 400, 800), "标题", 99, 89.5, Link), 520, 964);
-            Check(c.mergeImgNoIntroLong("天猫", Photo("c.jpg", 940, 620), "标题", 99, 89.5, Link, out e), 520, 964);
+            string e = null;
+            foreach (string p in Twice(() => c.mergeImgIntroSmall("天猫", Photo("a.jpg", 400, 400), "标题", 99, 89.5, Link))) Check(p, 520, 773);
+            foreach (string p in Twice(() => c.mergeImgIntroLong("天猫", Photo("b.jpg", 400, 800), "标题", 99, 89.5, Link))) Check(p, 520, 964);
+            foreach (string p in Twice(() => c.mergeImgNoIntroLong("天猫", Photo("c.jpg", 940, 620), "标题", 99, 89.5, Link, out e))) Check(p, 520, 964);
             Assert.Equal("", e);
-            Check(c.mergeImgNoIntroSmall("天猫", Photo("d.jpg", 800, 400), "标题", 99, 89.5, Link, out e), 520, 783);
+            foreach (string p in Twice(() => c.mergeImgNoIntroSmall("天猫", Photo("d.jpg", 800, 400), "标题", 99, 89.5, Link, out e))) Check(p, 520, 783);
             Assert.Equal("", e);
         }
 
         [Fact]
         public void ImageClass2BuildsDouble11Picture()
         {
-            Check(new ImageClass2().mergeImg1111(Photo("a.jpg", 400, 400), Link), 400, 660);
+            var c = new ImageClass2();
+            Check(c.mergeImg1111(Photo("a.jpg", 400, 400), Link), 400, 660);
+            Check(c.mergeImg1111(Photo("b.JPG", 400, 400), Link), 400, 660);
+            // Overlays made in quick succession, several within one millisecond, each keep their own file.
+            string mark = Photo("m.jpg", 4, 4);
+            var names = new System.Collections.Generic.HashSet<string>();
+            for (int i = 0; i < 20; i++) Assert.True(names.Add(c.ImageWatermark(mark, mark, "LT")));
         }
 
         [Fact]
@@ -84,9 +97,9 @@ namespace tests
         public void ImageClassOldLongBuildsSmallLongAndOldPictures()
         {
             var c = new ImageClassOldLong();
-            string e;
-            Check(c.mergeImgSmall("天猫", Photo("a.jpg", 400, 400), "标题", 99, 89, Link), 520, 778);
-            Check(c.mergeImgLong("天猫", Photo("b.jpg", 400, 800), "标题", 99, 89, Link), 520, 968);
+            string e = null;
+            foreach (string p in Twice(() => c.mergeImgSmall("天猫", Photo("a.jpg", 400, 400), "标题", 99, 89, Link))) Check(p, 520, 778);
+            foreach (string p in Twice(() => c.mergeImgLong("天猫", Photo("b.jpg", 400, 800), "标题", 99, 89, Link))) Check(p, 520, 968);
             Check(c.mergeImg(Photo("c.jpg", 500, 500), "标题", 99, 89, Link, out e), 500, 850);
             Check(c.mergeImg_400X400(Photo("d.jpg", 400, 400), "标题", 99, 89, Link, "推荐", out e), 400, 640);
         }
@@ -104,6 +117,11 @@ namespace tests
             string coupon = call("LetterWatermark_XinMoban", new object[] { dir + "/c.jpg", Photo("b.jpg", 500, 800), "标题", "99", "89", "10.00", "天猫" });
             string qr = call("QrcodePicCreate_XinMoban", new object[] { Link, coupon });
             Check(call("ImageWatermark_XinMoban3", new object[] { coupon, coupon, qr }), 500, 800);
+            // A PNG's transparent parts come out white on the padded picture.
+            string clear = Path.Combine(dir, "t.png");
+            using (var b = new Bitmap(40, 40)) b.Save(clear, ImageFormat.Png);
+            using (var b = new Bitmap(call("FillWhiteSpace", new object[] { dir, clear, 10, null })))
+                Assert.Equal(Color.White.ToArgb(), b.GetPixel(5, 5).ToArgb());
         }
 
         [Fact]

@@ -129,12 +129,12 @@ namespace 鹊桥采集
             // Substring(0, 2) keeps only the drive part of the startup path, for example "D:" from
             // "D:\tools\app". Results therefore go to D:\qianyuweixinimg\ whichever folder the
             // program runs from.
-            string imagePath = Application.StartupPath.Substring(0, 2) + @"/qianyuweixinimg/" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".jpg";
+            string imagePath = Application.StartupPath.Substring(0, 2) + @"/qianyuweixinimg/" + DateTime.Now.ToString("yyyyMMddHHmmss") + Guid.NewGuid().ToString("N") + ".jpg";
 
 
             // File.Copy does not overwrite, so the qianyuweixinimg folder must already exist at
-            // the drive root and the name must be new. A second result built within the same
-            // second gets this same name.
+            // the drive root and the name must be new. The GUID after the second keeps results
+            // built within the same second apart.
             File.Copy(Step2Url, imagePath);
             File.Delete(Step2Url);
 
@@ -159,22 +159,22 @@ namespace 鹊桥采集
 
             Image image = Image.FromFile(ChuShiTuPianPath);
             Image image2 = ZoomPicture(image, 470, 620);
-            string Step2UrlPath = Application.StartupPath.Substring(0, 2) + @"/qianyuweixinimg/" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".jpg";
+            string Step2UrlPath = Application.StartupPath.Substring(0, 2) + @"/qianyuweixinimg/" + DateTime.Now.ToString("yyyyMMddHHmmss") + Guid.NewGuid().ToString("N") + ".jpg";
             // Save without a format writes PNG for a freshly created bitmap. This keeps the
             // transparent bands from ZoomPicture despite the .jpg name, so the template shows
             // through them when the file is pasted.
             image2.Save(Step2UrlPath);
+            image2.Dispose();
             string Step2Url = ImageWatermark(Step1UrlBig, Step2UrlPath, "NewImageLong");
 
             File.Delete(waterRemarkPath);
             File.Delete(erWeiMaPath);
             File.Delete(Step1UrlBig);
-            // Step2UrlPath and the final imagePath are both named from the current second in the
-            // same folder, so they can be identical. This temporary file must be deleted before
-            // the File.Copy below, because File.Copy does not overwrite an existing file.
+            // Step2UrlPath and the final imagePath share the folder but not the name, since each
+            // carries its own GUID, so this temporary file never replaces an earlier result.
             File.Delete(Step2UrlPath);
 
-            string imagePath = Application.StartupPath.Substring(0, 2) + @"/qianyuweixinimg/" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".jpg";
+            string imagePath = Application.StartupPath.Substring(0, 2) + @"/qianyuweixinimg/" + DateTime.Now.ToString("yyyyMMddHHmmss") + Guid.NewGuid().ToString("N") + ".jpg";
 
 
             File.Copy(Step2Url, imagePath);
@@ -205,20 +205,21 @@ namespace 鹊桥采集
 
                 Image image2 = ZoomPicture(image, 470, 620);
 
-                string Step2UrlPath = Application.StartupPath.Substring(0, 2) + @"/qianyuweixinimg/" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".jpg";
+                string Step2UrlPath = Application.StartupPath.Substring(0, 2) + @"/qianyuweixinimg/" + DateTime.Now.ToString("yyyyMMddHHmmss") + Guid.NewGuid().ToString("N") + ".jpg";
 
                 image2.Save(Step2UrlPath);
+                image2.Dispose();
 
                 string Step2Url = ImageWatermark(Step1UrlBig, Step2UrlPath, "NewImageLong");
                 errMsg = "";
                 File.Delete(waterRemarkPath);
                 File.Delete(erWeiMaPath);
                 File.Delete(Step1UrlBig);
-                // Must run before the File.Copy below: this temporary file and imagePath share the
-                // one-second naming and can have the same name.
+                // This temporary file and imagePath carry different GUIDs, so neither can replace
+                // an earlier result in the same second.
                 File.Delete(Step2UrlPath);
 
-                string imagePath = Application.StartupPath.Substring(0, 2) + @"/qianyuweixinimg/" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".jpg";
+                string imagePath = Application.StartupPath.Substring(0, 2) + @"/qianyuweixinimg/" + DateTime.Now.ToString("yyyyMMddHHmmss") + Guid.NewGuid().ToString("N") + ".jpg";
 
 
                 File.Copy(Step2Url, imagePath);
@@ -255,9 +256,10 @@ namespace 鹊桥采集
                 // This 470x460 box is shorter than the 470x620 box the long layouts use.
                 Image image2 = ZoomPicture(image, 470, 460);
 
-                string Step2UrlPath = Application.StartupPath.Substring(0, 2) + @"/qianyuweixinimg/" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".jpg";
+                string Step2UrlPath = Application.StartupPath.Substring(0, 2) + @"/qianyuweixinimg/" + DateTime.Now.ToString("yyyyMMddHHmmss") + Guid.NewGuid().ToString("N") + ".jpg";
 
                 image2.Save(Step2UrlPath);
+                image2.Dispose();
 
                 // The NewImageInfoNoIntroLong anchor offsets the photo by +17 and -150, rather
                 // than the +20 and -171 of NewImageLong.
@@ -266,11 +268,11 @@ namespace 鹊桥采集
                 File.Delete(waterRemarkPath);
                 File.Delete(erWeiMaPath);
                 File.Delete(Step1UrlBig);
-                // Must run before the File.Copy below: this temporary file and imagePath share the
-                // one-second naming and can have the same name.
+                // This temporary file and imagePath carry different GUIDs, so neither can replace
+                // an earlier result in the same second.
                 File.Delete(Step2UrlPath);
 
-                string imagePath = Application.StartupPath.Substring(0, 2) + @"/qianyuweixinimg/" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".jpg";
+                string imagePath = Application.StartupPath.Substring(0, 2) + @"/qianyuweixinimg/" + DateTime.Now.ToString("yyyyMMddHHmmss") + Guid.NewGuid().ToString("N") + ".jpg";
 
 
                 File.Copy(Step2Url, imagePath);
@@ -304,8 +306,8 @@ namespace 鹊桥采集
 
                 DateTime dt = System.DateTime.Now;
                 // The date parts are not zero-padded, so 9:05:03.007 contributes "9537". Names
-                // therefore vary in length, and different moments can produce the same name.
-                string time = dt.Year.ToString() + dt.Month.ToString() + dt.Day.ToString() + dt.Hour.ToString() + dt.Minute.ToString() + dt.Second.ToString() + dt.Millisecond.ToString();
+                // therefore vary in length; the GUID appended keeps every name distinct.
+                string time = dt.Year.ToString() + dt.Month.ToString() + dt.Day.ToString() + dt.Hour.ToString() + dt.Minute.ToString() + dt.Second.ToString() + dt.Millisecond.ToString() + Guid.NewGuid().ToString("N");
 
                 Image image = Image.FromFile(path);
                 Image waterimg = Image.FromFile(waterpath);
@@ -355,7 +357,7 @@ namespace 鹊桥采集
             else if (location == "T")
             {
                 x = img.Width / 2 - waterimg.Width / 2;
-                y = img.Height - waterimg.Height;
+                y = 10;
             }
             else if (location == "RT")
             {
@@ -454,7 +456,7 @@ namespace 鹊桥采集
             string extion = Path.GetExtension(path);
             string returnUrl = string.Empty;
             DateTime dt = System.DateTime.Now;
-            string time = dt.Year.ToString() + dt.Month.ToString() + dt.Day.ToString() + dt.Hour.ToString() + dt.Minute.ToString() + dt.Second.ToString() + dt.Millisecond.ToString();
+            string time = dt.Year.ToString() + dt.Month.ToString() + dt.Day.ToString() + dt.Hour.ToString() + dt.Minute.ToString() + dt.Second.ToString() + dt.Millisecond.ToString() + Guid.NewGuid().ToString("N");
             Image image = Image.FromFile(path);
             Graphics g = Graphics.FromImage(image);
             // The "黑体" family must be installed. Otherwise GDI+ substitutes another family and the
@@ -491,6 +493,8 @@ namespace 鹊桥采集
             g.DrawString(Yhj.ToString(), font2, brush3, new Rectangle(300, image.Height - 677, 100, 50), format);
             g.Dispose();
             g = null;
+            font.Dispose(); font1.Dispose(); font2.Dispose(); font3.Dispose(); font4.Dispose();
+            brush.Dispose(); brush1.Dispose(); brush2.Dispose(); brush3.Dispose(); format.Dispose();
 
 
             returnUrl = Path.GetDirectoryName(path) + "/" + time + extion;
@@ -525,7 +529,7 @@ namespace 鹊桥采集
             string extion = Path.GetExtension(path);
             string returnUrl = string.Empty;
             DateTime dt = System.DateTime.Now;
-            string time = dt.Year.ToString() + dt.Month.ToString() + dt.Day.ToString() + dt.Hour.ToString() + dt.Minute.ToString() + dt.Second.ToString() + dt.Millisecond.ToString();
+            string time = dt.Year.ToString() + dt.Month.ToString() + dt.Day.ToString() + dt.Hour.ToString() + dt.Minute.ToString() + dt.Second.ToString() + dt.Millisecond.ToString() + Guid.NewGuid().ToString("N");
             Image image = Image.FromFile(path);
             Graphics g = Graphics.FromImage(image);
             Font font1 = new Font("黑体", 15f);
@@ -552,6 +556,8 @@ namespace 鹊桥采集
             g.DrawString(Yhj.ToString(), font2, brush3, new Rectangle(330, 107, 100, 50), format);
             g.Dispose();
             g = null;
+            font.Dispose(); font1.Dispose(); font2.Dispose(); font3.Dispose(); font4.Dispose();
+            brush.Dispose(); brush1.Dispose(); brush2.Dispose(); brush3.Dispose(); format.Dispose();
 
 
             returnUrl = Path.GetDirectoryName(path) + "/" + time + extion;
@@ -586,7 +592,7 @@ namespace 鹊桥采集
             string extion = Path.GetExtension(path);
             string returnUrl = string.Empty;
             DateTime dt = System.DateTime.Now;
-            string time = dt.Year.ToString() + dt.Month.ToString() + dt.Day.ToString() + dt.Hour.ToString() + dt.Minute.ToString() + dt.Second.ToString() + dt.Millisecond.ToString();
+            string time = dt.Year.ToString() + dt.Month.ToString() + dt.Day.ToString() + dt.Hour.ToString() + dt.Minute.ToString() + dt.Second.ToString() + dt.Millisecond.ToString() + Guid.NewGuid().ToString("N");
             Image image = Image.FromFile(path);
             Graphics g = Graphics.FromImage(image);
 
@@ -616,6 +622,8 @@ namespace 鹊桥采集
             g.DrawString(Yhj.ToString(), font2, brush3, new Rectangle(300, image.Height - 815 - 49, 100, 50), format);
             g.Dispose();
             g = null;
+            font.Dispose(); font1.Dispose(); font2.Dispose(); font3.Dispose(); font4.Dispose();
+            brush.Dispose(); brush1.Dispose(); brush2.Dispose(); brush3.Dispose(); format.Dispose();
 
 
             returnUrl = Path.GetDirectoryName(path) + "/" + time + extion;
@@ -650,7 +658,7 @@ namespace 鹊桥采集
             string extion = Path.GetExtension(path);
             string returnUrl = string.Empty;
             DateTime dt = System.DateTime.Now;
-            string time = dt.Year.ToString() + dt.Month.ToString() + dt.Day.ToString() + dt.Hour.ToString() + dt.Minute.ToString() + dt.Second.ToString() + dt.Millisecond.ToString();
+            string time = dt.Year.ToString() + dt.Month.ToString() + dt.Day.ToString() + dt.Hour.ToString() + dt.Minute.ToString() + dt.Second.ToString() + dt.Millisecond.ToString() + Guid.NewGuid().ToString("N");
             Image image = Image.FromFile(path);
             Graphics g = Graphics.FromImage(image);
 
@@ -678,6 +686,8 @@ namespace 鹊桥采集
             g.DrawString(Yhj.ToString(), font2, brush3, new Rectangle(324, image.Height - 815 - 45, 100, 50), format);
             g.Dispose();
             g = null;
+            font.Dispose(); font1.Dispose(); font2.Dispose(); font3.Dispose(); font4.Dispose();
+            brush.Dispose(); brush1.Dispose(); brush2.Dispose(); brush3.Dispose(); format.Dispose();
 
 
             returnUrl = Path.GetDirectoryName(path) + "/" + time + extion;
@@ -718,7 +728,7 @@ namespace 鹊桥采集
             {
 
                 DateTime dt = System.DateTime.Now;
-                string time = dt.Year.ToString() + dt.Month.ToString() + dt.Day.ToString() + dt.Hour.ToString() + dt.Minute.ToString() + dt.Second.ToString() + dt.Millisecond.ToString();
+                string time = dt.Year.ToString() + dt.Month.ToString() + dt.Day.ToString() + dt.Hour.ToString() + dt.Minute.ToString() + dt.Second.ToString() + dt.Millisecond.ToString() + Guid.NewGuid().ToString("N");
                 Image image = Image.FromFile(path);
                 // Font size by image width: above 700 gives 24, 601–700 gives 23, 501–600 gives
                 // 22, 400–500 gives 20, and under 400 gives 15.
@@ -756,6 +766,7 @@ namespace 鹊桥采集
 
                 g.DrawString(letter, font, brush, new Rectangle(0, image.Height - whiteSpace, image.Width * 3 / 5, whiteSpace), format);
 
+                brush.Dispose();
                 brush = new SolidBrush(Color.Red);
 
                 SizeF TextSize = g.MeasureString("识别", font);
@@ -765,6 +776,7 @@ namespace 鹊桥采集
                 g.DrawString("--长按识别二维码去购物--", font, brush, new Rectangle(0, image.Height - whiteSpace + 6 * Convert.ToInt32(TextSize.Height) - 15, image.Width * 2 / 3, whiteSpace), format);
                 g.Dispose();
                 g = null;
+                font.Dispose(); format.Dispose();
                 brush.Dispose();
                 brush = null;
 
@@ -805,7 +817,7 @@ namespace 鹊桥采集
             {
 
                 DateTime dt = System.DateTime.Now;
-                string time = dt.Year.ToString() + dt.Month.ToString() + dt.Day.ToString() + dt.Hour.ToString() + dt.Minute.ToString() + dt.Second.ToString() + dt.Millisecond.ToString();
+                string time = dt.Year.ToString() + dt.Month.ToString() + dt.Day.ToString() + dt.Hour.ToString() + dt.Minute.ToString() + dt.Second.ToString() + dt.Millisecond.ToString() + Guid.NewGuid().ToString("N");
                 Image image = Image.FromFile(path);
                 // A fixed size of 12, whatever the image width.
                 size = 12;
@@ -822,6 +834,7 @@ namespace 鹊桥采集
 
                 g.DrawString(letter, font, brush, new Rectangle(0, image.Height - whiteSpace, image.Width * 3 / 5, whiteSpace), format);
 
+                brush.Dispose();
                 brush = new SolidBrush(Color.Red);
 
                 Brush brush2 = new SolidBrush(color);
@@ -836,6 +849,7 @@ namespace 鹊桥采集
 
                 g.Dispose();
                 g = null;
+                font.Dispose(); format.Dispose();
 
                 returnUrl = Path.GetDirectoryName(path) + "/" + time + extion;
 
@@ -938,13 +952,13 @@ namespace 鹊桥采集
             string returnUrl = string.Empty;
             try
             {
-                string extion = Path.GetExtension(imgPath);
+                string extion = Path.GetExtension(imgPath).ToLower();
 
                 if (extion == ".jpg" || extion == ".bmp" || extion == ".jpeg" || extion == ".png")
                 {
 
                     DateTime dt = System.DateTime.Now;
-                    string time = dt.Year.ToString() + dt.Month.ToString() + dt.Day.ToString() + dt.Hour.ToString() + dt.Minute.ToString() + dt.Second.ToString() + dt.Millisecond.ToString();
+                    string time = dt.Year.ToString() + dt.Month.ToString() + dt.Day.ToString() + dt.Hour.ToString() + dt.Minute.ToString() + dt.Second.ToString() + dt.Millisecond.ToString() + Guid.NewGuid().ToString("N");
 
                     returnUrl = Path.GetDirectoryName(imgPath) + "/" + time + extion;
 
@@ -962,7 +976,7 @@ namespace 鹊桥采集
                         img = null;
                         image.Dispose();
                         image = null;
-                        System.IO.FileStream fs = new System.IO.FileStream(imgPath, System.IO.FileMode.Open);
+                        System.IO.FileStream fs = new System.IO.FileStream(imgPath, System.IO.FileMode.Open, System.IO.FileAccess.Read);
 
                         Bitmap tempBuff = new Bitmap(fs);
 
@@ -994,13 +1008,14 @@ namespace 鹊桥采集
                     bitmap.SetResolution(HorizontalResolution, VerticalResolution);
 
                     Graphics graphics = Graphics.FromImage(bitmap);
-                    Rectangle rec = new System.Drawing.Rectangle(0, oldHeight, oldWidth, whiteSpaceHeight);
+                    Rectangle rec = new System.Drawing.Rectangle(0, 0, oldWidth, oldHeight + whiteSpaceHeight);
                     SolidBrush sbrush = new SolidBrush(Color.White);
                     //用白填充矩形，以便产生空白处
                     graphics.FillRectangle(sbrush, rec);
                     //画原始图像
                     graphics.DrawImage(image, 0, 0);
 
+                    sbrush.Dispose();
                     graphics.Dispose();
                     graphics = null;
                     System.GC.Collect();
@@ -1056,7 +1071,7 @@ namespace 鹊桥采集
         public string QrcodePicCreateErWeiMa(string str, string savePath)
         {
             DateTime dt = System.DateTime.Now;
-            string time = dt.Year.ToString() + dt.Month.ToString() + dt.Day.ToString() + dt.Hour.ToString() + dt.Minute.ToString() + dt.Second.ToString() + dt.Millisecond.ToString();
+            string time = dt.Year.ToString() + dt.Month.ToString() + dt.Day.ToString() + dt.Hour.ToString() + dt.Minute.ToString() + dt.Second.ToString() + dt.Millisecond.ToString() + Guid.NewGuid().ToString("N");
 
             Image x = generateImg(str);
 
@@ -1101,7 +1116,7 @@ namespace 鹊桥采集
         public string QrcodePicCreate(string str, string savePath)
         {
             DateTime dt = System.DateTime.Now;
-            string time = dt.Year.ToString() + dt.Month.ToString() + dt.Day.ToString() + dt.Hour.ToString() + dt.Minute.ToString() + dt.Second.ToString() + dt.Millisecond.ToString();
+            string time = dt.Year.ToString() + dt.Month.ToString() + dt.Day.ToString() + dt.Hour.ToString() + dt.Minute.ToString() + dt.Second.ToString() + dt.Millisecond.ToString() + Guid.NewGuid().ToString("N");
 
             Image x = generateImg(str);
 

@@ -101,8 +101,8 @@ namespace 鹊桥采集
             if (extensionName == ".jpg" || extensionName == ".bmp" || extensionName == ".jpeg" || extensionName == ".png")
             {
                 DateTime now = System.DateTime.Now;
-                // Name parts are joined without padding, down to milliseconds.
-                string fileName = now.Year.ToString() + now.Month.ToString() + now.Day.ToString() + now.Hour.ToString() + now.Minute.ToString() + now.Second.ToString() + now.Millisecond.ToString();
+                // Name parts are joined without padding, down to milliseconds, then a GUID.
+                string fileName = now.Year.ToString() + now.Month.ToString() + now.Day.ToString() + now.Hour.ToString() + now.Minute.ToString() + now.Second.ToString() + now.Millisecond.ToString() + Guid.NewGuid().ToString("N");
                 Image img = Image.FromFile(path);
                 Image waterimg = Image.FromFile(waterpath);
                 Graphics g = Graphics.FromImage(img);
@@ -166,7 +166,7 @@ namespace 鹊桥采集
             else if (location == "T")//上中
             {
                 x = img.Width / 2 - waterimg.Width / 2;
-                y = img.Height - waterimg.Height;
+                y = 10;
             }
             else if (location == "RT")//上右
             {
@@ -258,7 +258,7 @@ namespace 鹊桥采集
             if (extensionName == ".jpg" || extensionName == ".bmp" || extensionName == ".jpeg" || extensionName == ".png")
             {
                 DateTime now = System.DateTime.Now;
-                string fileName = now.Year.ToString() + now.Month.ToString() + now.Day.ToString() + now.Hour.ToString() + now.Minute.ToString() + now.Second.ToString() + now.Millisecond.ToString();
+                string fileName = now.Year.ToString() + now.Month.ToString() + now.Day.ToString() + now.Hour.ToString() + now.Minute.ToString() + now.Second.ToString() + now.Millisecond.ToString() + Guid.NewGuid().ToString("N");
                 Image img = Image.FromFile(path);
 
                 // Font size steps by image width: over 700 gives 24, 601..700 gives 23, 501..600
@@ -298,6 +298,7 @@ namespace 鹊桥采集
                 g.DrawString(letter, font, brush, new Rectangle(0, img.Height - whiteSpace, img.Width * 3 / 5, whiteSpace), letter_format);
 
                 //加入文字
+                brush.Dispose();
                 brush = new SolidBrush(Color.Red);
                 SizeF size = g.MeasureString("识别", font);
 
@@ -307,6 +308,8 @@ namespace 鹊桥采集
 
                 g.Dispose();
                 g = null;
+                font.Dispose();
+                letter_format.Dispose();
                 brush.Dispose();
                 brush = null;
 
@@ -353,7 +356,7 @@ namespace 鹊桥采集
             if (extensionName == ".jpg" || extensionName == ".bmp" || extensionName == ".jpeg" || extensionName == ".png")
             {
                 DateTime now = System.DateTime.Now;
-                string fileName = now.Year.ToString() + now.Month.ToString() + now.Day.ToString() + now.Hour.ToString() + now.Minute.ToString() + now.Second.ToString() + now.Millisecond.ToString();
+                string fileName = now.Year.ToString() + now.Month.ToString() + now.Day.ToString() + now.Hour.ToString() + now.Minute.ToString() + now.Second.ToString() + now.Millisecond.ToString() + Guid.NewGuid().ToString("N");
                 Image img = Image.FromFile(path);
 
                 //非系统设置字号
@@ -370,6 +373,7 @@ namespace 鹊桥采集
                 g.DrawString(letter, font, brush, new Rectangle(0, img.Height - whiteSpace, img.Width * 3 / 5, whiteSpace), letter_format);
 
                 //加入文字
+                brush.Dispose();
                 brush = new SolidBrush(Color.Red);
 
                 //颜色修改
@@ -387,6 +391,8 @@ namespace 鹊桥采集
 
                 g.Dispose();
                 g = null;
+                font.Dispose();
+                letter_format.Dispose();
 
                 resultPath = Path.GetDirectoryName(path) + "/" + fileName + extensionName;
 
@@ -439,7 +445,7 @@ namespace 鹊桥采集
             if (extensionName == ".jpg" || extensionName == ".bmp" || extensionName == ".jpeg" || extensionName == ".png")
             {
                 DateTime now = System.DateTime.Now;
-                string fileName = now.Year.ToString() + now.Month.ToString() + now.Day.ToString() + now.Hour.ToString() + now.Minute.ToString() + now.Second.ToString() + now.Millisecond.ToString();
+                string fileName = now.Year.ToString() + now.Month.ToString() + now.Day.ToString() + now.Hour.ToString() + now.Minute.ToString() + now.Second.ToString() + now.Millisecond.ToString() + Guid.NewGuid().ToString("N");
                 Image img = Image.FromFile(path);
                 //400x400尺寸文字大小
                 font_size = 13;
@@ -456,6 +462,8 @@ namespace 鹊桥采集
 
                 g.Dispose();
                 g = null;
+                font.Dispose();
+                letter_format.Dispose();
 
                 resultPath = Path.GetDirectoryName(path) + "/" + fileName + extensionName;
 
@@ -572,13 +580,13 @@ namespace 鹊桥采集
             String fileNameOut = string.Empty;
             try
             {
-                string extensionName = Path.GetExtension(imgPath);
+                string extensionName = Path.GetExtension(imgPath).ToLower();
 
                 //jpeg格式
                 if (extensionName == ".jpg" || extensionName == ".bmp" || extensionName == ".jpeg" || extensionName == ".png")
                 {
                     DateTime now = System.DateTime.Now;
-                    string fileName = now.Year.ToString() + now.Month.ToString() + now.Day.ToString() + now.Hour.ToString() + now.Minute.ToString() + now.Second.ToString() + now.Millisecond.ToString();
+                    string fileName = now.Year.ToString() + now.Month.ToString() + now.Day.ToString() + now.Hour.ToString() + now.Minute.ToString() + now.Second.ToString() + now.Millisecond.ToString() + Guid.NewGuid().ToString("N");
                     fileNameOut = Path.GetDirectoryName(imgPath) + "/" + fileName + extensionName;
 
                     Bitmap bit = new Bitmap(imgPath);
@@ -594,7 +602,7 @@ namespace 鹊桥采集
                         bit = null;
                         img.Dispose();
                         img = null;
-                        FileStream fs = new FileStream(imgPath, FileMode.Open);
+                        FileStream fs = new FileStream(imgPath, FileMode.Open, FileAccess.Read);
                         Bitmap bitPic = new Bitmap(fs);
                         bitPic.SetResolution(96, 96);
                         // GetHbitmap makes a GDI handle that the garbage collector does not free;
@@ -621,13 +629,14 @@ namespace 鹊桥采集
                     //设置分辨率（不设置的话，补白将是原比例）
                     whitePicture.SetResolution(horRes, verRes);
                     Graphics g = Graphics.FromImage(whitePicture);
-                    Rectangle imgRect = new Rectangle(0, hd, wd, whiteSpaceHeight);
+                    Rectangle imgRect = new Rectangle(0, 0, wd, hd + whiteSpaceHeight);
                     Brush brush = new SolidBrush(Color.White);
                     g.FillRectangle(brush, imgRect);
                     // DrawImage at a point scales by the ratio of source to target DPI.
                     // whitePicture took img's resolution above, so the photo lands at 1:1 pixel
                     // size in the top wd x hd area.
                     g.DrawImage(img, 0, 0);
+                    brush.Dispose();
                     g.Dispose();
                     g = null;
                     GC.Collect();
@@ -688,7 +697,7 @@ namespace 鹊桥采集
         public string QrcodePicCreate_Moban(string str, string savePath)
         {
             DateTime now = System.DateTime.Now;
-            string fileName = now.Year.ToString() + now.Month.ToString() + now.Day.ToString() + now.Hour.ToString() + now.Minute.ToString() + now.Second.ToString() + now.Millisecond.ToString();
+            string fileName = now.Year.ToString() + now.Month.ToString() + now.Day.ToString() + now.Hour.ToString() + now.Minute.ToString() + now.Second.ToString() + now.Millisecond.ToString() + Guid.NewGuid().ToString("N");
 
             Image img = generateImg(str);
             Image iWater = Image.FromFile(savePath);

@@ -128,7 +128,7 @@ namespace 鹊桥采集
                     nowTime.Hour.ToString() +
                     nowTime.Minute.ToString() +
                     nowTime.Second.ToString() +
-                    nowTime.Millisecond.ToString();
+                    nowTime.Millisecond.ToString() + Guid.NewGuid().ToString("N");
                 //打开欲添加水印的图片 
                 System.Drawing.Image img = System.Drawing.Image.FromFile(path);
                 //打开水印图片 
@@ -193,8 +193,8 @@ namespace 鹊桥采集
             else if (location == "T")
             {
                 coordinateX = img.Width / 2 - waterimg.Width / 2;
-                // Centers the watermark horizontally and sets it flush with the bottom edge.
-                coordinateY = (img.Height - waterimg.Height);
+                // Centers the watermark horizontally, 10 px below the top edge like "LT".
+                coordinateY = 10;
             }
             //右上 
             else if (location == "RT")
@@ -299,7 +299,7 @@ namespace 鹊桥采集
                     nowTime.Hour.ToString() +
                     nowTime.Minute.ToString() +
                     nowTime.Second.ToString() +
-                    nowTime.Millisecond.ToString();
+                    nowTime.Millisecond.ToString() + Guid.NewGuid().ToString("N");
                 //打开欲添加水印的图片 
                 System.Drawing.Image img = System.Drawing.Image.FromFile(path);
 
@@ -346,6 +346,7 @@ namespace 鹊桥采集
                     sf);
 
                 //画出固定的字符
+                b.Dispose();
                 b = new SolidBrush(Color.Red);
                 // Height of one line in the current font. The hint is placed six lines into the
                 // band, less 15 px.
@@ -360,6 +361,8 @@ namespace 鹊桥采集
 
                 g.Dispose();
                 g = null;
+                f.Dispose();
+                sf.Dispose();
                 b.Dispose();
                 b = null;
 
@@ -402,7 +405,7 @@ namespace 鹊桥采集
                     nowTime.Hour.ToString() +
                     nowTime.Minute.ToString() +
                     nowTime.Second.ToString() +
-                    nowTime.Millisecond.ToString();
+                    nowTime.Millisecond.ToString() + Guid.NewGuid().ToString("N");
                 //打开欲添加水印的图片 
                 System.Drawing.Image img = System.Drawing.Image.FromFile(path);
 
@@ -426,6 +429,7 @@ namespace 鹊桥采集
                     sf);
 
                 //画出固定的字符
+                b.Dispose();
                 b = new SolidBrush(Color.Red);
                 Brush ruanwenBrush = new SolidBrush(color);
                 SizeF size = g.MeasureString(
@@ -455,6 +459,8 @@ namespace 鹊桥采集
 
                 g.Dispose();
                 g = null;
+                f.Dispose();
+                sf.Dispose();
                 //保存文件 
                 savepath = System.IO.Path.GetDirectoryName(path) + "/" + newname + ex;
 
@@ -500,7 +506,7 @@ namespace 鹊桥采集
                     nowTime.Hour.ToString() +
                     nowTime.Minute.ToString() +
                     nowTime.Second.ToString() +
-                    nowTime.Millisecond.ToString();
+                    nowTime.Millisecond.ToString() + Guid.NewGuid().ToString("N");
                 //打开欲添加水印的图片 
                 System.Drawing.Image img = System.Drawing.Image.FromFile(path);
 
@@ -523,17 +529,21 @@ namespace 鹊桥采集
                     new System.Drawing.Rectangle(0, 420, img.Width * 3 / 5, whiteSpace),
                     sf);
                 //画软文
+                f.Dispose();
                 f = new Font("微软雅黑", 12);
                 g.DrawString(ruanwen, f, b, new System.Drawing.Rectangle(0, 570, img.Width, whiteSpace), sf);
 
                 //画出分割线
+                b.Dispose();
                 b = new SolidBrush(Color.DarkGoldenrod);
                 // The separator label uses the 12-pt font set for the recommendation text and sits
                 // at row 550, just above that text at row 570.
                 g.DrawString("----------------------推荐理由----------------------", f, b, new System.Drawing.Rectangle(0, 550, img.Width, whiteSpace), sf);
 
                 //画出原价
+                f.Dispose();
                 f = new System.Drawing.Font("黑体", font);
+                b.Dispose();
                 b = new SolidBrush(Color.Gray);
                 // double.ToString follows the current culture, so 19.9 prints as "19.9" or "19,9".
                 // No currency sign is added.
@@ -543,7 +553,9 @@ namespace 鹊桥采集
                     sf);
 
                 //画出券后价
+                f.Dispose();
                 f = new System.Drawing.Font("黑体", 22);
+                b.Dispose();
                 b = new SolidBrush(Color.OrangeRed);
                 g.DrawString(quanhoujia.ToString(),
                    f, b,
@@ -552,7 +564,9 @@ namespace 鹊桥采集
 
 
                 //画出优惠券
+                f.Dispose();
                 f = new System.Drawing.Font("黑体", 11);
+                b.Dispose();
                 b = new SolidBrush(Color.OrangeRed);
                 // The coupon value gets a "元" suffix at (32, 530). It is drawn after the prices,
                 // so it lies on top wherever they overlap.
@@ -564,6 +578,8 @@ namespace 鹊桥采集
 
                 g.Dispose();
                 g = null;
+                f.Dispose();
+                sf.Dispose();
                 //保存文件 
                 savepath = System.IO.Path.GetDirectoryName(path) + "/" + newname + ex;
 
@@ -604,7 +620,7 @@ namespace 鹊桥采集
                     nowTime.Hour.ToString() +
                     nowTime.Minute.ToString() +
                     nowTime.Second.ToString() +
-                    nowTime.Millisecond.ToString();
+                    nowTime.Millisecond.ToString() + Guid.NewGuid().ToString("N");
                 //打开欲添加水印的图片 
                 System.Drawing.Image img = System.Drawing.Image.FromFile(path);
 
@@ -624,6 +640,8 @@ namespace 鹊桥采集
 
                 g.Dispose();
                 g = null;
+                f.Dispose();
+                sf.Dispose();
                 //保存文件 
                 savepath = System.IO.Path.GetDirectoryName(path) + "/" + newname + ex;
 
@@ -734,10 +752,10 @@ namespace 鹊桥采集
             string tempMmepath = string.Empty;
             try
             {
-                string ex = Path.GetExtension(imgPath);
+                string ex = Path.GetExtension(imgPath).ToLower();
 
-                // An unsupported or upper-case extension skips all work and returns an empty
-                // string, with errMsg empty.
+                // An unsupported extension skips all work and returns an empty string, with errMsg
+                // empty. An upper-case one is accepted and the output takes it in lower case.
                 if (ex == ".jpg" || ex == ".bmp" || ex == ".jpeg" || ex == ".png")
                 {
                     DateTime nowTime = DateTime.Now;
@@ -748,7 +766,7 @@ namespace 鹊桥采集
                       nowTime.Hour.ToString() +
                       nowTime.Minute.ToString() +
                       nowTime.Second.ToString() +
-                      nowTime.Millisecond.ToString();
+                      nowTime.Millisecond.ToString() + Guid.NewGuid().ToString("N");
                     tempMmepath = Path.GetDirectoryName(imgPath) + "/" + newName + ex;
 
                     Bitmap sourceImage = new Bitmap(imgPath);
@@ -764,7 +782,7 @@ namespace 鹊桥采集
                         tempMadeImage = null;
                         //without this, the image not display 
                         //need to bitmap.setResolution(96,96)
-                        using (FileStream fs = new FileStream(imgPath, FileMode.Open))
+                        using (FileStream fs = new FileStream(imgPath, FileMode.Open, FileAccess.Read))
                         {
                             using (Bitmap bitmap = new Bitmap(fs))
                             {
@@ -793,13 +811,14 @@ namespace 鹊桥采集
                     backgroundBitmap.SetResolution(pResolutionX, pResolutionY); //DPI<dots  per  inch>采样频率，主要用来表示图像输入和输出的单位长度像素点的个数
                     Graphics gra = Graphics.FromImage(backgroundBitmap);
 
-                    Rectangle brushRect = new Rectangle(0, height, width, whiteSpaceHeight);
+                    Rectangle brushRect = new Rectangle(0, 0, width, height + whiteSpaceHeight);
                     SolidBrush brush = new SolidBrush(System.Drawing.Color.White);
-                    // Only the band below the picture is filled. The picture itself covers rows 0
-                    // to height-1.
+                    // The whole canvas is filled, so transparent parts of the picture drawn over
+                    // rows 0 to height-1 show white as well.
                     gra.FillRectangle(brush, brushRect);
 
                     gra.DrawImage(tempMadeImage, 0, 0);
+                    brush.Dispose();
                     gra.Dispose();
                     gra = null;
                     System.GC.Collect();
@@ -857,7 +876,7 @@ namespace 鹊桥采集
                 nowTime.Hour.ToString() +
                 nowTime.Minute.ToString() +
                 nowTime.Second.ToString() +
-                nowTime.Millisecond.ToString();
+                nowTime.Millisecond.ToString() + Guid.NewGuid().ToString("N");
 
             Image QrcodeImage = generateImg(str);
 
@@ -902,7 +921,7 @@ namespace 鹊桥采集
                 nowTime.Hour.ToString() +
                 nowTime.Minute.ToString() +
                 nowTime.Second.ToString() +
-                nowTime.Millisecond.ToString();
+                nowTime.Millisecond.ToString() + Guid.NewGuid().ToString("N");
 
             Image QrcodeImage = generateImg(str);
 

@@ -121,10 +121,10 @@ namespace 鹊桥采集
             File.Delete(NewBRImgPath);
 
             //获取初始路径
-            string SavePath = System.Windows.Forms.Application.StartupPath.Substring(0, 2) + @"/qianyuweixinimg/" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".jpg";
+            string SavePath = System.Windows.Forms.Application.StartupPath.Substring(0, 2) + @"/qianyuweixinimg/" + DateTime.Now.ToString("yyyyMMddHHmmss") + Guid.NewGuid().ToString("N") + ".jpg";
 
-            // The output name has one-second resolution and File.Copy does not overwrite, so two
-            // calls within the same second throw. The qianyuweixinimg folder on the startup drive
+            // The GUID after the second keeps two calls within the same second apart, since
+            // File.Copy does not overwrite. The qianyuweixinimg folder on the startup drive
             // must already exist.
             File.Copy(finilyImgPath, SavePath);
             File.Delete(finilyImgPath);
@@ -146,10 +146,11 @@ namespace 鹊桥采集
             Image img = ZoomPicture(bitmap1, 470, 620);
 
             //照片重画一下把左右两边的白边加上
-            string NewChuShiTuPianPath = System.Windows.Forms.Application.StartupPath.Substring(0, 2) + @"/qianyuweixinimg/" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".jpg";
+            string NewChuShiTuPianPath = System.Windows.Forms.Application.StartupPath.Substring(0, 2) + @"/qianyuweixinimg/" + DateTime.Now.ToString("yyyyMMddHHmmss") + Guid.NewGuid().ToString("N") + ".jpg";
             // Save(string) writes in the bitmap's own format, not the format the .jpg extension
             // suggests.
             img.Save(NewChuShiTuPianPath);
+            img.Dispose();
             // NewImageLong puts the 470-wide box 20 px past the template's right edge, where it is
             // clipped. Its bottom sits 171 px above the template's bottom.
             string finilyImgPath = ImageWatermark(NewBRImgPath, NewChuShiTuPianPath, "NewImageLong");
@@ -159,12 +160,12 @@ namespace 鹊桥采集
             File.Delete(imgpath);
             File.Delete(erWeiMaImgPath);
             File.Delete(NewBRImgPath);
-            // This file is deleted before SavePath is copied. Both names come from the same
-            // second-resolution stamp and can be identical, so this order keeps the name free.
+            // This temporary file and SavePath carry different GUIDs, so neither replaces an
+            // earlier result made in the same second.
             File.Delete(NewChuShiTuPianPath);
 
             //获取初始路径
-            string SavePath = System.Windows.Forms.Application.StartupPath.Substring(0, 2) + @"/qianyuweixinimg/" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".jpg";
+            string SavePath = System.Windows.Forms.Application.StartupPath.Substring(0, 2) + @"/qianyuweixinimg/" + DateTime.Now.ToString("yyyyMMddHHmmss") + Guid.NewGuid().ToString("N") + ".jpg";
 
             File.Copy(finilyImgPath, SavePath);
             File.Delete(finilyImgPath);
@@ -267,9 +268,9 @@ namespace 鹊桥采集
             if (ext == ".jpg" || ext == ".bmp" || ext == ".jpeg" || ext == ".png")
             {
                 DateTime dt = DateTime.Now;
-                // Time parts are joined without zero padding. Names are unique only while calls
-                // fall in different milliseconds, and different times can produce the same digits.
-                string timeStr = dt.Year.ToString() + dt.Month.ToString() + dt.Day.ToString() + dt.Hour.ToString() + dt.Minute.ToString() + dt.Second.ToString() + dt.Millisecond.ToString();
+                // Time parts are joined without zero padding; the GUID appended keeps names unique
+                // across calls in the same millisecond and times with the same digits.
+                string timeStr = dt.Year.ToString() + dt.Month.ToString() + dt.Day.ToString() + dt.Hour.ToString() + dt.Minute.ToString() + dt.Second.ToString() + dt.Millisecond.ToString() + Guid.NewGuid().ToString("N");
 
                 Image backImg = Image.FromFile(path);//创建图片对象
 
@@ -326,7 +327,7 @@ namespace 鹊桥采集
             else if (location == "T")
             {
                 x = img.Width / 2 - waterimg.Width / 2;
-                y = img.Height - waterimg.Height;
+                y = 10;
             }
             else if (location == "RT")
             {
@@ -426,7 +427,7 @@ namespace 鹊桥采集
             string timeStr = dt.Year.ToString() + dt.Month.ToString() +
                 dt.Day.ToString() + dt.Hour.ToString() +
                 dt.Minute.ToString() + dt.Second.ToString() +
-                dt.Millisecond.ToString();
+                dt.Millisecond.ToString() + Guid.NewGuid().ToString("N");
             Image image = Image.FromFile(path);
             Graphics graphics = Graphics.FromImage(image);
             Font font = new System.Drawing.Font("华文细黑", 15);
@@ -451,6 +452,12 @@ namespace 鹊桥采集
             graphics.DrawString(val.ToString() + "元", font3, brush3, new Rectangle(322, image.Height - 665, 320, 50), format);
             graphics.Dispose();
             graphics = null;
+            font.Dispose();
+            font2.Dispose();
+            font3.Dispose();
+            brush1.Dispose();
+            brush3.Dispose();
+            format.Dispose();
             brush.Dispose();
             brush = null;
             wordPath = System.IO.Path.GetDirectoryName(path) + "/" + timeStr + ext;
@@ -484,7 +491,7 @@ namespace 鹊桥采集
             string timeStr = dt.Year.ToString() + dt.Month.ToString() +
                 dt.Day.ToString() + dt.Hour.ToString() +
                 dt.Minute.ToString() + dt.Second.ToString() +
-                dt.Millisecond.ToString();
+                dt.Millisecond.ToString() + Guid.NewGuid().ToString("N");
             Image image = Image.FromFile(path);
             Graphics graphics = Graphics.FromImage(image);
             Font font = new System.Drawing.Font("华文细黑", 18);
@@ -504,6 +511,12 @@ namespace 鹊桥采集
             graphics.DrawString(val.ToString() + "元", font3, brush3, new Rectangle(322, image.Height - 815-40, 100, 50), format);
             graphics.Dispose();
             graphics = null;
+            font.Dispose();
+            font2.Dispose();
+            font3.Dispose();
+            brush1.Dispose();
+            brush3.Dispose();
+            format.Dispose();
             brush.Dispose();
             brush = null;
             wordPath = System.IO.Path.GetDirectoryName(path) + "/" + timeStr + ext;
@@ -543,7 +556,7 @@ namespace 鹊桥采集
                 string timeStr = dt.Year.ToString() + dt.Month.ToString() +
                     dt.Day.ToString() + dt.Hour.ToString() +
                     dt.Minute.ToString() + dt.Second.ToString() +
-                    dt.Millisecond.ToString();
+                    dt.Millisecond.ToString() + Guid.NewGuid().ToString("N");
                 Image image = Image.FromFile(path);
                 // Font size by image width: above 700 is 24, 601–700 is 23, 501–600 is 22, 400–500
                 // is 20, and anything narrower is 15.
@@ -580,6 +593,7 @@ namespace 鹊桥采集
                                     new Rectangle(0, image.Height - whiteSpace,
                                                   image.Width * 3 / 5, whiteSpace),
                                                   format);
+                brush.Dispose();
                 brush = new SolidBrush(Color.Red);
                 SizeF size1 = graphics.MeasureString("识别", font);
                 // Places the prompt six lines of text below the band top, minus 15 px, so it falls
@@ -589,6 +603,8 @@ namespace 鹊桥采集
                                             image.Width * 2 / 3, whiteSpace), format);
                 graphics.Dispose();
                 graphics = null;
+                font.Dispose();
+                format.Dispose();
                 brush.Dispose();
                 brush = null;
                 wordPath = System.IO.Path.GetDirectoryName(path) + "/" + timeStr + ext;
@@ -623,7 +639,7 @@ namespace 鹊桥采集
                 string timeStr = dt.Year.ToString() + dt.Month.ToString() +
                     dt.Day.ToString() + dt.Hour.ToString() +
                     dt.Minute.ToString() + dt.Second.ToString() +
-                    dt.Millisecond.ToString();
+                    dt.Millisecond.ToString() + Guid.NewGuid().ToString("N");
                 Image image = Image.FromFile(path);
                 size = 12;
 
@@ -638,6 +654,7 @@ namespace 鹊桥采集
                                     new Rectangle(0, image.Height - whiteSpace,
                                                   image.Width * 3 / 5, whiteSpace),
                                                   format);
+                brush.Dispose();
                 brush = new SolidBrush(Color.Red);
                 Brush brush2 = new SolidBrush(color);
                 SizeF size1 = graphics.MeasureString("识别", font);
@@ -656,6 +673,8 @@ namespace 鹊桥采集
 
                 graphics.Dispose();
                 graphics = null;
+                font.Dispose();
+                format.Dispose();
                 wordPath = System.IO.Path.GetDirectoryName(path) + "/" + timeStr + ext;
                 //解决带字水印png图片无法加高质量
                 MemoryStream ms = new MemoryStream();
@@ -753,14 +772,14 @@ namespace 鹊桥采集
             string savePath = string.Empty;
             try
             {
-                string ext = System.IO.Path.GetExtension(imgPath);
+                string ext = System.IO.Path.GetExtension(imgPath).ToLower();
                 if (ext == ".jpg" || ext == ".bmp" || ext == ".jpeg" || ext == ".png")
                 {
                     DateTime dt = DateTime.Now;
                     string timeStr = dt.Year.ToString() + dt.Month.ToString() +
                         dt.Day.ToString() + dt.Hour.ToString() +
                         dt.Minute.ToString() + dt.Second.ToString() +
-                        dt.Millisecond.ToString();
+                        dt.Millisecond.ToString() + Guid.NewGuid().ToString("N");
                     savePath = System.IO.Path.GetDirectoryName(imgPath) + "/" + timeStr + ext;
                     // new Bitmap(path) keeps the file open until it is disposed.
                     Bitmap bitm = new Bitmap(imgPath);
@@ -775,7 +794,7 @@ namespace 鹊桥采集
                         img = null;
                         //first,将原始图片文件转换为Bitmap
 
-                        FileStream fs = new System.IO.FileStream(imgPath, FileMode.Open);
+                        FileStream fs = new System.IO.FileStream(imgPath, FileMode.Open, FileAccess.Read);
                         Bitmap bitmap = new System.Drawing.Bitmap(fs);
                         bitmap.SetResolution(96, 96);
                         IntPtr hIcon = bitmap.GetHbitmap();
@@ -801,10 +820,11 @@ namespace 鹊桥采集
                     bmp1.SetResolution(hResolution, vResolution);
 
                     Graphics g = Graphics.FromImage(bmp1);
-                    Rectangle destRect = new Rectangle(0, height, width, whiteSpaceHeight);
+                    Rectangle destRect = new Rectangle(0, 0, width, height + whiteSpaceHeight);
                     Brush whiteColor = new SolidBrush(Color.White);
                     g.FillRectangle(whiteColor, destRect);  //填充白色矩形
                     g.DrawImage(img, 0, 0);
+                    whiteColor.Dispose();
 
                     //将原图片合并至背景图上
                     g.Dispose(); //释放imgDest资源
@@ -861,12 +881,11 @@ namespace 鹊桥采集
         {
             //生成二维码图片
             DateTime dt = DateTime.Now;
-            // Produces the same unpadded time name as the other writers, so a QR file made in the
-            // same millisecond as another file would reuse that file's digits.
+            // Produces the same unpadded time name plus GUID as the other writers.
             string timeStr = dt.Year.ToString() + dt.Month.ToString() +
                 dt.Day.ToString() + dt.Hour.ToString() +
                 dt.Minute.ToString() + dt.Second.ToString() +
-                dt.Millisecond.ToString();
+                dt.Millisecond.ToString() + Guid.NewGuid().ToString("N");
             Image erweimaImg = generateImg(str);
             //加载背景图
             Image backImg = Image.FromFile(savePath);
@@ -906,7 +925,7 @@ namespace 鹊桥采集
             string timeStr = dt.Year.ToString() + dt.Month.ToString() +
                 dt.Day.ToString() + dt.Hour.ToString() +
                 dt.Minute.ToString() + dt.Second.ToString() +
-                dt.Millisecond.ToString();
+                dt.Millisecond.ToString() + Guid.NewGuid().ToString("N");
             Image erweimaImg = generateImg(str);
             //加载背景图
             Image backImg = Image.FromFile(savePath);

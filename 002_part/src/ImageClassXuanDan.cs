@@ -52,8 +52,9 @@ namespace 鹊桥采集
                 string minute = newtime.Minute.ToString();
                 string second = newtime.Second.ToString();
                 string us = newtime.Millisecond.ToString();
-                // The parts are not zero-padded. 2018-11-21 09:05:03.007 gives "201811219537".
-                string strFileName = year + month + day + hour + minute + second + us;
+                // The parts are not zero-padded. 2018-11-21 09:05:03.007 gives "201811219537",
+                // followed by a GUID so that no two calls share a name.
+                string strFileName = year + month + day + hour + minute + second + us + Guid.NewGuid().ToString("N");
 
 
                 System.Drawing.Image img = System.Drawing.Image.FromFile(path);
@@ -107,7 +108,7 @@ namespace 鹊桥采集
                 string minute = newtime.Minute.ToString();
                 string second = newtime.Second.ToString();
                 string us = newtime.Millisecond.ToString();
-                string strFileName = year + month + day + hour + minute + second + us;
+                string strFileName = year + month + day + hour + minute + second + us + Guid.NewGuid().ToString("N");
 
 
                 System.Drawing.Image img = System.Drawing.Image.FromFile(path);
@@ -162,7 +163,7 @@ namespace 鹊桥采集
                 string minute = newtime.Minute.ToString();
                 string second = newtime.Second.ToString();
                 string us = newtime.Millisecond.ToString();
-                string strFileName = year + month + day + hour + minute + second + us;
+                string strFileName = year + month + day + hour + minute + second + us + Guid.NewGuid().ToString("N");
 
 
                 System.Drawing.Image img = System.Drawing.Image.FromFile(path);
@@ -219,7 +220,7 @@ namespace 鹊桥采集
                 // Integer division rounds each half down. Image width 601 with watermark 201 gives
                 // 300 - 100 = 200.
                 x_location = img.Width / 2 - waterimg.Width / 2;
-                y_location = img.Height - waterimg.Height;
+                y_location = 10;
             }
             else if (location == "RT")
             {
@@ -311,7 +312,7 @@ namespace 鹊桥采集
                 string minute = newtime.Minute.ToString();
                 string second = newtime.Second.ToString();
                 string us = newtime.Millisecond.ToString();
-                string strFileName = year + month + day + hour + minute + second + us;
+                string strFileName = year + month + day + hour + minute + second + us + Guid.NewGuid().ToString("N");
 
                 System.Drawing.Image tempImg = System.Drawing.Image.FromFile(path);
                 // Font size follows image width: above 700 gives 24, 601–700 gives 23, 501–600
@@ -348,6 +349,7 @@ namespace 鹊桥采集
                 //往图片上写文字
                 
                 g.DrawString(letter, font, brush, new Rectangle(0, tempImg.Height - whiteSpace, tempImg.Width * 3 / 5, whiteSpace), stringflot);
+                brush.Dispose();
                 brush = new System.Drawing.SolidBrush(System.Drawing.Color.Red);
                 // The height of two sample characters in the current font serves as the line
                 // height for placing the lines below.
@@ -358,6 +360,8 @@ namespace 鹊桥采集
              
                 g.Dispose();  //GDI+ 生成的对象在程序运行期间不会终止，因此当处理完图片之后必须调用它的Dispose，以便及时回收相关内存
                 g = null;
+                font.Dispose();
+                stringflot.Dispose();
                 brush.Dispose();
                 brush = null;
 
@@ -383,7 +387,7 @@ namespace 鹊桥采集
         public string LetterWatermark_XinMoban(string savePath, string path, string title, string yuanjia,string quanhoujia,string youhuiquan,string leixing) 
         {
             int letterShow_size = 0;   //水印字体大小
-            string extension = System.IO.Path.GetExtension(path);
+            string extension = System.IO.Path.GetExtension(path).ToLower();
             string savepath = string.Empty;
 
             if (extension == ".jpg" || extension == ".bmp" || extension == ".jpeg" || extension == ".png")
@@ -397,7 +401,7 @@ namespace 鹊桥采集
                 string minute = newtime.Minute.ToString();
                 string second = newtime.Second.ToString();
                 string us = newtime.Millisecond.ToString();
-                string strFileName = year + month + day + hour + minute + second + us;
+                string strFileName = year + month + day + hour + minute + second + us + Guid.NewGuid().ToString("N");
 
                 // All positions in this method are fixed pixel coordinates for the coupon
                 // template, not scaled to the image.
@@ -418,30 +422,39 @@ namespace 鹊桥采集
                 //往图片上写文字
                 g.DrawString(leixing, font, brush, new Rectangle(26, 45, 100, 40), stringflot);
 
+                brush.Dispose();
                 brush = new System.Drawing.SolidBrush(System.Drawing.Color.Black);
 
                 letterShow_size = 15;
+                font.Dispose();
                 font = new Font("文泉驿正黑", letterShow_size);
                 SizeF afterWidth = g.MeasureString("识别", font);
                 // The leading spaces push the first title line past the type label. Wrapped lines
                 // start at x 0.
                 g.DrawString("               " + title, font, brush, new Rectangle(0, 45, 430, 150), stringflot);
+                brush.Dispose();
                 brush = new System.Drawing.SolidBrush(System.Drawing.Color.Red);
                 g.DrawString(quanhoujia + "元", font, brush, new Rectangle(45, 102, 430, 100), stringflot);
 
                 letterShow_size = 12;
+                font.Dispose();
                 font = new Font("文泉驿正黑", letterShow_size);
+                brush.Dispose();
                 brush = new System.Drawing.SolidBrush(System.Drawing.Color.Black);
                 g.DrawString(yuanjia + "元", font, brush, new Rectangle(75, 130, 430, 125), stringflot);
 
                 letterShow_size = 14;
+                font.Dispose();
                 font = new Font("文泉驿正黑", letterShow_size);
+                brush.Dispose();
                 brush = new System.Drawing.SolidBrush(System.Drawing.Color.White);
                 // Only the part before the first '.' is shown, so "5.00" becomes "5元". int.Parse
                 // throws if that part is empty or not a whole number.
                 g.DrawString(((int.Parse(youhuiquan.Split('.')[0])) + "元"), font, brush, new Rectangle(330, 115, 430, 150), stringflot);
                 g.Dispose();  //GDI+ 生成的对象在程序运行期间不会终止，因此当处理完图片之后必须调用它的Dispose，以便及时回收相关内存
                 g = null;
+                font.Dispose();
+                stringflot.Dispose();
                 brush.Dispose();
                 brush = null;
 
@@ -489,7 +502,7 @@ namespace 鹊桥采集
                 string minute = newtime.Minute.ToString();
                 string second = newtime.Second.ToString();
                 string us = newtime.Millisecond.ToString();
-                string strFileName = year + month + day + hour + minute + second + us;
+                string strFileName = year + month + day + hour + minute + second + us + Guid.NewGuid().ToString("N");
 
                 System.Drawing.Image tempImg = System.Drawing.Image.FromFile(path);
                 letterShow_size = 12;
@@ -507,6 +520,7 @@ namespace 鹊桥采集
                 //往图片上写文字
 
                 g.DrawString(letter, font, brush, new Rectangle(0, tempImg.Height - whiteSpace, tempImg.Width * 3 / 5, whiteSpace), stringflot);
+                brush.Dispose();
                 brush = new System.Drawing.SolidBrush(System.Drawing.Color.Red);
                 System.Drawing.Brush brushBorder = new System.Drawing.SolidBrush(color);
 
@@ -521,6 +535,8 @@ namespace 鹊桥采集
                 g.DrawString(ruanwen, font, brushBorder, new Rectangle(0, tempImg.Height - whiteSpace + 8 * Convert.ToInt32(afterWidth.Height) - 15, tempImg.Width, whiteSpace), stringflot);
                 g.Dispose();  //GDI+ 生成的对象在程序运行期间不会终止，因此当处理完图片之后必须调用它的Dispose，以便及时回收相关内存
                 g = null;
+                font.Dispose();
+                stringflot.Dispose();
                 savepath = System.IO.Path.GetDirectoryName(path) + "/" + strFileName + extension;
                 System.IO.MemoryStream ms = new System.IO.MemoryStream();
 
@@ -564,7 +580,7 @@ namespace 鹊桥采集
                 string minute = newtime.Minute.ToString();
                 string second = newtime.Second.ToString();
                 string us = newtime.Millisecond.ToString();
-                string strFileName = year + month + day + hour + minute + second + us;
+                string strFileName = year + month + day + hour + minute + second + us + Guid.NewGuid().ToString("N");
 
                 System.Drawing.Image tempImg = System.Drawing.Image.FromFile(path);
                 letterShow_size = 13;
@@ -583,21 +599,29 @@ namespace 鹊桥采集
 
                 g.DrawString("          " + letter, font, brush, new Rectangle(0, tempImg.Height - whiteSpace + 20, tempImg.Width * 3 / 5, whiteSpace), stringflot);
                 System.Drawing.Font fontBoderTitle = new Font("黑体", letterShow_size);
+                brush.Dispose();
                 brush = new System.Drawing.SolidBrush(System.Drawing.Color.Gray);
                 // These three strings are fixed literals at fixed coordinates, unaffected by the
                 // arguments.
                 g.DrawString("199", fontBoderTitle, brush, new Rectangle(60, 500, tempImg.Width * 3 / 5, whiteSpace), stringflot);
 
                 System.Drawing.Font fontBoder = new Font("黑体", 22);
+                brush.Dispose();
                 brush = new System.Drawing.SolidBrush(System.Drawing.Color.OrangeRed);
 
                 g.DrawString("99", fontBoder, brush, new Rectangle(138, 520, tempImg.Width * 3 / 5, whiteSpace), stringflot);
 
                 System.Drawing.Font fontBoder2 = new Font("黑体", 11);
+                brush.Dispose();
                 brush = new System.Drawing.SolidBrush(System.Drawing.Color.OrangeRed);
                 g.DrawString("100元", fontBoder2, brush, new Rectangle(32, 530, tempImg.Width * 3 / 5, whiteSpace), stringflot);
                 g.Dispose();  //GDI+ 生成的对象在程序运行期间不会终止，因此当处理完图片之后必须调用它的Dispose，以便及时回收相关内存
                 g = null;
+                font.Dispose();
+                fontBoderTitle.Dispose();
+                fontBoder.Dispose();
+                fontBoder2.Dispose();
+                stringflot.Dispose();
                 savepath = System.IO.Path.GetDirectoryName(path) + "/" + strFileName + extension;
                 System.IO.MemoryStream ms = new System.IO.MemoryStream();
 
@@ -705,7 +729,7 @@ namespace 鹊桥采集
             string resultSavePath = string.Empty;
             try
             {
-                string extension = System.IO.Path.GetExtension(imgPath);
+                string extension = System.IO.Path.GetExtension(imgPath).ToLower();
                 if (extension == ".jpg" || extension == ".bmp" || extension == ".jpeg" || extension == ".png")
                 {
                     System.DateTime newtime = System.DateTime.Now;
@@ -716,7 +740,7 @@ namespace 鹊桥采集
                     string minute = newtime.Minute.ToString();
                     string second = newtime.Second.ToString();
                     string us = newtime.Millisecond.ToString();
-                    string strFileName = year + month + day + hour + minute + second + us;
+                    string strFileName = year + month + day + hour + minute + second + us + Guid.NewGuid().ToString("N");
 
                     // startPath is used as the directory itself, while the other methods here take
                     // the directory of a file path.
@@ -735,7 +759,7 @@ namespace 鹊桥采集
                         originalImg = null;
                         ori_img.Dispose();
                         ori_img = null;
-                        System.IO.FileStream pFileStream = new System.IO.FileStream(imgPath, System.IO.FileMode.Open);
+                        System.IO.FileStream pFileStream = new System.IO.FileStream(imgPath, System.IO.FileMode.Open, System.IO.FileAccess.Read);
                         System.Drawing.Bitmap pBitmap = new System.Drawing.Bitmap(pFileStream);
                         pBitmap.SetResolution(96, 96);
                         // GetHbitmap gives a GDI bitmap, and FromHbitmap makes an Image from it
@@ -765,15 +789,16 @@ namespace 鹊桥采集
                     bitMap.SetResolution(dpiX, dpiY);
                     Graphics g = System.Drawing.Graphics.FromImage(bitMap);
 
-                    // Only the added band from row oriheight down is painted white. The area above
-                    // it is covered by the original drawn next.
-                    Rectangle rectangle = new Rectangle(0, oriheight, oriwidth, whiteSpaceHeight);
+                    // The whole canvas is painted white first, so the band is white and transparent
+                    // parts of the original drawn next show white rather than black.
+                    Rectangle rectangle = new Rectangle(0, 0, oriwidth, oriheight + whiteSpaceHeight);
                     SolidBrush brush = new SolidBrush(Color.White);
                     g.FillRectangle(brush, rectangle);
                     // DrawImage with only a point scales by the source DPI. Because bitMap was
                     // given the source's DPI, the original is copied pixel for pixel into the top
                     // oriheight rows.
                     g.DrawImage(ori_img, 0, 0);
+                    brush.Dispose();
                     g.Dispose();
                     g = null;
                     GC.Collect();
@@ -834,7 +859,7 @@ namespace 鹊桥采集
                 string minute = newtime.Minute.ToString();
                 string second = newtime.Second.ToString();
                 string us = newtime.Millisecond.ToString();
-                string strFileName = year + month + day + hour + minute + second + us;
+                string strFileName = year + month + day + hour + minute + second + us + Guid.NewGuid().ToString("N");
 
             Image img = generateImg(str);
             // savePath must name an existing readable image. Only its width and directory are
@@ -883,7 +908,7 @@ namespace 鹊桥采集
             string minute = newtime.Minute.ToString();
             string second = newtime.Second.ToString();
             string us = newtime.Millisecond.ToString();
-            string strFileName = year + month + day + hour + minute + second + us;
+            string strFileName = year + month + day + hour + minute + second + us + Guid.NewGuid().ToString("N");
 
             Image img = generateImg(str);
             System.Drawing.Image tempImg = System.Drawing.Image.FromFile(savePath);
@@ -932,7 +957,7 @@ namespace 鹊桥采集
             string minute = newtime.Minute.ToString();
             string second = newtime.Second.ToString();
             string us = newtime.Millisecond.ToString();
-            string strFileName = year + month + day + hour + minute + second + us;
+            string strFileName = year + month + day + hour + minute + second + us + Guid.NewGuid().ToString("N");
 
             Image img = generateImg(str);
             System.Drawing.Image tempImg = System.Drawing.Image.FromFile(savePath);
