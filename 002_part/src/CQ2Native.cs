@@ -947,71 +947,71 @@ namespace 鹊桥采集
                 case "[CQ:emoji,id=128220]":
                     return "📜";
                 case "[CQ:emoji,id=128221]":
-                    return "📞";
+                    return "📝";
                 case "[CQ:emoji,id=128222]":
-                    return "📟";
+                    return "📞";
                 case "[CQ:emoji,id=128223]":
-                    return "📠";
+                    return "📟";
                 case "[CQ:emoji,id=128224]":
-                    return "📡";
+                    return "📠";
                 case "[CQ:emoji,id=128225]":
-                    return "📢";
+                    return "📡";
                 case "[CQ:emoji,id=128226]":
-                    return "📣";
+                    return "📢";
                 case "[CQ:emoji,id=128227]":
-                    return "📤";
+                    return "📣";
                 case "[CQ:emoji,id=128228]":
-                    return "📥";
+                    return "📤";
                 case "[CQ:emoji,id=128229]":
-                    return "📦";
+                    return "📥";
                 case "[CQ:emoji,id=128230]":
-                    return "📧";
+                    return "📦";
                 case "[CQ:emoji,id=128231]":
-                    return "📨";
+                    return "📧";
                 case "[CQ:emoji,id=128232]":
-                    return "📩";
+                    return "📨";
                 case "[CQ:emoji,id=128233]":
-                    return "📪";
+                    return "📩";
                 case "[CQ:emoji,id=128234]":
-                    return "📫";
+                    return "📪";
                 case "[CQ:emoji,id=128235]":
-                    return "📬";
+                    return "📫";
                 case "[CQ:emoji,id=128236]":
-                    return "📭";
+                    return "📬";
                 case "[CQ:emoji,id=128237]":
-                    return "📯";
+                    return "📭";
                 case "[CQ:emoji,id=128238]":
-                    return "📰";
+                    return "📮";
                 case "[CQ:emoji,id=128239]":
-                    return "📱";
+                    return "📯";
                 case "[CQ:emoji,id=128240]":
-                    return "📲";
+                    return "📰";
                 case "[CQ:emoji,id=128241]":
-                    return "📳";
+                    return "📱";
                 case "[CQ:emoji,id=128242]":
-                    return "📴";
+                    return "📲";
                 case "[CQ:emoji,id=128243]":
-                    return "📵";
+                    return "📳";
                 case "[CQ:emoji,id=128244]":
-                    return "📶";
+                    return "📴";
                 case "[CQ:emoji,id=128245]":
-                    return "📷";
+                    return "📵";
                 case "[CQ:emoji,id=128246]":
-                    return "📸";
+                    return "📶";
                 case "[CQ:emoji,id=128247]":
-                    return "📹";
+                    return "📷";
                 case "[CQ:emoji,id=128248]":
-                    return "📺";
+                    return "📸";
                 case "[CQ:emoji,id=128249]":
-                    return "📻";
+                    return "📹";
                 case "[CQ:emoji,id=128250]":
-                    return "📼";
+                    return "📺";
                 case "[CQ:emoji,id=128251]":
-                    return "📽";
+                    return "📻";
                 case "[CQ:emoji,id=128252]":
-                    return "📾";
+                    return "📼";
                 case "[CQ:emoji,id=128253]":
-                    return "📿";
+                    return "📽";
                 // 128256 is 0x1F500, the code point of the returned 🔀. Ids 128254 and 128255 have
                 // no label and give "".
                 case "[CQ:emoji,id=128256]":
