@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading;
 using System.Windows.Forms;
 using common;
 using Xunit;
@@ -107,6 +108,31 @@ namespace tests
             }
             finally
             {
+                BrdgWin.Close(form);
+            }
+        }
+
+        // Job 8: the order task the heartbeat hands a sub-account whose main-account box is empty; the upload is refused,
+        // so the task stays and no completion is reported.
+        [Fact]
+        public void RefusedOrderUploadKeepsTheTask()
+        {
+            string user = "odr8b" + DateTime.Now.Ticks, main = user + "m";
+            string odrApi = "http://" + CUtil.QY_SEVER_HOST + ":80/ordercmb.php", tmp = Path.Combine(BrdgWin.Config, "临时文件夹");
+            HttpService http = new HttpService();
+            AliBridgeSmpForm form = BrdgWin.Open(user, "");
+            try
+            {
+                http.post(odrApi, "type=setmainacc&user=" + user + "&puser=" + main);
+                Assert.Equal("result=ok", http.post(odrApi, "type=addtask&puser=" + main));
+                BrdgWin.Until(() => Directory.GetFiles(tmp, user + "_*.zip").Length > 0, 150);
+                Thread.Sleep(3000);
+                Assert.DoesNotContain("上传该帐号的订单完成！", BrdgWin.Status(form));
+                Assert.Equal(1, BrdgWin.Get<UserAgent>(form, "userAgent").ordertask);
+            }
+            finally
+            {
+                foreach (string zip in Directory.GetFiles(tmp, user + "_*.zip")) File.Delete(zip);
                 BrdgWin.Close(form);
             }
         }

@@ -440,7 +440,7 @@ namespace 鹊桥采集 {
                         }
                     }
                     foreach (CampaignBean cmp in cmpList) {
-                        if (!"通用计划".Equals(cmp.CampaignName) && generalCmp.commissionRate > cmp.commissionRate && ("1".Equals(cmp.AppStatus) || "2".Equals(cmp.AppStatus) || "4".Equals(cmp.AppStatus))) {
+                        if (!"通用计划".Equals(cmp.CampaignName) && generalCmp != null && generalCmp.commissionRate > cmp.commissionRate && ("1".Equals(cmp.AppStatus) || "2".Equals(cmp.AppStatus) || "4".Equals(cmp.AppStatus))) {
                             AlimamaSvc.exitCampaign(cmp.id, aliCookie, out errMsg);
                             if (errMsg.Contains("退出高佣金计划【失败】")) {
                                 message(errMsg);
@@ -645,7 +645,7 @@ namespace 鹊桥采集 {
         private void buttonCoSubOrder_Click(object sender, EventArgs e) {
             try {
                 // The button is disabled before the worker starts. coSubOrder enables it again
-                // after "ok", "nosubacc" or an exception.
+                // after any reply or an exception.
                 EnableOdrLinkBtn(false);
                 saveConfig();
                 Thread t = new Thread(coSubOrder);
@@ -669,6 +669,8 @@ namespace 鹊桥采集 {
                     EnableOdrLinkBtn(true);
                 } else if (rst.Contains("nosubacc")) {
                     message("该帐号没有子账号！");
+                    EnableOdrLinkBtn(true);
+                } else {
                     EnableOdrLinkBtn(true);
                 }
             } catch (Exception err) {
@@ -704,7 +706,8 @@ namespace 鹊桥采集 {
                         message("检查到需要上传该帐号的订单！");
                         //检查阿里妈妈是否在线
                         int ct = 0;
-                        // Up to 30 login prompts, 20 s apart, about ten minutes in all.
+                        // Up to 30 login prompts, 20 s apart, about ten minutes in all. After that the
+                        // download below fails and the task waits for the next pass.
                         while (!AlimamaSvc.checkAlimamaLogin(aliCookie)) {
                             if (ct < 30) {
                                 ct++;
@@ -712,19 +715,18 @@ namespace 鹊桥采集 {
                                 System.Threading.Thread.Sleep(20000);
                             } else {
                                 message("登录阿里妈妈失败！");
+                                break;
                             }
                         }
                         // Only today's orders are fetched.
                         String datestr = DateTime.Now.ToString("yyyy-MM-dd");
                         orderList = downloadAlimama(datestr, datestr);
-                        if (orderList == null) {
-                            // A null order list returns from this method and ends the monitoring
-                            // loop.
-                            return;
+                        // A failed download (null) or upload leaves the flag set, so the next pass
+                        // tries again.
+                        if (orderList != null && uploadAliOrder(orderList)) {
+                            userAgent.ordertask = 0;
+                            message("上传该帐号的订单完成！");
                         }
-                        uploadAliOrder(orderList);
-                        userAgent.ordertask = 0;
-                        message("上传该帐号的订单完成！");
                     }
                     //下载子帐号订单任务
                     if (userAgent.orderdltask == 1) {
@@ -739,7 +741,10 @@ namespace 鹊桥采集 {
             }
         }
 
-        public void uploadAliOrder(ArrayList orderList) {
+        /// <summary>
+        /// True once the file is uploaded and the server has taken it (completeupload).
+        /// </summary>
+        public bool uploadAliOrder(ArrayList orderList) {
             try {
                 ArrayList idlist = new ArrayList();
                 Hashtable tmptbl = new Hashtable();
@@ -791,10 +796,13 @@ namespace 鹊桥采集 {
                     if (rst1.Contains("result=ok")) {
                         File.Delete(tmpfile);
                         message("上传订单文件成功！");
+                        return true;
                     }
                 }
+                return false;
             } catch (Exception err) {
                 message("[uploadAliOrder]出错！" + err.ToString());
+                return false;
             }
         }
 
