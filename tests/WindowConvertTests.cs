@@ -165,6 +165,9 @@ namespace tests
                 Assert.Contains("定向计划最高佣金【40%】，走定向计划", Log(f));
                 Assert.Matches("^保温杯<BR>购买：http://\\S+/alimama/t/\\w+<BR>淘口令：￥\\w+￥$", (string)F(f, "changeUrlHtml"));
                 Assert.Contains(AlimamaSvc.getJoinedCampaignsList("好物小店", ckB, out e).Cast<CampaignBean>(), c => c.CampaignID == "C9004");
+                // The same item as a Tmall Global link, taken by the address it leads to, fills the template too.
+                M(f, "convertUrlContent", "<DIV>保温杯<BR>https://detail.tmall.hk/hk/item.htm?id=520000001</DIV>");
+                Assert.Matches("^保温杯<BR>购买：http://\\S+/alimama/t/\\w+<BR>淘口令：￥\\w+￥$", (string)F(f, "changeUrlHtml"));
             });
         }
 

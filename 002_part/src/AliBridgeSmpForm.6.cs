@@ -778,6 +778,7 @@ namespace 鹊桥采集
                     addToPidRmArrList(url, Util.removeAliTrack(orgUrl));
                     ItemProUrl itemProUrl = itemUrlTrans(orgUrl, isHiCms, aliCookie);
                     urlChange.newUrl = itemProUrl.proUrl;
+                    urlChange.itemUrl = orgUrl;
                     urlChange.taokouLing = itemProUrl.taokouling;
 
                     return urlChange;
