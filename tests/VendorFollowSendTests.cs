@@ -5,6 +5,7 @@ using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Text.RegularExpressions;
 using System.Threading;
 using common;
 using Xunit;
@@ -79,6 +80,14 @@ namespace tests
             ArrayList imgs = UploadFollowSend.getImglist(file, "x");
             Assert.Equal(2, imgs.Count);
             Assert.All(imgs.Cast<ImgDlInfo>(), i => Assert.Equal(new FileInfo(Path.Combine(Path.GetDirectoryName(file), i.imgFile)).Length, i.fsize));
+        }
+
+        [Fact]
+        public void ItemPictureTagsCarryTheirOwnWidths()
+        {
+            string res, html = "<p><img src=\"file:///" + Photo("a.png", 800, 600) + "\"><img src=\"file:///" + Photo("b.png", 320, 200) + "\"></p>";
+            Assert.True(UploadFollowSend.uploadItemImg("hs" + id, "6" + DateTime.Now.Ticks % 1000000000, html, out res), res);
+            Assert.Equal(new[] { "500", "320" }, Regex.Matches(res, "width=\"(\\d+)\"").Cast<Match>().Select(m => m.Groups[1].Value));
         }
 
         [Fact]

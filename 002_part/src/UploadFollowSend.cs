@@ -400,7 +400,12 @@ namespace 鹊桥采集
                     AliBridgeSmpForm.HaoDanKuObj haodanku_obj = JsonConvert.DeserializeObject<AliBridgeSmpForm.HaoDanKuObj>(haodanku_json);
                     String image_haodanku_url = "http://img.haodanku.com/" + haodanku_obj.data.itempic_copy;
                     WebRequest req_haodanku = WebRequest.Create(image_haodanku_url);
-                    Stream s_haodanku = req_haodanku.GetResponse().GetResponseStream();
+                    // The picture is read into memory so the response can be closed; an image
+                    // needs its stream for as long as it lives.
+                    WebResponse rsp_haodanku = req_haodanku.GetResponse();
+                    MemoryStream s_haodanku = new MemoryStream();
+                    rsp_haodanku.GetResponseStream().CopyTo(s_haodanku);
+                    rsp_haodanku.Close();
                     image_haodanku = System.Drawing.Image.FromStream(s_haodanku);
                 }
 
@@ -425,14 +430,16 @@ namespace 鹊桥采集
                                 image_haodanku.Save(sourceFilename);
                             }
                             WebRequest req = WebRequest.Create(Path.GetFullPath(sourceFilename));
-                            Stream s = req.GetResponse().GetResponseStream();
-                            System.Drawing.Image image = System.Drawing.Image.FromStream(s);
-                            // A square image stops processing: result is "" and false is returned,
-                            // even if earlier images were already uploaded.
-                            if (image.Height == image.Width)//天猫商品
+                            using (Stream s = req.GetResponse().GetResponseStream())
+                            using (System.Drawing.Image image = System.Drawing.Image.FromStream(s))
                             {
-                                result = "";
-                                return false;
+                                // A square image stops processing: result is "" and false is
+                                // returned, even if earlier images were already uploaded.
+                                if (image.Height == image.Width)//天猫商品
+                                {
+                                    result = "";
+                                    return false;
+                                }
                             }
 
 
@@ -470,15 +477,18 @@ namespace 鹊桥采集
 
                                     System.Drawing.Image upImage = System.Drawing.Image.FromFile(Path.GetFullPath(destDir));
                                     // The display width is capped at 500 px: an 800 px image gets
-                                    // width="500", while a 320 px one keeps 320.
+                                    // width="500", while a 320 px one keeps 320. Only this tag's
+                                    // placeholder is filled.
+                                    int fsizeIdx = html.IndexOf("{fsize}", imgTagBeginIndex);
                                     if (upImage.Width > 500)
                                     {
-                                        html = html.Replace("{fsize}", " width=\"500\" ");
+                                        html = html.Remove(fsizeIdx, 7).Insert(fsizeIdx, " width=\"500\" ");
                                     }
                                     else
                                     {
-                                        html = html.Replace("{fsize}", " width=\"" + upImage.Width + "\" ");
+                                        html = html.Remove(fsizeIdx, 7).Insert(fsizeIdx, " width=\"" + upImage.Width + "\" ");
                                     }
+                                    upImage.Dispose();
                                 }
 
                             }
