@@ -232,7 +232,7 @@ namespace 鹊桥采集
                         }
                     }
                     // Substring(2) removes the leading "ok".
-                    string user = response.Substring(2) + "\t" + this.userAgent.user;
+                    string user = response.Substring(2);
                     this.downloadThread = new Thread(new ParameterizedThreadStart(UploadFollowSend.downloadFollowSend));
                     this.downloadThread.Start(user + "\t" + this.userAgent.user);
                 }
@@ -491,7 +491,7 @@ namespace 鹊桥采集
                 }
                 try
                 {
-                    this.lowestfwcms = int.Parse(this.textBoxLowestFwCms.Text.Trim());
+                    this.lowestfwcms = float.Parse(this.textBoxLowestFwCms.Text.Trim());
                 }
                 catch
                 {
@@ -713,15 +713,9 @@ namespace 鹊桥采集
                 {
                     return 3;
                 }
-                // The item is recorded as sent here, before the coupon check below, which can
-                // still skip it.
                 if (!checkDupFw(urlchgItemid))
                 {
                     return 2;
-                }
-                if (!"".Equals(urlchgItemid))
-                {
-                    addDupFw(urlchgItemid);
                 }
             }
             else
@@ -751,6 +745,11 @@ namespace 鹊桥采集
                 {
                     message("没有查出来优惠券数量，但是继续发送！");
                 }
+            }
+            // The item is recorded as sent only once the coupon check has let it through.
+            if (this.checkBoxChgFwSndPid.Checked && !"".Equals(urlchgItemid))
+            {
+                addDupFw(urlchgItemid);
             }
             if (qqgrpFollow)
             {
@@ -1029,7 +1028,9 @@ namespace 鹊桥采集
                             // Only today's folders are kept. On 20161212, "20161211…" is deleted.
                             if (!fpName.StartsWith(DateTime.Now.ToString("yyyyMMdd")))
                             {
-                                System.IO.Directory.Delete(fp, true);
+                                // A folder that cannot be deleted yet (a file still in use) is
+                                // tried again on the next pass; the folders after it still load.
+                                try { System.IO.Directory.Delete(fp, true); } catch { }
                                 continue;
                             }
                             if (!System.IO.File.Exists(fp + "\\0.txt"))
