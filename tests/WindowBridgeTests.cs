@@ -100,6 +100,7 @@ namespace tests
         }
 
         // Job 12: with admin.txt the smart collection is on; it keeps every running event and the items paying at least 最低佣金.
+        // A run stopped by a failed write keeps what it collected before and gives the buttons back.
         [Fact]
         public void SmartCollectKeepsEventsAndItemsAboveTheLowestCommission()
         {
@@ -109,10 +110,18 @@ namespace tests
             File.Delete(admin);
             DBSqlLiteSvcAliBrdg db = BrdgWin.Get<DBSqlLiteSvcAliBrdg>(form, "dbSvcAliBrdg");
             Button stt = BrdgWin.Get<Button>(form, "buttonStt");
+            string block = Path.Combine(BrdgWin.Config, "鹊桥数据", "mm_1_22_555", "E1002.json");
             try
             {
                 Assert.True(stt.Enabled);
                 Clean(db, "E1%");
+                File.Delete(block);
+                Directory.CreateDirectory(block); // E1002's file cannot be written: the run stops there, keeping E1001
+                BrdgWin.Click(form, "buttonStt_Click");
+                BrdgWin.Until(() => stt.Enabled);
+                Directory.Delete(block);
+                Assert.Contains("保存鹊桥数据失败！", BrdgWin.Status(form));
+                Assert.Equal(1, Committed("E1001"));
                 BrdgWin.Click(form, "buttonStt_Click");
                 BrdgWin.Until(() => stt.Enabled);
                 string e;
@@ -124,27 +133,32 @@ namespace tests
             }
             finally
             {
+                if (Directory.Exists(block)) Directory.Delete(block);
                 Clean(db, "E1%");
                 BrdgWin.Close(form);
             }
         }
 
-        // Job 13: one event by its ID, all its items whatever their commission; an unknown ID leaves no transaction
-        // open, so what is collected after it is committed.
+        // Job 13: one event by its ID, all its items whatever their commission; an unknown ID or a failed file write
+        // leaves no transaction open and gives the button back, so what is collected after it is committed.
         [Fact]
         public void CollectByIdKeepsAllItemsOfTheEventAfterAnUnknownId()
         {
             AliBridgeSmpForm form = BrdgWin.Open("brdg8a", INI);
             DBSqlLiteSvcAliBrdg db = BrdgWin.Get<DBSqlLiteSvcAliBrdg>(form, "dbSvcAliBrdg");
             Button dl = BrdgWin.Get<Button>(form, "buttonDlByBrdgID");
+            string block = Path.Combine(BrdgWin.Config, "鹊桥数据", "mm_1_22_555", "E1003.json");
             try
             {
                 Clean(db, "E1003");
-                foreach (string id in new[] { "E9999", "E1003" })
+                File.Delete(block);
+                Directory.CreateDirectory(block); // the first E1003 cannot write its file
+                foreach (string id in new[] { "E1003", "E9999", "E1003" })
                 {
                     BrdgWin.Text(form, "textBoxManulBrdgId", id);
                     BrdgWin.Click(form, "buttonDlByBrdgID_Click");
                     BrdgWin.Until(() => dl.Enabled);
+                    if (Directory.Exists(block)) Directory.Delete(block);
                 }
                 Assert.Equal(1, Committed("E1003"));
                 string e;
@@ -152,7 +166,31 @@ namespace tests
             }
             finally
             {
+                if (Directory.Exists(block)) Directory.Delete(block);
                 Clean(db, "E1003");
+                BrdgWin.Close(form);
+            }
+        }
+
+        // Job 16: an export that fails (here the uploader is not installed) gives 保存到服务器 back.
+        [Fact]
+        public void FailedExportGivesTheSaveButtonBack()
+        {
+            string tool = Path.Combine(Application.StartupPath, "自动上传数据");
+            Directory.Move(tool, tool + ".off");
+            AliBridgeSmpForm form = BrdgWin.Open("brdg8a", INI);
+            Button save = BrdgWin.Get<Button>(form, "buttonSaveToSvr");
+            try
+            {
+                form.Invoke(new Action(() => BrdgWin.Get<CheckBox>(form, "checkBoxLoadDataNow").Checked = true));
+                BrdgWin.Click(form, "buttonSaveToSvr_Click");
+                BrdgWin.Until(() => save.Enabled);
+                Assert.Contains("[loadData]出错", BrdgWin.Status(form));
+                Assert.Equal("保存到服务器", BrdgWin.On(save, () => save.Text));
+            }
+            finally
+            {
+                Directory.Move(tool + ".off", tool);
                 BrdgWin.Close(form);
             }
         }

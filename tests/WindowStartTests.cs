@@ -17,7 +17,8 @@ namespace tests
         }
 
         // Job 1: the constructor signs in with the saved account, builds the window, reads config\config.ini
-        // and runs to its last step (a start-up error would stop it at a message box and time out here).
+        // and runs to its last step (a start-up error would stop it at a message box and time out here), also when
+        // the updater can be neither found nor fetched.
         [Fact]
         public void WindowStartsSignedInWithGridsAndSavedSettings()
         {
@@ -26,6 +27,8 @@ namespace tests
             string account = Path.Combine(dir, "account.txt"), ini = Path.Combine(dir, "config.ini");
             File.WriteAllText(account, "winstart\npwd\n");
             File.WriteAllText(ini, "textBoxFwMainUser=mainacc\r\nalimamaCmPid=mm_1_22_333\r\nfollowSndType=2\r\n");
+            string upd = Path.Combine(Application.StartupPath, "AutoUpd.exe");
+            File.Move(upd, upd + ".off"); // the updater is missing and cannot be fetched: the start goes on without it
             string title = null, mainUser = null, adzone = null;
             bool qyFollow = false;
             int[] columns = null;
@@ -41,8 +44,11 @@ namespace tests
                 form.Dispose();
             });
             t.SetApartmentState(ApartmentState.STA);
+            t.IsBackground = true;
             t.Start();
             bool done = t.Join(120000);
+            File.Copy(upd + ".off", upd, true);
+            File.Delete(upd + ".off");
             File.Delete(account);
             File.Delete(ini);
             Assert.True(done, "the constructor did not finish");

@@ -66,7 +66,7 @@ namespace 鹊桥采集
                 if (this.InvokeRequired)
                 {
                     GetFormTitleDelegate gftr = new GetFormTitleDelegate(GetFormTitle);
-                    this.BeginInvoke(gftr);
+                    return (String)this.Invoke(gftr);
                 }
                 txt = this.Text;
                 if (txt.Contains(NOTIFY_STR))

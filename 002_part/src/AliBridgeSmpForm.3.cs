@@ -509,6 +509,7 @@ namespace 鹊桥采集
                         if (!errMsg.Contains("UNIQUE constraint failed: bridgeitem.eventId, bridgeitem.itemId"))
                         {
                             message("数据移植出错！" + errMsg);
+                            trans.Commit();
                             return;
                         }
                     }
@@ -525,6 +526,7 @@ namespace 鹊桥采集
                         if (!errMsg.Contains("UNIQUE constraint failed: bridgeinfo.eventId"))
                         {
                             message("数据移植出错！" + errMsg);
+                            trans.Commit();
                             return;
                         }
                     }
@@ -556,7 +558,12 @@ namespace 鹊桥采集
             ArrayList lefInfos = oldDbsvc.selectBridgeInfos(selectSql, out errMsg);
             foreach (AliBridgeInfo info in lefInfos)
             {
-                dbSvcAliBrdg.insertBridgeInfo(info, out errMsg);//这个数据我也一并移到新库中
+                if (!dbSvcAliBrdg.insertBridgeInfo(info, out errMsg) && !errMsg.Contains("UNIQUE constraint failed: bridgeinfo.eventId"))//这个数据我也一并移到新库中
+                {
+                    message("数据移植出错！" + errMsg);
+                    trans.Commit();
+                    return;
+                }
                 sql = "update bridgeinfo set movflg=1 where eventId='" + escapeSql(info.eventId) + "'";
                 oldDbsvc.updateBySql(sql, out errMsg);
             }
@@ -624,6 +631,7 @@ namespace 鹊桥采集
 
         private void collectBridge()
         {
+            DbTransaction trans = null;
             try
             {
                 message("开始删除失效的鹊桥！");
@@ -686,7 +694,7 @@ namespace 鹊桥采集
                 }
                 message("采集【鹊桥活动】完成，【" + newBridgeList.Count + "】个新鹊桥！");
                 //接下来采集鹊桥产品
-                DbTransaction trans = dbSvcAliBrdg.conn.BeginTransaction();
+                trans = dbSvcAliBrdg.conn.BeginTransaction();
                 bool success = false;
 
                 message("开始采集【鹊桥产品】！");
@@ -753,6 +761,8 @@ namespace 鹊桥采集
                                 if (!success)
                                 {
                                     message("数据插入鹊桥产品失败！" + errMsg);
+                                    trans.Commit();
+                                    enableCollectBtn();
                                     return;
                                 }
                             }
@@ -762,12 +772,16 @@ namespace 鹊桥采集
                         if (!success)
                         {
                             message("保存鹊桥数据失败！");
+                            trans.Commit();
+                            enableCollectBtn();
                             return;
                         }
                         success = dbSvcAliBrdg.insertBridgeInfo(brdgInfo, out errMsg);
                         if (!success)
                         {
                             message("数据插入鹊桥活动失败！" + errMsg);
+                            trans.Commit();
+                            enableCollectBtn();
                             return;
                         }
                         //我暂时把事务的提交设定为每100条记录提交一次
@@ -811,6 +825,10 @@ namespace 鹊桥采集
             catch (Exception ex)
             {
                 message("[collectBridge]采集出错！" + ex.ToString());
+                if (trans != null && trans.Connection != null)
+                {
+                    trans.Commit();
+                }
                 enableCollectBtn();
             }
         }
@@ -1006,6 +1024,7 @@ namespace 鹊桥采集
 
         private void collectSingle()
         {
+            DbTransaction trans = null;
             try
             {
                 string eventId = textBoxManulBrdgId.Text.Trim();
@@ -1019,7 +1038,7 @@ namespace 鹊桥采集
                     return;
                 }
 
-                DbTransaction trans = dbSvcAliBrdg.conn.BeginTransaction();
+                trans = dbSvcAliBrdg.conn.BeginTransaction();
                 if (localCheck.Count != 0)
                 {
                     deleteDataByEventId(eventId);
@@ -1056,6 +1075,7 @@ namespace 鹊桥采集
                     success = insertNewBrdgItem(brdgItem, brdgInfo);
                     if (!success)
                     {
+                        trans.Rollback();
                         message("数据插入鹊桥产品失败！");
                         enableCollectBtn();
                         return;
@@ -1065,13 +1085,17 @@ namespace 鹊桥采集
                 success = BridgeFileUtil.writeBridge(brdgInfo.eventId, json);
                 if (!success)
                 {
+                    trans.Rollback();
                     message("保存鹊桥数据失败！");
+                    enableCollectBtn();
                     return;
                 }
                 success = dbSvcAliBrdg.insertBridgeInfo(brdgInfo, out errMsg);
                 if (!success)
                 {
+                    trans.Rollback();
                     message("数据插入鹊桥活动失败！");
+                    enableCollectBtn();
                     return;
                 }
                 trans.Commit();
@@ -1082,6 +1106,10 @@ namespace 鹊桥采集
             catch (Exception ex)
             {
                 message("[collectSingle]采集出错！" + ex.ToString());
+                if (trans != null && trans.Connection != null)
+                {
+                    trans.Rollback();
+                }
                 enableCollectBtn();
             }
         }

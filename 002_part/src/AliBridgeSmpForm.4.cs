@@ -995,6 +995,7 @@ namespace 鹊桥采集
             catch (Exception e)
             {
                 message("[loadData]出错：" + e.ToString());
+                EnUpData();
             }
         }
 

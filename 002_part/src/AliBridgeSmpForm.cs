@@ -222,37 +222,43 @@ namespace 鹊桥采集
             try
             {
                 Tools.checkDupStart();
-                if (!System.IO.File.Exists(this.basePath + @"\AutoUpd.exe"))
+                try
                 {
+                    if (!System.IO.File.Exists(this.basePath + @"\AutoUpd.exe"))
+                    {
+                        try
+                        {
+                            this.webClient.DownloadFile("http://" + CUtil.QY_SEVER_HOST + "/update/AutoUpd.exe", this.basePath + @"\AutoUpd.exe");
+                        }
+                        catch
+                        {
+                            this.webClient.DownloadFile("http://" + CUtil.QY_SEVER_HOST + "/update/AutoUpd.exe", this.basePath + @"\AutoUpd.exe");
+                        }
+                    }
+                    string updateArgs = "serverhost=" + CUtil.QY_SEVER_HOST + "&softwarename=" + this.softwareName + "&curver=" + this.softwareVersion + "&processname=" + this.processName;
                     try
                     {
-                        this.webClient.DownloadFile("http://" + CUtil.QY_SEVER_HOST + "/update/AutoUpd.exe", this.basePath + @"\AutoUpd.exe");
+                        Process.Start(this.basePath + @"\AutoUpd.exe", updateArgs);
                     }
                     catch
                     {
-                        this.webClient.DownloadFile("http://" + CUtil.QY_SEVER_HOST + "/update/AutoUpd.exe", this.basePath + @"\AutoUpd.exe");
+                        if (System.IO.File.Exists(this.basePath + @"\AutoUpd.exe"))
+                        {
+                            System.IO.File.Delete(this.basePath + @"\AutoUpd.exe");
+                        }
+                        try
+                        {
+                            this.webClient.DownloadFile("http://" + CUtil.QY_SEVER_HOST + "/update/AutoUpd.exe", this.basePath + @"\AutoUpd.exe");
+                        }
+                        catch
+                        {
+                            this.webClient.DownloadFile("http://" + CUtil.QY_SEVER_HOST + "/update/AutoUpd.exe", this.basePath + @"\AutoUpd.exe");
+                        }
+                        Process.Start(this.basePath + @"\AutoUpd.exe", updateArgs);
                     }
-                }
-                string updateArgs = "serverhost=" + CUtil.QY_SEVER_HOST + "&softwarename=" + this.softwareName + "&curver=" + this.softwareVersion + "&processname=" + this.processName;
-                try
-                {
-                    Process.Start(this.basePath + @"\AutoUpd.exe", updateArgs);
                 }
                 catch
                 {
-                    if (System.IO.File.Exists(this.basePath + @"\AutoUpd.exe"))
-                    {
-                        System.IO.File.Delete(this.basePath + @"\AutoUpd.exe");
-                    }
-                    try
-                    {
-                        this.webClient.DownloadFile("http://" + CUtil.QY_SEVER_HOST + "/update/AutoUpd.exe", this.basePath + @"\AutoUpd.exe");
-                    }
-                    catch
-                    {
-                        this.webClient.DownloadFile("http://" + CUtil.QY_SEVER_HOST + "/update/AutoUpd.exe", this.basePath + @"\AutoUpd.exe");
-                    }
-                    Process.Start(this.basePath + @"\AutoUpd.exe", updateArgs);
                 }
                 if (!this.OEM)
                 {
@@ -275,6 +281,7 @@ namespace 鹊桥采集
                 string exeMd5 = FileUtil.GetMD5HashFromFile(this.basePath + @"\" + this.processName);
                 string commonMd5 = FileUtil.GetMD5HashFromFile(this.basePath + @"\common.dll");
                 this.userAgent.md5 = exeMd5 + "_" + commonMd5;
+                this.InitializeComponent();
                 Thread heartbeatThread = new Thread(new ThreadStart(this.userAgent.heartbeat))
                 {
                     IsBackground = true
@@ -294,7 +301,6 @@ namespace 鹊桥采集
                 appCmsPlanThread.Start();
                 Thread hideCmsThread = new Thread(new ThreadStart(this.getAllHideCms));
                 hideCmsThread.Start();
-                this.InitializeComponent();
                 base.FormClosing += new FormClosingEventHandler(this.FormClosingProcess);
                 if (this.OEM)
                 {
@@ -653,7 +659,7 @@ namespace 鹊桥采集
                     this.SetControlText(2, (string)hashtable["fwqyfwintrolbl"]);
                     this.fwQyFwIntroLnk = HttpUtility.UrlDecode((string)hashtable["fwqyfwintrolnk"]);
                     this.SetControlText(3, (string)hashtable["linkcolor"]);
-                    this.linkLabelFwQQGrp.LinkColor = Color.Red;
+                    this.BeginInvoke(new MethodInvoker(delegate { this.linkLabelFwQQGrp.LinkColor = Color.Red; }));
                 }
             }
             catch
