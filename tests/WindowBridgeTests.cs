@@ -13,7 +13,9 @@ namespace tests
 {
     /// <summary>
     /// The main window running its message loop on its own STA thread (saved account, given config.ini); members are
-    /// reached by reflection and the window's methods run on its thread, as its controls would run them.
+    /// reached by reflection and the window's methods run on its thread, as its controls would run them. Each test signs in
+    /// as an account of its own: the threads of an earlier test's window live on, and a second sign-in of their account
+    /// makes them ask for the password again in a dialog of their own (showOnlineNumber).
     /// </summary>
     static class BrdgWin
     {
@@ -106,7 +108,7 @@ namespace tests
         {
             string admin = Path.Combine(Application.StartupPath, "admin.txt");
             File.WriteAllText(admin, "");
-            AliBridgeSmpForm form = BrdgWin.Open("brdg8a", INI);
+            AliBridgeSmpForm form = BrdgWin.Open(WindowConvertTests.NewUser("brdg"), INI);
             File.Delete(admin);
             DBSqlLiteSvcAliBrdg db = BrdgWin.Get<DBSqlLiteSvcAliBrdg>(form, "dbSvcAliBrdg");
             Button stt = BrdgWin.Get<Button>(form, "buttonStt");
@@ -144,7 +146,7 @@ namespace tests
         [Fact]
         public void CollectByIdKeepsAllItemsOfTheEventAfterAnUnknownId()
         {
-            AliBridgeSmpForm form = BrdgWin.Open("brdg8a", INI);
+            AliBridgeSmpForm form = BrdgWin.Open(WindowConvertTests.NewUser("brdg"), INI);
             DBSqlLiteSvcAliBrdg db = BrdgWin.Get<DBSqlLiteSvcAliBrdg>(form, "dbSvcAliBrdg");
             Button dl = BrdgWin.Get<Button>(form, "buttonDlByBrdgID");
             string block = Path.Combine(BrdgWin.Config, "鹊桥数据", "mm_1_22_555", "E1003.json");
@@ -178,7 +180,7 @@ namespace tests
         {
             string tool = Path.Combine(Application.StartupPath, "自动上传数据");
             Directory.Move(tool, tool + ".off");
-            AliBridgeSmpForm form = BrdgWin.Open("brdg8a", INI);
+            AliBridgeSmpForm form = BrdgWin.Open(WindowConvertTests.NewUser("brdg"), INI);
             Button save = BrdgWin.Get<Button>(form, "buttonSaveToSvr");
             try
             {
@@ -199,7 +201,7 @@ namespace tests
         [Fact]
         public void CompressShrinksTheBridgeStore()
         {
-            AliBridgeSmpForm form = BrdgWin.Open("brdg8a", INI);
+            AliBridgeSmpForm form = BrdgWin.Open(WindowConvertTests.NewUser("brdg"), INI);
             DBSqlLiteSvcAliBrdg db = BrdgWin.Get<DBSqlLiteSvcAliBrdg>(form, "dbSvcAliBrdg");
             Button compress = BrdgWin.Get<Button>(form, "buttonCompressDb");
             try
@@ -223,7 +225,7 @@ namespace tests
         [Fact]
         public void MoveCopiesTheOldStoreAndEmptiesIt()
         {
-            AliBridgeSmpForm form = BrdgWin.Open("brdg8a", INI);
+            AliBridgeSmpForm form = BrdgWin.Open(WindowConvertTests.NewUser("brdg"), INI);
             DBSqlLiteSvcAliBrdg db = BrdgWin.Get<DBSqlLiteSvcAliBrdg>(form, "dbSvcAliBrdg");
             Type t = typeof(DBSqlLiteSvcAliBrdg).Assembly.GetType("鹊桥采集.DBAccessSvcAliBrdg");
             object old = Activator.CreateInstance(t);
@@ -255,7 +257,7 @@ namespace tests
         [Fact]
         public void SearchesFillTheBridgeGrid()
         {
-            AliBridgeSmpForm form = BrdgWin.Open("brdg8a", INI);
+            AliBridgeSmpForm form = BrdgWin.Open(WindowConvertTests.NewUser("brdg"), INI);
             DBSqlLiteSvcAliBrdg db = BrdgWin.Get<DBSqlLiteSvcAliBrdg>(form, "dbSvcAliBrdg");
             try
             {

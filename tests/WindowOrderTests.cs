@@ -30,7 +30,7 @@ namespace tests
         [Fact]
         public void DownloadKeepsTheReportOrdersAndLoadShowsThem()
         {
-            AliBridgeSmpForm form = BrdgWin.Open("odr8a", "alimamaAccount=mama8a\r\n");
+            AliBridgeSmpForm form = BrdgWin.Open(WindowConvertTests.NewUser("odr"), "alimamaAccount=mama8a\r\n");
             DBAccessSvcAliOdr db = BrdgWin.Get<DBAccessSvcAliOdr>(form, "dbSvcAliOdr");
             DateTimePicker stt = BrdgWin.Get<DateTimePicker>(form, "dateTimePickerDlStt");
             Button dl = BrdgWin.Get<Button>(form, "buttonUpdAliOder");
@@ -60,7 +60,7 @@ namespace tests
         [Fact]
         public void SearchTakesTheDatesAndStatus()
         {
-            AliBridgeSmpForm form = BrdgWin.Open("odr8a", "");
+            AliBridgeSmpForm form = BrdgWin.Open(WindowConvertTests.NewUser("odr"), "");
             DBAccessSvcAliOdr db = BrdgWin.Get<DBAccessSvcAliOdr>(form, "dbSvcAliOdr");
             ComboBox sts = BrdgWin.Get<ComboBox>(form, "comboBoxOrderSts");
             try
@@ -95,7 +95,7 @@ namespace tests
         [Fact]
         public void ClearDeletesAllOrdersOnceConfirmed()
         {
-            AliBridgeSmpForm form = BrdgWin.Open("odr8a", "");
+            AliBridgeSmpForm form = BrdgWin.Open(WindowConvertTests.NewUser("odr"), "");
             DBAccessSvcAliOdr db = BrdgWin.Get<DBAccessSvcAliOdr>(form, "dbSvcAliOdr");
             try
             {
