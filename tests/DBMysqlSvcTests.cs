@@ -8,7 +8,7 @@ using Xunit;
 
 namespace tests
 {
-    // Against MariaDB here: OrderManage at db.orders.example (001_common/sql/OrderManage.sql), zzh at localhost.
+    // Against MariaDB here: OrderManage at db.orders.example (common/sql/OrderManage.sql), zzh at localhost.
     public class DBMysqlSvcTests
     {
         static readonly string U = (DateTime.Now.Ticks % 100000000).ToString();
