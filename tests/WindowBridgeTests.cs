@@ -101,7 +101,7 @@ namespace tests
             return n;
         }
 
-        // Job 12: with admin.txt the smart collection is on; it keeps every running event and the items paying at least 最低佣金.
+        // With admin.txt the smart collection is on; it keeps every running event and the items paying at least 最低佣金.
         // A run stopped by a failed write keeps what it collected before and gives the buttons back.
         [Fact]
         public void SmartCollectKeepsEventsAndItemsAboveTheLowestCommission()
@@ -141,7 +141,7 @@ namespace tests
             }
         }
 
-        // Job 13: one event by its ID, all its items whatever their commission; an unknown ID or a failed file write
+        // One event by its ID, all its items whatever their commission; an unknown ID or a failed file write
         // leaves no transaction open and gives the button back, so what is collected after it is committed.
         [Fact]
         public void CollectByIdKeepsAllItemsOfTheEventAfterAnUnknownId()
@@ -174,7 +174,7 @@ namespace tests
             }
         }
 
-        // Job 16: an export that fails (here the uploader is not installed) gives 保存到服务器 back.
+        // An export that fails (here the uploader is not installed) gives 保存到服务器 back.
         [Fact]
         public void FailedExportGivesTheSaveButtonBack()
         {
@@ -197,7 +197,7 @@ namespace tests
             }
         }
 
-        // Job 14: 优化数据库 compacts the bridge store.
+        // 优化数据库 compacts the bridge store.
         [Fact]
         public void CompressShrinksTheBridgeStore()
         {
@@ -220,7 +220,7 @@ namespace tests
             }
         }
 
-        // Job 15: the move copies the old store into the SQLite one (rows an interrupted move copied already are
+        // The move copies the old store into the SQLite one (rows an interrupted move copied already are
         // passed over), empties the old store and says so.
         [Fact]
         public void MoveCopiesTheOldStoreAndEmptiesIt()

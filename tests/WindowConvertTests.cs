@@ -14,7 +14,7 @@ using 鹊桥采集;
 
 namespace tests
 {
-    // The window's start-up jobs and its conversion jobs (jobs 3-7, 25-31) against the stand-in server.
+    // The window's start-up jobs and its conversion jobs against the stand-in server.
     public class WindowConvertTests
     {
         const BindingFlags All = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance;
@@ -73,7 +73,7 @@ namespace tests
             if (err != null) throw new Exception(err.Message, err);
         }
 
-        // Jobs 3-7: server config, online count, paid-check label (not paid, then paid), server links, remote campaign apply.
+        // Server config, online count, paid-check label (not paid, then paid), server links, remote campaign apply.
         [Fact]
         public void StartUpJobsTakeTheServersConfigLinksCountsPaidStateAndCampaignTask()
         {
@@ -107,7 +107,7 @@ namespace tests
             });
         }
 
-        // Jobs 25-27 from the sign-in: 登录阿里妈妈 with no Alimama account comes back unsigned, with the saved account the
+        // From the sign-in: 登录阿里妈妈 with no Alimama account comes back unsigned, with the saved account the
         // login program hands the session back; the post pasted into the conversion pane is converted by the Moments
         // button with the WeChat 2-in-1 template into the pane and the clipboard; the 2-in-1 tao-kouling is copied.
         [Fact]
@@ -144,7 +144,7 @@ namespace tests
             });
         }
 
-        // Jobs 25 and 29: a joined plan missing from the shop's public list is shared (uphide); another account
+        // A joined plan missing from the shop's public list is shared (uphide); another account
         // converting that shop's item in high-rate mode gets it (dlhide), applies and links through it.
         [Fact]
         public void HiddenPlanIsSharedAndTakenForAnItemLink()
@@ -171,7 +171,7 @@ namespace tests
             });
         }
 
-        // Job 28: each short-link service gives a link that leads back; tao-kouling of a coupon. Jobs 30-31: the plan
+        // Each short-link service gives a link that leads back; tao-kouling of a coupon. The plan
         // menu follows the selected plan row; ticking the coupon-item box shows the rule notice.
         [Fact]
         public void ShortLinksKoulingPlanMenuAndCouponNotice()

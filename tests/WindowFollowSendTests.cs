@@ -12,7 +12,7 @@ using 鹊桥采集;
 
 namespace tests
 {
-    // The follow-send page (jobs 21, 23, 24): the window is built and driven on its own STA thread.
+    // The follow-send page: the window is built and driven on its own STA thread.
     public class WindowFollowSendTests
     {
         const BindingFlags All = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance;
@@ -40,7 +40,7 @@ namespace tests
             return -1;
         }
 
-        // Job 21 (main-account mode) and the grid's 删除 menu: the post reaches the grid, 删除 marks it skipped.
+        // Follow send in main-account mode and the grid's 删除 menu: the post reaches the grid, 删除 marks it skipped.
         [Fact]
         public void ListeningLoadsTheMainAccountsPostAndTheGridMenuSkipsIt()
         {
@@ -64,7 +64,7 @@ namespace tests
             });
         }
 
-        // Jobs 21 (QQ robot mode), 22 and 24 need VIP; a paid account gets the robot's path file and keeps the box ticked.
+        // Follow send in QQ robot mode, opening the robot and its path need VIP; a paid account gets the robot's path file and keeps the box ticked.
         [Fact]
         public void QQRobotModeAndMainAccountModeNeedVip()
         {
@@ -79,7 +79,7 @@ namespace tests
                     F<TextBox>(f, "textBoxQQPlusPath").Text = coco;
                     F<RadioButton>(f, "radioButtonQQFollow").Checked = true;
                     Click(f, "buttonFollowSend_Click");
-                    Click(f, "buttonOpenQQPlus_Click"); // job 22: refused before its file dialog
+                    Click(f, "buttonOpenQQPlus_Click"); // refused before its file dialog
                     Assert.False(File.Exists(pathFile));
                     Assert.Equal(2, Status(f).Split('\n').Count(l => l.Contains("您还不是VIP会员")));
                     new HttpService().post("http://" + CUtil.QY_SEVER_HOST + ":80/software.php", "type=setpaid&user=" + user + "&expiredate=2099-12-31");
@@ -97,7 +97,7 @@ namespace tests
             }
         }
 
-        // Job 23: a post is sent to each QQ group, whose chat window the stand-in desktop never has (the code's
+        // A post is sent to each QQ group, whose chat window the stand-in desktop never has (the code's
         // not-found branch), then marked sent; in WeChat mode no WeChat window is found either.
         [Fact]
         public void GroupSendMarksThePostSentAndFindsNoChatWindow()
@@ -131,7 +131,7 @@ namespace tests
             }
         }
 
-        // Job 23's repeat rule: an item sent within notfwdupInteval hours is held back; other days' entries are dropped.
+        // The group send's repeat rule: an item sent within notfwdupInteval hours is held back; other days' entries are dropped.
         [Fact]
         public void RecentlySentItemIsHeldBack()
         {

@@ -11,7 +11,7 @@ using static tests.WindowConvertTests;
 
 namespace tests
 {
-    // The hot-share jobs of the main window (jobs 9, 32-35) against the stand-in server.
+    // The hot-share jobs of the main window against the stand-in server.
     public class WindowHotShareTests
     {
         static readonly string[] Folders = { "", "hotshare", "selhotshare", "sharehotshare", "mutualhotshare" };
@@ -45,7 +45,7 @@ namespace tests
             return File.Exists(page) ? File.ReadAllText(page, Encoding.GetEncoding("GB2312")) : "";
         }
 
-        // Jobs 9 and 32-35: a paid account's poller fills the four tabs and marks the new one in the title; the tabs
+        // A paid account's poller fills the four tabs and marks the new one in the title; the tabs
         // switch the grid; a click, the "最新爆款" button and dlHot download a hot share with its picture; search shows the list page of the keyword in the viewer.
         [Fact]
         public void PaidAccountsPollerFillsTheTabsAndHotSharesDownload()

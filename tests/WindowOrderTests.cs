@@ -25,7 +25,7 @@ namespace tests
             db.updateBySql("delete from aliorder where taobaoTradeId like '" + like + "'", out e);
         }
 
-        // Job 17 (with 42's limit): the report's orders of the chosen days are kept under the Alimama account, once each when
+        // Within the 90-day limit of the date pickers, the report's orders of the chosen days are kept under the Alimama account, once each when
         // downloaded again; 加载订单 shows them.
         [Fact]
         public void DownloadKeepsTheReportOrdersAndLoadShowsThem()
@@ -91,7 +91,7 @@ namespace tests
             }
         }
 
-        // Job 18: 清空订单, once confirmed, deletes every stored order.
+        // 清空订单, once confirmed, deletes every stored order.
         [Fact]
         public void ClearDeletesAllOrdersOnceConfirmed()
         {
@@ -112,7 +112,7 @@ namespace tests
             }
         }
 
-        // Job 8: the order task the heartbeat hands a sub-account whose main-account box is empty; the upload is refused,
+        // The order task the heartbeat hands a sub-account whose main-account box is empty; the upload is refused,
         // so the task stays and no completion is reported.
         [Fact]
         public void RefusedOrderUploadKeepsTheTask()
@@ -137,7 +137,7 @@ namespace tests
             }
         }
 
-        // Jobs 19 and 20: 设定主账号 makes the typed account this one's main account; 收集子账号订单 asks the sub-accounts
+        // 设定主账号 makes the typed account this one's main account; 收集子账号订单 asks the sub-accounts
         // for their orders, and the orders a sub-account uploaded are kept under its Alimama account (the heartbeat's orderdltask).
         [Fact]
         public void MainAccountAndSubAccountOrders()

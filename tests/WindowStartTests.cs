@@ -16,7 +16,7 @@ namespace tests
             return (T)typeof(AliBridgeSmpForm).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
         }
 
-        // Job 1: the constructor signs in with the saved account, builds the window, reads config\config.ini
+        // The constructor signs in with the saved account, builds the window, reads config\config.ini
         // and runs to its last step (a start-up error would stop it at a message box and time out here), also when
         // the updater can be neither found nor fetched.
         [Fact]

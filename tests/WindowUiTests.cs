@@ -15,7 +15,7 @@ namespace tests
     {
         readonly string id = Guid.NewGuid().ToString("N").Substring(0, 8);
 
-        // Job 38: groups come from the shortcut folder in the saved order; new ones follow, gone ones leave the order file.
+        // Groups come from the shortcut folder in the saved order; new ones follow, gone ones leave the order file.
         [Fact]
         public void QQGroupListFollowsTheSavedOrder()
         {
@@ -42,7 +42,7 @@ namespace tests
             }
         }
 
-        // Jobs 36 and 37: the editors' menus. Text pasted into the send pane is copied by 复制全部 and sent by 发送 (to
+        // The editors' menus. Text pasted into the send pane is copied by 复制全部 and sent by 发送 (to
         // the not-found branch: no WeChat here), and 清空 empties it; the conversion pane's menu pastes too.
         [Fact]
         public void EditorMenusPasteCopyClearAndSend()
@@ -73,7 +73,7 @@ namespace tests
             });
         }
 
-        // Job 39: closing hides the window (it stays alive in the tray); a left click on the tray icon shows it again.
+        // Closing hides the window (it stays alive in the tray); a left click on the tray icon shows it again.
         [Fact]
         public void CloseHidesToTrayAndTrayClickRestores()
         {
@@ -91,7 +91,7 @@ namespace tests
             });
         }
 
-        // Job 41: Ctrl+F12 pressed on the display (the hot key registered at start-up) stops the group send and resets its buttons.
+        // Ctrl+F12 pressed on the display (the hot key registered at start-up) stops the group send and resets its buttons.
         [Fact]
         public void CtrlF12StopsSending()
         {
@@ -112,7 +112,7 @@ namespace tests
             });
         }
 
-        // Job 42: hovering over the order-download dates limits them to the last 90 days.
+        // Hovering over the order-download dates limits them to the last 90 days.
         [Fact]
         public void OrderDatePickersKeepToTheLastNinetyDays()
         {
