@@ -249,15 +249,15 @@ namespace common
                 // MAX on an empty table still returns one row holding NULL. Read succeeds, and
                 // DBNull's ToString gives "", which maps to gid 1.
                 mySqlRdr.Read();
-                string mox = mySqlRdr["mgid"].ToString();
-                int oid = 0;
-                if (mox == null || mox.Equals(""))
+                string maxGid = mySqlRdr["mgid"].ToString();
+                int gid = 0;
+                if (maxGid == null || maxGid.Equals(""))
                 {
-                    oid = 1;
+                    gid = 1;
                 }
                 else
                 {
-                    oid = int.Parse(mox) + 1;
+                    gid = int.Parse(maxGid) + 1;
                 }
 
                 mySqlRdr.Close();
@@ -266,7 +266,7 @@ namespace common
   string sql2  = "insert into giftorder(gid, odatatime, giftsts, nickname, qqnum, uname, giftname, giftaddr, buyaccount, giftorder, giftrmk) values( @gid, @odatatime, @giftsts, @nickname, @qqnum, @uname, @giftname, @giftaddr, @buyaccount, @giftorder, @giftrmk);";
 
                 cmd = new MySqlCommand(sql2, conn);
-                cmd.Parameters.AddWithValue("@gid", oid);
+                cmd.Parameters.AddWithValue("@gid", gid);
                 cmd.Parameters.AddWithValue("@odatatime", giftOrder.odatatime);
                 cmd.Parameters.AddWithValue("@giftsts", giftOrder.giftsts);
                 // Null strings become "", so these columns never receive DBNull.
@@ -612,12 +612,12 @@ namespace common
                 MySqlDataReader mySqlRdr = cmd.ExecuteReader();
 
                 mySqlRdr.Read();
-                string mox = mySqlRdr["moid"].ToString();
+                string maxOid = mySqlRdr["moid"].ToString();
                 int oid = 0;
-                if ( mox == null || mox.Equals("")){
+                if ( maxOid == null || maxOid.Equals("")){
                     oid = 1;
                 }else{
-                    oid = int.Parse(mox)+1;
+                    oid = int.Parse(maxOid)+1;
                 }
                 
                 mySqlRdr.Close();
