@@ -1,7 +1,7 @@
 namespace common
 {
     /// <summary>
-    /// ItemInfo's fields plus shopname. All four start as empty strings.
+    /// ItemInfo's itemid, itemname and tklnk plus shopname. All four start as empty strings.
     /// </summary>
     public class ItemShopOrder
     {
