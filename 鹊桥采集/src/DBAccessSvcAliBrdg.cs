@@ -281,13 +281,13 @@ namespace 鹊桥采集
         {
             try
             {
-                int cnt1 = 0, cnt2 = 0;
+                int movedItemCnt = 0, itemCnt = 0;
                 string sql = "select count(movflg) as movflgcnt from bridgeitem where movflg=1;";
                 OleDbCommand cmd = new OleDbCommand(sql, conn);
                 OleDbDataReader dr = cmd.ExecuteReader();
                 if (dr.Read())
                 {
-                    cnt1 = Int32.Parse(dr["movflgcnt"].ToString());
+                    movedItemCnt = Int32.Parse(dr["movflgcnt"].ToString());
                 }
                 dr.Close();
                 sql = "select count(*) as allcnt from bridgeitem;";
@@ -295,16 +295,16 @@ namespace 鹊桥采集
                 dr = cmd.ExecuteReader();
                 if (dr.Read())
                 {
-                    cnt2 = Int32.Parse(dr["allcnt"].ToString());
+                    itemCnt = Int32.Parse(dr["allcnt"].ToString());
                 }
                 dr.Close();
-                int cnt3 = 0, cnt4 = 0;
+                int movedInfoCnt = 0, infoCnt = 0;
                 sql = "select count(movflg) as movflgcnt from bridgeinfo where movflg=1;";
                 cmd = new OleDbCommand(sql, conn);
                 dr = cmd.ExecuteReader();
                 if (dr.Read())
                 {
-                    cnt3 = Int32.Parse(dr["movflgcnt"].ToString());
+                    movedInfoCnt = Int32.Parse(dr["movflgcnt"].ToString());
                 }
                 dr.Close();
                 sql = "select count(*) as allcnt from bridgeinfo;";
@@ -312,10 +312,10 @@ namespace 鹊桥采集
                 dr = cmd.ExecuteReader();
                 if (dr.Read())
                 {
-                    cnt4 = Int32.Parse(dr["allcnt"].ToString());
+                    infoCnt = Int32.Parse(dr["allcnt"].ToString());
                 }
                 dr.Close();
-                if (cnt1 == cnt2 && cnt3 == cnt4)
+                if (movedItemCnt == itemCnt && movedInfoCnt == infoCnt)
                 {
                     errMsg = "";
                     return true;
