@@ -820,13 +820,13 @@ namespace 鹊桥采集
                 conn = null;
                 String TempDB = "aliodr" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".bak";
                 TempDB = DataSource.Substring(0, DataSource.LastIndexOf("\\") + 1) + TempDB;
-                string SourceConnection = "Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + TempDB + ";Jet OLEDB:Database Password=YOUR_DB_PASSWORD";
-                string DesConn = "Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + DataSource + ";Jet OLEDB:Database Password=YOUR_DB_PASSWORD";
+                string TempDBConn = "Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + TempDB + ";Jet OLEDB:Database Password=YOUR_DB_PASSWORD";
+                string DataSourceConn = "Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + DataSource + ";Jet OLEDB:Database Password=YOUR_DB_PASSWORD";
                 JRO.JetEngineClass jetE = new JRO.JetEngineClass();
                 // The first argument is the live file that is read; the second is the temporary
                 // file that is written and must not exist yet. The timestamp in its name keeps it
                 // apart from earlier runs.
-                jetE.CompactDatabase(DesConn, SourceConnection);
+                jetE.CompactDatabase(DataSourceConn, TempDBConn);
                 // The compacted copy replaces the live file only after compaction succeeded. If
                 // compaction fails, the live file is left as it was.
                 File.Copy(TempDB, DataSource, true);
