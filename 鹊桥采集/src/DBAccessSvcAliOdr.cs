@@ -269,7 +269,6 @@ namespace 鹊桥采集
                 {
                     getConn();
                 }
-                ArrayList list = new ArrayList();
                 if (myCommand != null && myCommand.Connection != null && myCommand.Connection.State == ConnectionState.Open)
                 {
                     myCommand.CommandText = sql;
@@ -736,7 +735,6 @@ namespace 鹊桥采集
                 {
                     getConn();
                 }
-                ArrayList list = new ArrayList();
                 if (myCommand != null && myCommand.Connection != null && myCommand.Connection.State == ConnectionState.Open)
                 {
                     myCommand.CommandText = sql;
@@ -1027,7 +1025,6 @@ namespace 鹊桥采集
                     selectOrderCommand = new OleDbCommand(sql, conn);
                 }
 
-                List<AlimamaTuanZhangOrder> list = new List<AlimamaTuanZhangOrder>();
                 myDictionary = new Dictionary<string, List<AlimamaTuanZhangOrder>>();
                 OleDbDataReader reader = selectOrderCommand.ExecuteReader();
                 while (reader.Read())
@@ -1115,8 +1112,7 @@ namespace 鹊桥采集
             order.auctionId = reader["auctionId"].ToString();
             order.aliwangwang = reader["aliwangwang"].ToString();
             order.exShopTitle = reader["exShopTitle"].ToString();
-            string ps = reader["payStatus"].ToString();
-            order.payStatus = ps;
+            order.payStatus = reader["payStatus"].ToString();
             order.auctionNum = reader["auctionNum"].ToString();
             order.price = reader["price"].ToString();
             order.fee = reader["fee"].ToString();
