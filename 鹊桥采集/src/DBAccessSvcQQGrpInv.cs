@@ -901,14 +901,14 @@ namespace 鹊桥采集
                 reader = selectRefundQQCmd.ExecuteReader();
                 while (reader.Read())
                 {
-                    Refund post = new Refund();
-                    post.ID = int.Parse(reader["ID"].ToString());
-                    post.qq = reader["qq"].ToString();
-                    post.refundamount = float.Parse(reader["refundamount"].ToString());
-                    post.refunddatetime = reader["refunddatetime"].ToString();
-                    post.remark = reader["remark"].ToString();
-                    post.updflg = int.Parse(reader["updflg"].ToString());
-                    list.Add(post);
+                    Refund refund = new Refund();
+                    refund.ID = int.Parse(reader["ID"].ToString());
+                    refund.qq = reader["qq"].ToString();
+                    refund.refundamount = float.Parse(reader["refundamount"].ToString());
+                    refund.refunddatetime = reader["refunddatetime"].ToString();
+                    refund.remark = reader["remark"].ToString();
+                    refund.updflg = int.Parse(reader["updflg"].ToString());
+                    list.Add(refund);
                 }
                 errMsg = "";
                 return list;
@@ -1064,15 +1064,15 @@ namespace 鹊桥采集
                 reader = selectUserPoiCmd.ExecuteReader();
                 while (reader.Read())
                 {
-                    UserPoi post = new UserPoi();
-                    post.qq = reader["qq"].ToString();
-                    post.poidatetime = reader["poidatetime"].ToString();
+                    UserPoi userPoi = new UserPoi();
+                    userPoi.qq = reader["qq"].ToString();
+                    userPoi.poidatetime = reader["poidatetime"].ToString();
                     // The caller's SQL must return qq, poidatetime, poiamount, remark and updflg.
                     // A null poiamount or updflg fails Parse, and the call returns null.
-                    post.poiamount = float.Parse(reader["poiamount"].ToString());
-                    post.remark = reader["remark"].ToString();
-                    post.updflg = int.Parse(reader["updflg"].ToString());
-                    list.Add(post);
+                    userPoi.poiamount = float.Parse(reader["poiamount"].ToString());
+                    userPoi.remark = reader["remark"].ToString();
+                    userPoi.updflg = int.Parse(reader["updflg"].ToString());
+                    list.Add(userPoi);
                 }
                 errMsg = "";
                 return list;
