@@ -853,7 +853,7 @@ namespace 鹊桥采集
                     }
                     closeReader(reader);
 
-                    // Counts orders with payStatus 12. Users with none keep payrefundamount at its
+                    // Sums refundAmount over orders with payStatus 12. Users with none keep payrefundamount at its
                     // default.
                     qrySql = "select qq,sum(refundAmount) as payed from aliorder where qq in (" + strCond + ")  and payStatus=12  group by qq";
 
