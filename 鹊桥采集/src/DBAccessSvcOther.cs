@@ -363,17 +363,17 @@ namespace 鹊桥采集
                     System.IO.File.Copy(MDB_source, MDB_target, false);
 
                     //复原数据库
-                    string connectStr1 = "Provider=Microsoft.Jet.OLEDB.4.0 ;" +
+                    string templateConnectStr = "Provider=Microsoft.Jet.OLEDB.4.0 ;" +
                      "Data Source=" + MDB_target + ";" +
                      "Jet OLEDB:Database Password=TEMPLATE_DB_PASSWORD";
 
-                    string connectStr2 = "Provider=Microsoft.Jet.OLEDB.4.0 ;" +
+                    string dbFileConnectStr = "Provider=Microsoft.Jet.OLEDB.4.0 ;" +
                                  "Data Source=" + dbFile + ";" +
                                  "Jet OLEDB:Database Password=OTHER_DB_PASSWORD";
 
                     JRO.JetEngineClass jro = new JRO.JetEngineClass();                    //调用API的jro.dll类
 
-                    jro.CompactDatabase(connectStr1, connectStr2);
+                    jro.CompactDatabase(templateConnectStr, dbFileConnectStr);
                     System.IO.File.Delete(MDB_target);
                 }
             }
