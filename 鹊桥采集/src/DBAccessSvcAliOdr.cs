@@ -36,7 +36,7 @@ namespace 鹊桥采集
         private OleDbCommand myCommand;
         public OleDbCommand insertQQGroupCmd;
         private OleDbCommand selQQGrpCommand;
-        public Dictionary<string, List<AlimamaTuanZhangOrder>> myDictionary = new Dictionary<string, List<AlimamaTuanZhangOrder>>();
+        public Dictionary<string, List<AlimamaTuanZhangOrder>> ordersByAuctionId = new Dictionary<string, List<AlimamaTuanZhangOrder>>();
 
         private OleDbCommand selectTaskCommand = null;
 
@@ -1025,7 +1025,7 @@ namespace 鹊桥采集
                     selectOrderCommand = new OleDbCommand(sql, conn);
                 }
 
-                myDictionary = new Dictionary<string, List<AlimamaTuanZhangOrder>>();
+                ordersByAuctionId = new Dictionary<string, List<AlimamaTuanZhangOrder>>();
                 OleDbDataReader reader = selectOrderCommand.ExecuteReader();
                 while (reader.Read())
                 {
@@ -1036,17 +1036,17 @@ namespace 鹊桥采集
                         AlimamaTuanZhangOrder alimamaOrder = setTuanZhangOrderBean(reader);
 
                         List<AlimamaTuanZhangOrder> listInner = new List<AlimamaTuanZhangOrder>();
-                        if (myDictionary.TryGetValue(alimamaOrder.auctionId, out listInner))
+                        if (ordersByAuctionId.TryGetValue(alimamaOrder.auctionId, out listInner))
                         {
                             listInner.Add(alimamaOrder);
-                            myDictionary.Remove(alimamaOrder.auctionId);
-                            myDictionary.Add(alimamaOrder.auctionId, listInner);
+                            ordersByAuctionId.Remove(alimamaOrder.auctionId);
+                            ordersByAuctionId.Add(alimamaOrder.auctionId, listInner);
                         }
                         else
                         {
                             listInner = new List<AlimamaTuanZhangOrder>();
                             listInner.Add(alimamaOrder);
-                            myDictionary.Add(alimamaOrder.auctionId, listInner);
+                            ordersByAuctionId.Add(alimamaOrder.auctionId, listInner);
                         }
                     }
                     catch (Exception)
@@ -1056,7 +1056,7 @@ namespace 鹊桥采集
                 errMsg = "";
                 reader.Close();
                 reader.Dispose();
-                return myDictionary;
+                return ordersByAuctionId;
             }
             catch (Exception e)
             {
