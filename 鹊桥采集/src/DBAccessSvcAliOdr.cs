@@ -36,7 +36,7 @@ namespace 鹊桥采集
         private OleDbCommand myCommand;
         public OleDbCommand insertQQGroupCmd;
         private OleDbCommand selQQGrpCommand;
-        public Dictionary<string, List<AlimamaTuanZhangOrder>> myDictionary = new Dictionary<string, List<AlimamaTuanZhangOrder>>();
+        public Dictionary<string, List<AlimamaTuanZhangOrder>> ordersByAuctionId = new Dictionary<string, List<AlimamaTuanZhangOrder>>();
 
         private OleDbCommand selectTaskCommand = null;
 
@@ -269,7 +269,6 @@ namespace 鹊桥采集
                 {
                     getConn();
                 }
-                ArrayList list = new ArrayList();
                 if (myCommand != null && myCommand.Connection != null && myCommand.Connection.State == ConnectionState.Open)
                 {
                     myCommand.CommandText = sql;
@@ -736,7 +735,6 @@ namespace 鹊桥采集
                 {
                     getConn();
                 }
-                ArrayList list = new ArrayList();
                 if (myCommand != null && myCommand.Connection != null && myCommand.Connection.State == ConnectionState.Open)
                 {
                     myCommand.CommandText = sql;
@@ -820,13 +818,13 @@ namespace 鹊桥采集
                 conn = null;
                 String TempDB = "aliodr" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".bak";
                 TempDB = DataSource.Substring(0, DataSource.LastIndexOf("\\") + 1) + TempDB;
-                string SourceConnection = "Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + TempDB + ";Jet OLEDB:Database Password=YOUR_DB_PASSWORD";
-                string DesConn = "Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + DataSource + ";Jet OLEDB:Database Password=YOUR_DB_PASSWORD";
+                string TempDBConn = "Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + TempDB + ";Jet OLEDB:Database Password=YOUR_DB_PASSWORD";
+                string DataSourceConn = "Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + DataSource + ";Jet OLEDB:Database Password=YOUR_DB_PASSWORD";
                 JRO.JetEngineClass jetE = new JRO.JetEngineClass();
                 // The first argument is the live file that is read; the second is the temporary
                 // file that is written and must not exist yet. The timestamp in its name keeps it
                 // apart from earlier runs.
-                jetE.CompactDatabase(DesConn, SourceConnection);
+                jetE.CompactDatabase(DataSourceConn, TempDBConn);
                 // The compacted copy replaces the live file only after compaction succeeded. If
                 // compaction fails, the live file is left as it was.
                 File.Copy(TempDB, DataSource, true);
@@ -1027,8 +1025,7 @@ namespace 鹊桥采集
                     selectOrderCommand = new OleDbCommand(sql, conn);
                 }
 
-                List<AlimamaTuanZhangOrder> list = new List<AlimamaTuanZhangOrder>();
-                myDictionary = new Dictionary<string, List<AlimamaTuanZhangOrder>>();
+                ordersByAuctionId = new Dictionary<string, List<AlimamaTuanZhangOrder>>();
                 OleDbDataReader reader = selectOrderCommand.ExecuteReader();
                 while (reader.Read())
                 {
@@ -1039,17 +1036,17 @@ namespace 鹊桥采集
                         AlimamaTuanZhangOrder alimamaOrder = setTuanZhangOrderBean(reader);
 
                         List<AlimamaTuanZhangOrder> listInner = new List<AlimamaTuanZhangOrder>();
-                        if (myDictionary.TryGetValue(alimamaOrder.auctionId, out listInner))
+                        if (ordersByAuctionId.TryGetValue(alimamaOrder.auctionId, out listInner))
                         {
                             listInner.Add(alimamaOrder);
-                            myDictionary.Remove(alimamaOrder.auctionId);
-                            myDictionary.Add(alimamaOrder.auctionId, listInner);
+                            ordersByAuctionId.Remove(alimamaOrder.auctionId);
+                            ordersByAuctionId.Add(alimamaOrder.auctionId, listInner);
                         }
                         else
                         {
                             listInner = new List<AlimamaTuanZhangOrder>();
                             listInner.Add(alimamaOrder);
-                            myDictionary.Add(alimamaOrder.auctionId, listInner);
+                            ordersByAuctionId.Add(alimamaOrder.auctionId, listInner);
                         }
                     }
                     catch (Exception)
@@ -1059,7 +1056,7 @@ namespace 鹊桥采集
                 errMsg = "";
                 reader.Close();
                 reader.Dispose();
-                return myDictionary;
+                return ordersByAuctionId;
             }
             catch (Exception e)
             {
@@ -1115,8 +1112,7 @@ namespace 鹊桥采集
             order.auctionId = reader["auctionId"].ToString();
             order.aliwangwang = reader["aliwangwang"].ToString();
             order.exShopTitle = reader["exShopTitle"].ToString();
-            string ps = reader["payStatus"].ToString();
-            order.payStatus = ps;
+            order.payStatus = reader["payStatus"].ToString();
             order.auctionNum = reader["auctionNum"].ToString();
             order.price = reader["price"].ToString();
             order.fee = reader["fee"].ToString();
