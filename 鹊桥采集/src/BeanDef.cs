@@ -46,7 +46,7 @@ namespace 鹊桥采集
         public string qq = "";
         public string poidatetime = "";
         /// <summary>
-        /// Held as a float, although the adduserpoi table created above stores it as varchar(30).
+        /// Held as a float, although createAddUserPoiTableIfNotExist makes adduserpoi store it as varchar(30).
         /// </summary>
         public float poiamount = 0;
         public string remark="";
