@@ -797,15 +797,15 @@ namespace 鹊桥采集
                         FileStream fs = new System.IO.FileStream(imgPath, FileMode.Open, FileAccess.Read);
                         Bitmap bitmap = new System.Drawing.Bitmap(fs);
                         bitmap.SetResolution(96, 96);
-                        IntPtr hIcon = bitmap.GetHbitmap();
+                        IntPtr hBitmap = bitmap.GetHbitmap();
                         //设置图片分辨率，将图片使用96x96分辨率
-                        img = System.Drawing.Image.FromHbitmap(hIcon);
+                        img = System.Drawing.Image.FromHbitmap(hBitmap);
                         bitmap.Dispose();
                         bitmap = null;
                         fs.Close();
                         fs.Dispose();
                         fs = null;
-                        DeleteObject(hIcon);
+                        DeleteObject(hBitmap);
                     }
                     //原始图片的宽，高，水平分辨率，垂直分辨率
                     int width = img.Width;

@@ -765,8 +765,8 @@ namespace 鹊桥采集
                         // GetHbitmap gives a GDI bitmap, and FromHbitmap makes an Image from it
                         // that no longer depends on pFileStream or pBitmap. That is why both can
                         // be closed right after.
-                        IntPtr Bitmap = pBitmap.GetHbitmap();
-                        ori_img = System.Drawing.Image.FromHbitmap(Bitmap);
+                        IntPtr hBitmap = pBitmap.GetHbitmap();
+                        ori_img = System.Drawing.Image.FromHbitmap(hBitmap);
                         pBitmap.Dispose();
                         pBitmap = null;
                         pFileStream.Close();
@@ -774,7 +774,7 @@ namespace 鹊桥采集
                         pFileStream = null;
                         // The HBITMAP from GetHbitmap is a GDI handle that .NET does not release,
                         // so it is freed here once FromHbitmap has made its copy.
-                        DeleteObject(Bitmap);
+                        DeleteObject(hBitmap);
                     }
                   
                     int oriwidth = ori_img.Width;
