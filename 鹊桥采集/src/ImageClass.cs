@@ -884,8 +884,8 @@ namespace 鹊桥采集
         {
             ArrayList list = new ArrayList();
 
-            float x = (float)10.0;
-            float y = (float)10.0;
+            float x = 10;
+            float y = 10;
 
             if (location == "LT")
             {
@@ -919,7 +919,7 @@ namespace 鹊桥采集
             }
             else if (location == "LB")
             {
-                x = (float)40.0;
+                x = 40;
                 y = img.Height - width - 70;
             }
             else if (location == "B")

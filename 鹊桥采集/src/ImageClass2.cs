@@ -288,7 +288,7 @@ namespace 鹊桥采集
 
                 ArrayList location_array = this.GetLocation(location, img, font_size, letter.Length);
 
-                Font font = new Font("华文细黑", (float)font_size);
+                Font font = new Font("华文细黑", font_size);
                 Brush brush = new SolidBrush(color);
                 StringFormat letter_format = new StringFormat();
                 letter_format.Alignment = StringAlignment.Near;
@@ -365,7 +365,7 @@ namespace 鹊桥采集
 
                 ArrayList location_array = this.GetLocation(location, img, font_size, letter.Length);
 
-                Font font = new Font("华文细黑", (float)font_size);
+                Font font = new Font("华文细黑", font_size);
                 Brush brush = new SolidBrush(color);
                 StringFormat letter_format = new StringFormat();
                 letter_format.Alignment = StringAlignment.Near;
@@ -453,7 +453,7 @@ namespace 鹊桥采集
                 Graphics g = Graphics.FromImage(img);
                 ArrayList location_array = this.GetLocation(location, img, font_size, letter.Length);
 
-                Font font = new Font("微软雅黑", (float)font_size);
+                Font font = new Font("微软雅黑", font_size);
                 Brush brush = new SolidBrush(color);
 
                 StringFormat letter_format = new StringFormat();
