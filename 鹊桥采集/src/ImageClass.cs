@@ -1165,8 +1165,7 @@ namespace 鹊桥采集
             qrcodeEncoder.QRCodeScale = 6;
             qrcodeEncoder.QRCodeVersion = 0;
             qrcodeEncoder.QRCodeErrorCorrect = QRCodeEncoder.ERROR_CORRECTION.M;
-            Image img = qrcodeEncoder.Encode(str, Encoding.UTF8);
-            return img;
+            return qrcodeEncoder.Encode(str, Encoding.UTF8);
         }
     }
 }

@@ -745,8 +745,7 @@ namespace 鹊桥采集
             // Level M lets a scanner restore roughly 15% of damaged modules, so some overlap from
             // the template leaves the code readable.
             qrcodeEncoder.QRCodeErrorCorrect = QRCodeEncoder.ERROR_CORRECTION.M;
-            System.Drawing.Image image = qrcodeEncoder.Encode(str, System.Text.Encoding.UTF8);
-            return image;
+            return qrcodeEncoder.Encode(str, System.Text.Encoding.UTF8);
         }
         #endregion
     }

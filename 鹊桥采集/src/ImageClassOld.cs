@@ -970,9 +970,7 @@ namespace 鹊桥采集
             // Level M can restore about 15% of damaged codewords.
             qrCodeEncoder.QRCodeErrorCorrect = QRCodeEncoder.ERROR_CORRECTION.M;
 
-            Image image1 = qrCodeEncoder.Encode(str, System.Text.Encoding.UTF8);
-
-            return image1;
+            return qrCodeEncoder.Encode(str, System.Text.Encoding.UTF8);
         }
         #endregion
     }

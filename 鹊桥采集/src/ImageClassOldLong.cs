@@ -972,8 +972,7 @@ namespace 鹊桥采集
             encoder.QRCodeVersion = 0;
             //设置纠错等级
             encoder.QRCodeErrorCorrect = QRCodeEncoder.ERROR_CORRECTION.M;
-            Image img = encoder.Encode(str, System.Text.Encoding.UTF8);
-            return img;
+            return encoder.Encode(str, System.Text.Encoding.UTF8);
         }
         /// <summary>
         /// Template paths under the startup folder. The Small and Long pipelines write their

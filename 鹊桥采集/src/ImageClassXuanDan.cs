@@ -1004,8 +1004,7 @@ namespace 鹊桥采集
             // Level M is the QR standard's medium error correction, which lets the code still scan
             // with about 15% of it damaged or covered.
             qr.QRCodeErrorCorrect = QRCodeEncoder.ERROR_CORRECTION.M;
-            Image img = qr.Encode(str, System.Text.Encoding.UTF8);
-            return img;
+            return qr.Encode(str, System.Text.Encoding.UTF8);
         }
     }
 }
