@@ -353,10 +353,10 @@ namespace 鹊桥采集
                 brush = new System.Drawing.SolidBrush(System.Drawing.Color.Red);
                 // The height of two sample characters in the current font serves as the line
                 // height for placing the lines below.
-                SizeF afterWidth = g.MeasureString("识别", font);
+                SizeF textSize = g.MeasureString("识别", font);
                 // The hint goes six text-line heights below the top of the band, less 15. For
                 // height 900, whiteSpace 300 and a 30-pixel line, that gives 600 + 180 - 15 = 765.
-                g.DrawString("--长按识别二维码去购物--", font, brush, new Rectangle(0, tempImg.Height - whiteSpace + 6 * Convert.ToInt32(afterWidth.Height) - 15, tempImg.Width * 2 / 3, whiteSpace), stringflot);
+                g.DrawString("--长按识别二维码去购物--", font, brush, new Rectangle(0, tempImg.Height - whiteSpace + 6 * Convert.ToInt32(textSize.Height) - 15, tempImg.Width * 2 / 3, whiteSpace), stringflot);
              
                 g.Dispose();  //GDI+ 生成的对象在程序运行期间不会终止，因此当处理完图片之后必须调用它的Dispose，以便及时回收相关内存
                 g = null;
@@ -428,7 +428,7 @@ namespace 鹊桥采集
                 letterShow_size = 15;
                 font.Dispose();
                 font = new Font("文泉驿正黑", letterShow_size);
-                SizeF afterWidth = g.MeasureString("识别", font);
+                SizeF textSize = g.MeasureString("识别", font);
                 // The leading spaces push the first title line past the type label. Wrapped lines
                 // start at x 0.
                 g.DrawString("               " + title, font, brush, new Rectangle(0, 45, 430, 150), stringflot);
@@ -524,15 +524,15 @@ namespace 鹊桥采集
                 brush = new System.Drawing.SolidBrush(System.Drawing.Color.Red);
                 System.Drawing.Brush brushBorder = new System.Drawing.SolidBrush(color);
 
-                SizeF afterWidth = g.MeasureString("识别", font);
+                SizeF textSize = g.MeasureString("识别", font);
                 // Same layout as LetterWatermark with a fixed 12-point font. The hint sits six
                 // line heights into the band, the separator seven and the ruanwen text eight.
-                g.DrawString("--长按识别二维码去购物--", font, brush, new Rectangle(0, tempImg.Height - whiteSpace + 6 * Convert.ToInt32(afterWidth.Height) - 15, tempImg.Width * 2 / 3, whiteSpace), stringflot);
+                g.DrawString("--长按识别二维码去购物--", font, brush, new Rectangle(0, tempImg.Height - whiteSpace + 6 * Convert.ToInt32(textSize.Height) - 15, tempImg.Width * 2 / 3, whiteSpace), stringflot);
                 System.Drawing.Brush brushLine = new System.Drawing.SolidBrush(System.Drawing.Color.BlueViolet);
                 // The dashed separator spans the full image width, unlike the title and hint.
-                g.DrawString("-------------------------------------------------------------------------", font, brushLine, new Rectangle(0, tempImg.Height - whiteSpace + 7 * Convert.ToInt32(afterWidth.Height) - 15, tempImg.Width, whiteSpace), stringflot);
+                g.DrawString("-------------------------------------------------------------------------", font, brushLine, new Rectangle(0, tempImg.Height - whiteSpace + 7 * Convert.ToInt32(textSize.Height) - 15, tempImg.Width, whiteSpace), stringflot);
                 // ruanwen uses the caller's colour, not the red of the hint.
-                g.DrawString(ruanwen, font, brushBorder, new Rectangle(0, tempImg.Height - whiteSpace + 8 * Convert.ToInt32(afterWidth.Height) - 15, tempImg.Width, whiteSpace), stringflot);
+                g.DrawString(ruanwen, font, brushBorder, new Rectangle(0, tempImg.Height - whiteSpace + 8 * Convert.ToInt32(textSize.Height) - 15, tempImg.Width, whiteSpace), stringflot);
                 g.Dispose();  //GDI+ 生成的对象在程序运行期间不会终止，因此当处理完图片之后必须调用它的Dispose，以便及时回收相关内存
                 g = null;
                 font.Dispose();
