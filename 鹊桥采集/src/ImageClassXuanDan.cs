@@ -522,7 +522,7 @@ namespace 鹊桥采集
                 g.DrawString(letter, font, brush, new Rectangle(0, tempImg.Height - whiteSpace, tempImg.Width * 3 / 5, whiteSpace), stringflot);
                 brush.Dispose();
                 brush = new System.Drawing.SolidBrush(System.Drawing.Color.Red);
-                System.Drawing.Brush brushBorder = new System.Drawing.SolidBrush(color);
+                System.Drawing.Brush brushRuanwen = new System.Drawing.SolidBrush(color);
 
                 SizeF textSize = g.MeasureString("识别", font);
                 // Same layout as LetterWatermark with a fixed 12-point font. The hint sits six
@@ -532,7 +532,7 @@ namespace 鹊桥采集
                 // The dashed separator spans the full image width, unlike the title and hint.
                 g.DrawString("-------------------------------------------------------------------------", font, brushLine, new Rectangle(0, tempImg.Height - whiteSpace + 7 * Convert.ToInt32(textSize.Height) - 15, tempImg.Width, whiteSpace), stringflot);
                 // ruanwen uses the caller's colour, not the red of the hint.
-                g.DrawString(ruanwen, font, brushBorder, new Rectangle(0, tempImg.Height - whiteSpace + 8 * Convert.ToInt32(textSize.Height) - 15, tempImg.Width, whiteSpace), stringflot);
+                g.DrawString(ruanwen, font, brushRuanwen, new Rectangle(0, tempImg.Height - whiteSpace + 8 * Convert.ToInt32(textSize.Height) - 15, tempImg.Width, whiteSpace), stringflot);
                 g.Dispose();  //GDI+ 生成的对象在程序运行期间不会终止，因此当处理完图片之后必须调用它的Dispose，以便及时回收相关内存
                 g = null;
                 font.Dispose();
@@ -553,8 +553,8 @@ namespace 鹊桥采集
                 ms = null;
                 brush.Dispose();
                 brush = null;
-                brushBorder.Dispose();
-                brushBorder = null;
+                brushRuanwen.Dispose();
+                brushRuanwen = null;
                 brushLine.Dispose();
                 brushLine = null;
             }
