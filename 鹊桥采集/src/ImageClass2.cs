@@ -41,17 +41,17 @@ namespace 鹊桥采集
             // Adds a 260-pixel white strip under the photo. The fixed offsets used later ("TOTAL"
             // at y 400, "1111" at y 395) line up with the strip only for a 400-pixel-tall photo: a
             // 400x400 photo becomes 400x660 and the strip spans y 400..659.
-            string strImg3 = this.FillWhiteSpace(ChuShiTuPianPath, 260, out errMsg);
+            string strWhiteSpace = this.FillWhiteSpace(ChuShiTuPianPath, 260, out errMsg);
 
             #endregion  扩充主图的大小
 
             #region  主图加水印
 
             //主图加标志  TOP
-            string strImg1 = this.ImageWatermark(strImg3, Application.StartupPath + @"/config/erweimatmp1111.png", "TOTAL");
+            string strWatermark = this.ImageWatermark(strWhiteSpace, Application.StartupPath + @"/config/erweimatmp1111.png", "TOTAL");
 
             //字体水印
-            string strLetter = this.LetterWatermark_400_400_Moban1111(strImg1, "", Color.Black, @"LB_Moban", 160, 0, 0, "");
+            string strLetter = this.LetterWatermark_400_400_Moban1111(strWatermark, "", Color.Black, @"LB_Moban", 160, 0, 0, "");
 
             #endregion  主图加水印
 
@@ -73,8 +73,8 @@ namespace 鹊桥采集
 
             // Each step reads the file made by the step before it, so the intermediates are
             // removed only after the final file exists. The source photo and finalPath are kept.
-            System.IO.File.Delete(strImg3);
-            System.IO.File.Delete(strImg1);
+            System.IO.File.Delete(strWhiteSpace);
+            System.IO.File.Delete(strWatermark);
             System.IO.File.Delete(strLetter);
             System.IO.File.Delete(erweimaPath);
             #endregion  临时图片的清空
