@@ -447,9 +447,9 @@ namespace 鹊桥采集
             graphics.DrawString(yuanJia.ToString(), font, brush, new Rectangle(65, image.Height - 647, image.Width - 100, 50), format);
             // Convert.ToInt32 rounds to the nearest even number. A saving of 2.5 shows as 2 and
             // 3.5 shows as 4. The value is negative if the discounted price is higher.
-            var val = Convert.ToInt32(yuanJia - quanHouJia);
+            var Yhj = Convert.ToInt32(yuanJia - quanHouJia);
             // White text, so it is visible only on a dark area of the template at this spot.
-            graphics.DrawString(val.ToString() + "元", font3, brush3, new Rectangle(322, image.Height - 665, 320, 50), format);
+            graphics.DrawString(Yhj.ToString() + "元", font3, brush3, new Rectangle(322, image.Height - 665, 320, 50), format);
             graphics.Dispose();
             graphics = null;
             font.Dispose();
@@ -507,8 +507,8 @@ namespace 鹊桥采集
             graphics.DrawString(type, font2, brush, new Rectangle(29, image.Height - 880-40, image.Width - 100, 50), format);
             graphics.DrawString(quanHouJia.ToString(), font3, brush1, new Rectangle(30, image.Height - 825-40, image.Width - 100, 50), format);
             graphics.DrawString(yuanJia.ToString(), font, brush, new Rectangle(65, image.Height - 797-40, image.Width - 100, 50), format);
-            var val = Convert.ToInt32(yuanJia - quanHouJia);
-            graphics.DrawString(val.ToString() + "元", font3, brush3, new Rectangle(322, image.Height - 815-40, 100, 50), format);
+            var Yhj = Convert.ToInt32(yuanJia - quanHouJia);
+            graphics.DrawString(Yhj.ToString() + "元", font3, brush3, new Rectangle(322, image.Height - 815-40, 100, 50), format);
             graphics.Dispose();
             graphics = null;
             font.Dispose();
