@@ -499,7 +499,7 @@ namespace 鹊桥采集
         /// <param name="location">添加位置</param>
         /// <param name="img">源图片</param>
         /// <param name="width">文字的大小</param>
-        /// <param name="height">文字的高度</param>
+        /// <param name="height">文字的数量</param>
         /// <returns></returns>
         private ArrayList GetLocation(string location, Image img, int width, int height)
         {
