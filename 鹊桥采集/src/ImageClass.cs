@@ -884,8 +884,8 @@ namespace 鹊桥采集
         {
             ArrayList list = new ArrayList();
 
-            float x = (float)10.0;
-            float y = (float)10.0;
+            float x = 10;
+            float y = 10;
 
             if (location == "LT")
             {
@@ -919,7 +919,7 @@ namespace 鹊桥采集
             }
             else if (location == "LB")
             {
-                x = (float)40.0;
+                x = 40;
                 y = img.Height - width - 70;
             }
             else if (location == "B")
@@ -1165,8 +1165,7 @@ namespace 鹊桥采集
             qrcodeEncoder.QRCodeScale = 6;
             qrcodeEncoder.QRCodeVersion = 0;
             qrcodeEncoder.QRCodeErrorCorrect = QRCodeEncoder.ERROR_CORRECTION.M;
-            Image img = qrcodeEncoder.Encode(str, Encoding.UTF8);
-            return img;
+            return qrcodeEncoder.Encode(str, Encoding.UTF8);
         }
     }
 }

@@ -353,10 +353,10 @@ namespace 鹊桥采集
                 brush = new System.Drawing.SolidBrush(System.Drawing.Color.Red);
                 // The height of two sample characters in the current font serves as the line
                 // height for placing the lines below.
-                SizeF afterWidth = g.MeasureString("识别", font);
+                SizeF textSize = g.MeasureString("识别", font);
                 // The hint goes six text-line heights below the top of the band, less 15. For
                 // height 900, whiteSpace 300 and a 30-pixel line, that gives 600 + 180 - 15 = 765.
-                g.DrawString("--长按识别二维码去购物--", font, brush, new Rectangle(0, tempImg.Height - whiteSpace + 6 * Convert.ToInt32(afterWidth.Height) - 15, tempImg.Width * 2 / 3, whiteSpace), stringflot);
+                g.DrawString("--长按识别二维码去购物--", font, brush, new Rectangle(0, tempImg.Height - whiteSpace + 6 * Convert.ToInt32(textSize.Height) - 15, tempImg.Width * 2 / 3, whiteSpace), stringflot);
              
                 g.Dispose();  //GDI+ 生成的对象在程序运行期间不会终止，因此当处理完图片之后必须调用它的Dispose，以便及时回收相关内存
                 g = null;
@@ -428,7 +428,7 @@ namespace 鹊桥采集
                 letterShow_size = 15;
                 font.Dispose();
                 font = new Font("文泉驿正黑", letterShow_size);
-                SizeF afterWidth = g.MeasureString("识别", font);
+                SizeF textSize = g.MeasureString("识别", font);
                 // The leading spaces push the first title line past the type label. Wrapped lines
                 // start at x 0.
                 g.DrawString("               " + title, font, brush, new Rectangle(0, 45, 430, 150), stringflot);
@@ -522,17 +522,17 @@ namespace 鹊桥采集
                 g.DrawString(letter, font, brush, new Rectangle(0, tempImg.Height - whiteSpace, tempImg.Width * 3 / 5, whiteSpace), stringflot);
                 brush.Dispose();
                 brush = new System.Drawing.SolidBrush(System.Drawing.Color.Red);
-                System.Drawing.Brush brushBorder = new System.Drawing.SolidBrush(color);
+                System.Drawing.Brush brushRuanwen = new System.Drawing.SolidBrush(color);
 
-                SizeF afterWidth = g.MeasureString("识别", font);
+                SizeF textSize = g.MeasureString("识别", font);
                 // Same layout as LetterWatermark with a fixed 12-point font. The hint sits six
                 // line heights into the band, the separator seven and the ruanwen text eight.
-                g.DrawString("--长按识别二维码去购物--", font, brush, new Rectangle(0, tempImg.Height - whiteSpace + 6 * Convert.ToInt32(afterWidth.Height) - 15, tempImg.Width * 2 / 3, whiteSpace), stringflot);
+                g.DrawString("--长按识别二维码去购物--", font, brush, new Rectangle(0, tempImg.Height - whiteSpace + 6 * Convert.ToInt32(textSize.Height) - 15, tempImg.Width * 2 / 3, whiteSpace), stringflot);
                 System.Drawing.Brush brushLine = new System.Drawing.SolidBrush(System.Drawing.Color.BlueViolet);
                 // The dashed separator spans the full image width, unlike the title and hint.
-                g.DrawString("-------------------------------------------------------------------------", font, brushLine, new Rectangle(0, tempImg.Height - whiteSpace + 7 * Convert.ToInt32(afterWidth.Height) - 15, tempImg.Width, whiteSpace), stringflot);
+                g.DrawString("-------------------------------------------------------------------------", font, brushLine, new Rectangle(0, tempImg.Height - whiteSpace + 7 * Convert.ToInt32(textSize.Height) - 15, tempImg.Width, whiteSpace), stringflot);
                 // ruanwen uses the caller's colour, not the red of the hint.
-                g.DrawString(ruanwen, font, brushBorder, new Rectangle(0, tempImg.Height - whiteSpace + 8 * Convert.ToInt32(afterWidth.Height) - 15, tempImg.Width, whiteSpace), stringflot);
+                g.DrawString(ruanwen, font, brushRuanwen, new Rectangle(0, tempImg.Height - whiteSpace + 8 * Convert.ToInt32(textSize.Height) - 15, tempImg.Width, whiteSpace), stringflot);
                 g.Dispose();  //GDI+ 生成的对象在程序运行期间不会终止，因此当处理完图片之后必须调用它的Dispose，以便及时回收相关内存
                 g = null;
                 font.Dispose();
@@ -553,8 +553,8 @@ namespace 鹊桥采集
                 ms = null;
                 brush.Dispose();
                 brush = null;
-                brushBorder.Dispose();
-                brushBorder = null;
+                brushRuanwen.Dispose();
+                brushRuanwen = null;
                 brushLine.Dispose();
                 brushLine = null;
             }
@@ -765,8 +765,8 @@ namespace 鹊桥采集
                         // GetHbitmap gives a GDI bitmap, and FromHbitmap makes an Image from it
                         // that no longer depends on pFileStream or pBitmap. That is why both can
                         // be closed right after.
-                        IntPtr Bitmap = pBitmap.GetHbitmap();
-                        ori_img = System.Drawing.Image.FromHbitmap(Bitmap);
+                        IntPtr hBitmap = pBitmap.GetHbitmap();
+                        ori_img = System.Drawing.Image.FromHbitmap(hBitmap);
                         pBitmap.Dispose();
                         pBitmap = null;
                         pFileStream.Close();
@@ -774,7 +774,7 @@ namespace 鹊桥采集
                         pFileStream = null;
                         // The HBITMAP from GetHbitmap is a GDI handle that .NET does not release,
                         // so it is freed here once FromHbitmap has made its copy.
-                        DeleteObject(Bitmap);
+                        DeleteObject(hBitmap);
                     }
                   
                     int oriwidth = ori_img.Width;
@@ -1004,8 +1004,7 @@ namespace 鹊桥采集
             // Level M is the QR standard's medium error correction, which lets the code still scan
             // with about 15% of it damaged or covered.
             qr.QRCodeErrorCorrect = QRCodeEncoder.ERROR_CORRECTION.M;
-            Image img = qr.Encode(str, System.Text.Encoding.UTF8);
-            return img;
+            return qr.Encode(str, System.Text.Encoding.UTF8);
         }
     }
 }
