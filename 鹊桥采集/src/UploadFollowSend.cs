@@ -844,8 +844,8 @@ namespace 鹊桥采集
                                     wc.DownloadFile(dt.Rows[i]["MarketImage"].ToString(), downDir + "\\" + fid + ".jpg");
                                     FileInfo fi = new FileInfo(downDir + "\\" + fid + ".jpg");
                                     String fsize = fi.Length.ToString();
-                                    String cont2 = "<div><IMG  fsize=\"" + fsize + "\"  fsize=\"" + fsize + "\"  src=\"file:///" + downDir + "\\" + fid + ".jpg\"><br>" + dt.Rows[i]["GoodsName"].ToString() + "<br>原价" + (double.Parse(dt.Rows[i]["LastPrice"].ToString()) + double.Parse(dt.Rows[i]["ActMoney"].ToString())) + "元券后【" + dt.Rows[i]["LastPrice"].ToString() + "】元<br>领券:" + dt.Rows[i]["ActLink"].ToString().Replace("&", "&amp;") + "<br>抢购:" + dt.Rows[i]["GoodsLink"].ToString() + "<br>" + dt.Rows[i]["TjRemark"].ToString() + "</div>";
-                                    FileUtil.writeToFile(downDir + "\\content.html", cont2);
+                                    String content = "<div><IMG  fsize=\"" + fsize + "\"  fsize=\"" + fsize + "\"  src=\"file:///" + downDir + "\\" + fid + ".jpg\"><br>" + dt.Rows[i]["GoodsName"].ToString() + "<br>原价" + (double.Parse(dt.Rows[i]["LastPrice"].ToString()) + double.Parse(dt.Rows[i]["ActMoney"].ToString())) + "元券后【" + dt.Rows[i]["LastPrice"].ToString() + "】元<br>领券:" + dt.Rows[i]["ActLink"].ToString().Replace("&", "&amp;") + "<br>抢购:" + dt.Rows[i]["GoodsLink"].ToString() + "<br>" + dt.Rows[i]["TjRemark"].ToString() + "</div>";
+                                    FileUtil.writeToFile(downDir + "\\content.html", content);
                                     // 0.txt marks the folder as complete and here holds the
                                     // GoodId.
                                     FileUtil.writeToFile(downDir + "\\0.txt", dt.Rows[i]["GoodId"].ToString());
@@ -936,9 +936,9 @@ namespace 鹊桥采集
                             // still recorded and nothing is saved until the next day.
                             if (retString.Contains("\"error\":0"))
                             {
-                                XuandanBangDanObject o1 = JsonConvert.DeserializeObject<XuandanBangDanObject>(retString);
+                                XuandanBangDanObject bangDan = JsonConvert.DeserializeObject<XuandanBangDanObject>(retString);
                                 WebClient wc = new WebClient();
-                                foreach (XuandanBangDanItem item in o1.data)
+                                foreach (XuandanBangDanItem item in bangDan.data)
                                 {
                                     // The fid is a 17-digit millisecond stamp; the 1 s pause after
                                     // each item keeps the stamps distinct.
@@ -950,10 +950,10 @@ namespace 鹊桥采集
                                         wc.DownloadFile(item.ImgUrl.ToString(), downDir + "\\" + fid + ".jpg");
                                         FileInfo fi = new FileInfo(downDir + "\\" + fid + ".jpg");
                                         String fsize = fi.Length.ToString();
-                                        String cont2 = "<div><IMG  fsize=\"" + fsize + "\"  fsize=\"" + fsize + "\"  src=\"file:///" + downDir + "\\" + fid + ".jpg\"><br>" + item.GoodsName.ToString() + "<br>原价" + item.GoodsPrice + "元  券后【" + item.LastPrice.ToString() + "】元<br>领券:" + item.ActLink.ToString().Replace("&", "&amp;") + "<br>抢购:" + item.GoodsLink + "<br>" + item.TjRemark.ToString() + "</div>";
-                                        String cont3 = getItemId(item.GoodsLink);
-                                        FileUtil.writeToFile(downDir + "\\content.html", cont2);
-                                        FileUtil.writeToFile(downDir + "\\0.txt", cont3);
+                                        String content = "<div><IMG  fsize=\"" + fsize + "\"  fsize=\"" + fsize + "\"  src=\"file:///" + downDir + "\\" + fid + ".jpg\"><br>" + item.GoodsName.ToString() + "<br>原价" + item.GoodsPrice + "元  券后【" + item.LastPrice.ToString() + "】元<br>领券:" + item.ActLink.ToString().Replace("&", "&amp;") + "<br>抢购:" + item.GoodsLink + "<br>" + item.TjRemark.ToString() + "</div>";
+                                        String itemId = getItemId(item.GoodsLink);
+                                        FileUtil.writeToFile(downDir + "\\content.html", content);
+                                        FileUtil.writeToFile(downDir + "\\0.txt", itemId);
                                         FileUtil.writeToFile(downDir + "\\priority.txt", "0");
                                         System.Threading.Thread.Sleep(1000);
                                     }
