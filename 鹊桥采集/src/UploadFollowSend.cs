@@ -143,8 +143,7 @@ namespace 鹊桥采集
                         FileInfo source_info = new FileInfo(source);
                         // The byte count travels with the file; "fsizenotmach" is the reply this
                         // loop re-sends on.
-                        String tmpdata = "type=uploadfile&username=" + username + "&fid=" + fid + "&fsize=" + source_info.Length;
-                        hrc.SetFieldValue("data", tmpdata);
+                        hrc.SetFieldValue("data", "type=uploadfile&username=" + username + "&fid=" + fid + "&fsize=" + source_info.Length);
                         hrc.SetFieldValue("upfile", source, "application/octet-stream");
 
                         hrc.Upload(CUtil.QY_FOLLOW_SEND, out result);
@@ -1040,8 +1039,7 @@ namespace 鹊桥采集
                     tagIdx = SRCIdx;
                 }
                 int imgSrcBegin = html.IndexOf("\"", tagIdx) + 1;
-                String imgSrc = html.Substring(imgSrcBegin, html.IndexOf("\"", imgSrcBegin) - imgSrcBegin);
-                return imgSrc;
+                return html.Substring(imgSrcBegin, html.IndexOf("\"", imgSrcBegin) - imgSrcBegin);
             }
             catch
             {
