@@ -666,7 +666,7 @@ namespace 鹊桥采集
                     }
                     if (!dataStr.Equals(""))
                     {
-                        bool ccode = false;
+                        bool hasBadFid = false;
                         // Any list entry that is not exactly 14 characters causes one fresh
                         // request for the whole list.
                         String[] fids_code = dataStr.Split('\t');
@@ -674,11 +674,11 @@ namespace 鹊桥采集
                         {
                             if (ids_val.Length != 14)
                             {
-                                ccode = true;
+                                hasBadFid = true;
                                 break;
                             }
                         }
-                        if (ccode)
+                        if (hasBadFid)
                         {
                             hrc = new HttpRequestClient();
                             hrc.SetFieldValue("data", "type=getlist&username=" + username + "&uusername=" + uusername);
