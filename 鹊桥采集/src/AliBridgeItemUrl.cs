@@ -3,7 +3,7 @@ using System;
 namespace 鹊桥采集
 {
     /// <summary>
-    /// Where the promotion link and picture of a bridge item are kept.
+    /// The picture of a bridge item in an event, as kept in bridgeitemurl or the event's bridge file.
     /// </summary>
     public class AliBridgeItemUrl
     {
