@@ -56,12 +56,12 @@ namespace 鹊桥采集
             this.fwQQGrpLnk = "";
             this.fwQyFwIntroLnk = "";
             this.sysCfgTbl = new Hashtable();
-            this.sysCfgInterval = 0x927c0;
+            this.sysCfgInterval = 600000;
             this.vipCheckTime = 0;
             this.loginded = false;
             this.aliCookie = "";
             this.idx = 0;
-            this.bs = new char[0x1388];
+            this.bs = new char[5000];
             this.encode = new UnicodeEncoding();
             this.loginWindowClosed = false;
             this.refreshThread = null;
@@ -643,7 +643,7 @@ namespace 鹊桥采集
         {
             try
             {
-                Thread.Sleep(0xbb8);
+                Thread.Sleep(3000);
                 string response = this.postToSvc(this.httpSvc, this.softwarePHP, "softwarename=alibridge&type=getsysverb&user=" + this.userAgent.user);
                 string[] pairs = response.Split(new char[] { '&' });
                 Hashtable hashtable = new Hashtable();
@@ -680,7 +680,7 @@ namespace 鹊桥采集
                         this.userAgent.cmptaskflg = AlimamaSvc.checkAlimamaLogin(this.aliCookie) ? "1" : "0";
                         loopCount = 0;
                     }
-                    Thread.Sleep(0x2710);
+                    Thread.Sleep(10000);
                     if (this.userAgent.isAppCamp)
                     {
                         AlimamaSvc.applySingleCampaign(this.userAgent.campid, this.userAgent.shopid, this.appCmsResonPreFix, "", this.aliCookie, out this.errMsg);
