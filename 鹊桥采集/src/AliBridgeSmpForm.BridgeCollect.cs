@@ -119,8 +119,8 @@ namespace 鹊桥采集
 
                     if (itemIdList.itemList.Count > 1)
                     {
-                        Thread VT9 = new Thread(new ParameterizedThreadStart(removeDupSameItemId));
-                        VT9.Start(itemIdList);
+                        Thread removeDupThread = new Thread(new ParameterizedThreadStart(removeDupSameItemId));
+                        removeDupThread.Start(itemIdList);
                     }
                     else
                     {
@@ -135,17 +135,17 @@ namespace 鹊桥采集
                 // because 0 equals the count of 0 groups.
                 while (true)
                 {
-                    int ddCnt = 0;
-                    for (int X = 0; X < itemIdListList.Count; X++)
+                    int doneCnt = 0;
+                    for (int k = 0; k < itemIdListList.Count; k++)
                     {
-                        ItemIdList itemIdList = (ItemIdList)itemIdListList[X];
+                        ItemIdList itemIdList = (ItemIdList)itemIdListList[k];
                         if (itemIdList.isSgl)
                         {
-                            ddCnt++;
+                            doneCnt++;
                         }
                     }
 
-                    if (ddCnt == itemIdListList.Count) break;
+                    if (doneCnt == itemIdListList.Count) break;
                     Thread.Sleep(100);
                 }
 
