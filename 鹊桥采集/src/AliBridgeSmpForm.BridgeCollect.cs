@@ -180,13 +180,13 @@ namespace 鹊桥采集
                     // is 1; otherwise the later one is dropped. Each RemoveAt is followed by an
                     // index decrement so that no element is skipped. After i-- and break, the
                     // outer i++ re-examines whatever slid into position i.
-                    AliBridgeItem vt1 = (AliBridgeItem)itemList[i];
+                    AliBridgeItem item = (AliBridgeItem)itemList[i];
                     for (int j = i + 1; j < itemList.Count; j++)
                     {
-                        AliBridgeItem vt2 = (AliBridgeItem)itemList[j];
-                        if (vt1.commissionRate == vt2.commissionRate)
+                        AliBridgeItem laterItem = (AliBridgeItem)itemList[j];
+                        if (item.commissionRate == laterItem.commissionRate)
                         {
-                            if (vt1.excellence == 1)
+                            if (item.excellence == 1)
                             {
                                 itemList.RemoveAt(i);
                                 i--;
@@ -199,7 +199,7 @@ namespace 鹊桥采集
                                 j--;
                             }
                         }
-                        else if (vt1.commissionRate < vt2.commissionRate)
+                        else if (item.commissionRate < laterItem.commissionRate)
                         {
                             itemList.RemoveAt(i);
                             i--;
@@ -235,13 +235,13 @@ namespace 鹊桥采集
                 int i = 0;
                 while (i < brdgItems.Count)
                 {
-                    AliBridgeItem vt1 = (AliBridgeItem)brdgItems[i];
+                    AliBridgeItem item = (AliBridgeItem)brdgItems[i];
                     for (int j = i + 1; j < brdgItems.Count; j++)
                     {
-                        AliBridgeItem vt2 = (AliBridgeItem)brdgItems[j];
-                        if (vt1.itemId.Equals(vt2.itemId))
+                        AliBridgeItem laterItem = (AliBridgeItem)brdgItems[j];
+                        if (item.itemId.Equals(laterItem.itemId))
                         {
-                            if (vt1.commissionRate < vt2.commissionRate)
+                            if (item.commissionRate < laterItem.commissionRate)
                             {
                                 brdgItems.RemoveAt(i);
                                 i--;
@@ -369,15 +369,15 @@ namespace 鹊桥采集
         {
             try
             {
-                string vt = url.Replace("&amp;", "&").Replace("&nbsp;", "&");
-                int i1 = vt.IndexOf("?id=");
+                string cleanUrl = url.Replace("&amp;", "&").Replace("&nbsp;", "&");
+                int i1 = cleanUrl.IndexOf("?id=");
                 if (i1 == -1)
-                    i1 = vt.IndexOf("&id=");
-                if (i1 == -1) return vt;
+                    i1 = cleanUrl.IndexOf("&id=");
+                if (i1 == -1) return cleanUrl;
                 i1 = i1 + 4;
-                int i2 = vt.IndexOf("&", i1);
-                if (i2 == -1) i2 = vt.Length;
-                return vt.Substring(i1, i2 - i1);
+                int i2 = cleanUrl.IndexOf("&", i1);
+                if (i2 == -1) i2 = cleanUrl.Length;
+                return cleanUrl.Substring(i1, i2 - i1);
             }
             catch (Exception ex)
             {
