@@ -156,7 +156,7 @@ namespace 鹊桥采集
                 brdgItems = new ArrayList();
                 foreach (ItemIdList itemIdList in itemIdListList)
                 {
-                    brdgItems.Add((AliBridgeItem)itemIdList.itemList[0]);
+                    brdgItems.Add(itemIdList.itemList[0]);
                 }
             }
             catch (Exception ex)
@@ -1138,8 +1138,8 @@ namespace 鹊桥采集
             {
                 // With a commissionRate of 30 and a shareRate of 50, actCmsRate is 15. With a
                 // discountPrice of 100, actEarn is then 15.
-                brdgItem.actCmsRate = (double)brdgItem.commissionRate * brdgInfo.shareRate / 100;//计算实际的佣金比例
-                brdgItem.actEarn = (double)brdgItem.actCmsRate * brdgItem.discountPrice / 100;//计算实际的赚钱佣金值
+                brdgItem.actCmsRate = brdgItem.commissionRate * brdgInfo.shareRate / 100;//计算实际的佣金比例
+                brdgItem.actEarn = brdgItem.actCmsRate * brdgItem.discountPrice / 100;//计算实际的赚钱佣金值
                 // Each item inherits its event's start time.
                 brdgItem.startTime = brdgInfo.startTime;
                 return dbSvcAliBrdg.insertBridgeItem(brdgItem, out errMsg);
