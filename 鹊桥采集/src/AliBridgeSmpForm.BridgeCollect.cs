@@ -1193,8 +1193,7 @@ namespace 鹊桥采集
         /// </summary>
         private double checkDouble(double old)
         {
-            double vt = Math.Round(old, 2);
-            return vt;
+            return Math.Round(old, 2);
         }
 
         private void buttonUpdAliOder_Click(object sender, EventArgs e)

@@ -110,8 +110,7 @@ namespace 鹊桥采集
         {
             try
             {
-                int msg = m.Msg;
-                switch (msg)
+                switch (m.Msg)
                 {
                     case 1125:
                         if (m.LParam == IntPtr.Zero)
