@@ -25,12 +25,12 @@ namespace 鹊桥采集
                 SetFormState(FormWindowState.Minimized);
                 message("正在打开登录窗口。。。。");
                 String autoLoginFlag = autoLogin ? "1" : "0";
-                String tPor = " 0";
+                String uuWiseArgs = " 0";
                 if (!uuName.Equals("") && !uuPwd.Equals(""))
                 {
-                    tPor = " 1 " + uuName + " " + uuPwd;
+                    uuWiseArgs = " 1 " + uuName + " " + uuPwd;
                 }
-                String arguments = "\"" + GetFormTitle() + "\" " + autoLoginFlag + " " + alimamaAccount + " " + alimamaPassword + " " + tPor;
+                String arguments = "\"" + GetFormTitle() + "\" " + autoLoginFlag + " " + alimamaAccount + " " + alimamaPassword + " " + uuWiseArgs;
                 try
                 {
                     Process.Start(this.basePath + "\\AlimamaLogin.exe", arguments);
