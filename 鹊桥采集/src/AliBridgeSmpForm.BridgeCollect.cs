@@ -119,8 +119,8 @@ namespace 鹊桥采集
 
                     if (itemIdList.itemList.Count > 1)
                     {
-                        Thread VT9 = new Thread(new ParameterizedThreadStart(removeDupSameItemId));
-                        VT9.Start(itemIdList);
+                        Thread removeDupThread = new Thread(new ParameterizedThreadStart(removeDupSameItemId));
+                        removeDupThread.Start(itemIdList);
                     }
                     else
                     {
@@ -135,17 +135,17 @@ namespace 鹊桥采集
                 // because 0 equals the count of 0 groups.
                 while (true)
                 {
-                    int ddCnt = 0;
-                    for (int X = 0; X < itemIdListList.Count; X++)
+                    int doneCnt = 0;
+                    for (int k = 0; k < itemIdListList.Count; k++)
                     {
-                        ItemIdList itemIdList = (ItemIdList)itemIdListList[X];
+                        ItemIdList itemIdList = (ItemIdList)itemIdListList[k];
                         if (itemIdList.isSgl)
                         {
-                            ddCnt++;
+                            doneCnt++;
                         }
                     }
 
-                    if (ddCnt == itemIdListList.Count) break;
+                    if (doneCnt == itemIdListList.Count) break;
                     Thread.Sleep(100);
                 }
 
@@ -156,7 +156,7 @@ namespace 鹊桥采集
                 brdgItems = new ArrayList();
                 foreach (ItemIdList itemIdList in itemIdListList)
                 {
-                    brdgItems.Add((AliBridgeItem)itemIdList.itemList[0]);
+                    brdgItems.Add(itemIdList.itemList[0]);
                 }
             }
             catch (Exception ex)
@@ -180,13 +180,13 @@ namespace 鹊桥采集
                     // is 1; otherwise the later one is dropped. Each RemoveAt is followed by an
                     // index decrement so that no element is skipped. After i-- and break, the
                     // outer i++ re-examines whatever slid into position i.
-                    AliBridgeItem vt1 = (AliBridgeItem)itemList[i];
+                    AliBridgeItem item = (AliBridgeItem)itemList[i];
                     for (int j = i + 1; j < itemList.Count; j++)
                     {
-                        AliBridgeItem vt2 = (AliBridgeItem)itemList[j];
-                        if (vt1.commissionRate == vt2.commissionRate)
+                        AliBridgeItem laterItem = (AliBridgeItem)itemList[j];
+                        if (item.commissionRate == laterItem.commissionRate)
                         {
-                            if (vt1.excellence == 1)
+                            if (item.excellence == 1)
                             {
                                 itemList.RemoveAt(i);
                                 i--;
@@ -199,7 +199,7 @@ namespace 鹊桥采集
                                 j--;
                             }
                         }
-                        else if (vt1.commissionRate < vt2.commissionRate)
+                        else if (item.commissionRate < laterItem.commissionRate)
                         {
                             itemList.RemoveAt(i);
                             i--;
@@ -235,13 +235,13 @@ namespace 鹊桥采集
                 int i = 0;
                 while (i < brdgItems.Count)
                 {
-                    AliBridgeItem vt1 = (AliBridgeItem)brdgItems[i];
+                    AliBridgeItem item = (AliBridgeItem)brdgItems[i];
                     for (int j = i + 1; j < brdgItems.Count; j++)
                     {
-                        AliBridgeItem vt2 = (AliBridgeItem)brdgItems[j];
-                        if (vt1.itemId.Equals(vt2.itemId))
+                        AliBridgeItem laterItem = (AliBridgeItem)brdgItems[j];
+                        if (item.itemId.Equals(laterItem.itemId))
                         {
-                            if (vt1.commissionRate < vt2.commissionRate)
+                            if (item.commissionRate < laterItem.commissionRate)
                             {
                                 brdgItems.RemoveAt(i);
                                 i--;
@@ -369,15 +369,15 @@ namespace 鹊桥采集
         {
             try
             {
-                string vt = url.Replace("&amp;", "&").Replace("&nbsp;", "&");
-                int i1 = vt.IndexOf("?id=");
+                string cleanUrl = url.Replace("&amp;", "&").Replace("&nbsp;", "&");
+                int i1 = cleanUrl.IndexOf("?id=");
                 if (i1 == -1)
-                    i1 = vt.IndexOf("&id=");
-                if (i1 == -1) return vt;
+                    i1 = cleanUrl.IndexOf("&id=");
+                if (i1 == -1) return cleanUrl;
                 i1 = i1 + 4;
-                int i2 = vt.IndexOf("&", i1);
-                if (i2 == -1) i2 = vt.Length;
-                return vt.Substring(i1, i2 - i1);
+                int i2 = cleanUrl.IndexOf("&", i1);
+                if (i2 == -1) i2 = cleanUrl.Length;
+                return cleanUrl.Substring(i1, i2 - i1);
             }
             catch (Exception ex)
             {
@@ -1138,8 +1138,8 @@ namespace 鹊桥采集
             {
                 // With a commissionRate of 30 and a shareRate of 50, actCmsRate is 15. With a
                 // discountPrice of 100, actEarn is then 15.
-                brdgItem.actCmsRate = (double)brdgItem.commissionRate * brdgInfo.shareRate / 100;//计算实际的佣金比例
-                brdgItem.actEarn = (double)brdgItem.actCmsRate * brdgItem.discountPrice / 100;//计算实际的赚钱佣金值
+                brdgItem.actCmsRate = brdgItem.commissionRate * brdgInfo.shareRate / 100;//计算实际的佣金比例
+                brdgItem.actEarn = brdgItem.actCmsRate * brdgItem.discountPrice / 100;//计算实际的赚钱佣金值
                 // Each item inherits its event's start time.
                 brdgItem.startTime = brdgInfo.startTime;
                 return dbSvcAliBrdg.insertBridgeItem(brdgItem, out errMsg);
@@ -1193,8 +1193,7 @@ namespace 鹊桥采集
         /// </summary>
         private double checkDouble(double old)
         {
-            double vt = Math.Round(old, 2);
-            return vt;
+            return Math.Round(old, 2);
         }
 
         private void buttonUpdAliOder_Click(object sender, EventArgs e)
