@@ -153,7 +153,7 @@ namespace 鹊桥采集
         /// "161212". A value with fewer than eight digits makes Substring throw, and the method
         /// then returns "".
         /// </summary>
-        private string gST(int longDate)
+        private string getShortDate(int longDate)
         {
             try
             {

@@ -966,11 +966,11 @@ namespace 鹊桥采集
                             if (abiu != null)
                             {
                                 isgetcmsinfo = true;
-                                sw.WriteLine(cai.itemId + "\t" + cai.itemTitle + "\t" + cai.soldQuantity + "\t" + cai.discountPrice + "\t" + cai.mall + "\t" + cai.eventId + "\t" + cai.commissionRate + "\t" + cai.actCmsRate + "\t" + gST(((common.AliBridgeInfo)bigEvents[cai.eventId]).endTime) + "\t" + abiu.picUrl.Replace(Util.PIC_URL_PRE, ""));
+                                sw.WriteLine(cai.itemId + "\t" + cai.itemTitle + "\t" + cai.soldQuantity + "\t" + cai.discountPrice + "\t" + cai.mall + "\t" + cai.eventId + "\t" + cai.commissionRate + "\t" + cai.actCmsRate + "\t" + getShortDate(((common.AliBridgeInfo)bigEvents[cai.eventId]).endTime) + "\t" + abiu.picUrl.Replace(Util.PIC_URL_PRE, ""));
                             }
                             if (j % 100 == 1) sw.Flush();
                         }
-                        sw2.WriteLine(cai.eventId + "\t" + cai.itemId + "\t" + cai.commissionRate + "\t" + cai.actCmsRate + "\t" + gST(((common.AliBridgeInfo)bigEvents[cai.eventId]).endTime));
+                        sw2.WriteLine(cai.eventId + "\t" + cai.itemId + "\t" + cai.commissionRate + "\t" + cai.actCmsRate + "\t" + getShortDate(((common.AliBridgeInfo)bigEvents[cai.eventId]).endTime));
                         if (j % 100 == 1) sw2.Flush();
                     }
                 }
