@@ -362,13 +362,13 @@ namespace 鹊桥采集
                     message("[checkQQPlusFollowProcess]出错1：" + exception.ToString());
                 }
             }
-            catch (Exception exception2)
+            catch (Exception ex)
             {
                 // ThreadAbortException is raised again at the end of the inner catch, so an abort
                 // reaches this handler and is not logged here.
-                if (!exception2.ToString().Contains("System.Threading.ThreadAbortException"))
+                if (!ex.ToString().Contains("System.Threading.ThreadAbortException"))
                 {
-                    message("[checkQQPlusFollowProcess]出错2：" + exception2.ToString());
+                    message("[checkQQPlusFollowProcess]出错2：" + ex.ToString());
                 }
             }
         }
@@ -661,23 +661,23 @@ namespace 鹊桥采集
                             Thread.Sleep(1000);
                         }
                     }
-                    catch (Exception exception2)
+                    catch (Exception ex)
                     {
                         // The stop button aborts this thread. The abort is kept out of the log
                         // here and in the outer handler.
-                        if (!exception2.ToString().Contains("System.Threading.ThreadAbortException"))
+                        if (!ex.ToString().Contains("System.Threading.ThreadAbortException"))
                         {
-                            message("跟发中出点问题ex1，" + exception2.ToString());
+                            message("跟发中出点问题ex1，" + ex.ToString());
                             this.clearDataGridViewFollowSnd();
                         }
                     }
                 }
             }
-            catch (Exception exception3)
+            catch (Exception ex)
             {
-                if (!exception3.ToString().Contains("System.Threading.ThreadAbortException"))
+                if (!ex.ToString().Contains("System.Threading.ThreadAbortException"))
                 {
-                    message("[followSend]出错：" + exception3.ToString());
+                    message("[followSend]出错：" + ex.ToString());
                 }
             }
         }
