@@ -101,7 +101,7 @@ namespace 鹊桥采集 {
                         message("短链接转换出错重试【3】次失败，不发送！");
                         return null;
                     } else {
-                        return itemProUrl;;
+                        return itemProUrl;
                     }
                 } else {
                     itemDxCms = true;
@@ -194,7 +194,7 @@ namespace 鹊桥采集 {
                             }
                         }
                     }
-                    return itemProUrl;;
+                    return itemProUrl;
                 }
             } catch (Exception e) {
                 message("[itemUrlTrans]出错！需要转换的链接：【" + newUrl + "】，" + e.ToString());
