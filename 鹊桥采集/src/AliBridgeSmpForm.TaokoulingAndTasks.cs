@@ -223,9 +223,9 @@ namespace 鹊桥采集 {
                 if (url.Contains("uland.taobao.com/quan")) {
                     // Coupon links may use seller_id/activity_id or sellerId/activityId. Both are
                     // mapped to one spelling so a single extractor reads them.
-                    String tmp1 = url.Replace("seller_id=", "sellerId=").Replace("activity_id=", "activityId=");
-                    String sellerId = Tools.getJsonValue(tmp1, 0, "sellerId=", "&");
-                    String activityId = Tools.getJsonValue(tmp1, 0, "activityId=", "&");
+                    String unifiedUrl = url.Replace("seller_id=", "sellerId=").Replace("activity_id=", "activityId=");
+                    String sellerId = Tools.getJsonValue(unifiedUrl, 0, "sellerId=", "&");
+                    String activityId = Tools.getJsonValue(unifiedUrl, 0, "activityId=", "&");
                     postdata = "user={user}&type=coupon&coupontype={coupontype}&seller_id={seller_id}&activity_id={activity_id}";
                     postdata = postdata.Replace("{user}", userAgent.user).Replace("{coupontype}", "0").Replace("{seller_id}", sellerId).Replace("{activity_id}", activityId);
                 } else {
