@@ -238,8 +238,7 @@ namespace 鹊桥采集 {
                     message("生成淘口令失败：" + (String)rsttbl["errmsg"] + ",原网址：" + url);
                     return null;
                 }
-                String taokouling = (String)rsttbl["taokouling"];
-                return taokouling;
+                return (String)rsttbl["taokouling"];
             } catch (Exception e) {
                 message("[getTaokouling]出错！原网址：【" + url + "】" + e.ToString());
                 return null;
@@ -264,8 +263,7 @@ namespace 鹊桥采集 {
                     message("生成淘口令失败：" + (String)rsttbl["errmsg"] + ",原网址：" + url);
                     return null;
                 }
-                String taokouling = (String)rsttbl["taokouling"];
-                return taokouling;
+                return (String)rsttbl["taokouling"];
             } catch (Exception e) {
                 message("[getTaokouling]出错！原网址：【" + url + "】" + e.ToString());
                 return null;
