@@ -142,7 +142,7 @@ namespace 鹊桥采集
 
                 foreach (Match m in mc)
                 {
-                    string temUrl = m.Value.ToString();
+                    string temUrl = m.Value;
                     // A uland address is taken as it is; any other link is fetched to see where it
                     // leads. When several links lead to uland, the last one wins.
                     if (temUrl.Contains("uland.taobao.com"))
@@ -341,7 +341,7 @@ namespace 鹊桥采集
 
         public Coupon getCoupon(string couponUrl)
         {
-            return (Coupon)TaobaoSvc.getCoupon(couponUrl);
+            return TaobaoSvc.getCoupon(couponUrl);
         }
 
         public string getCouponCut(Coupon coupon)
@@ -564,7 +564,7 @@ namespace 鹊桥采集
                     message("正在处理第【" + count + "】个链接！");
 
                     UrlChange urlChange = new UrlChange();
-                    urlChange.orgUrl = m.Value.ToString();
+                    urlChange.orgUrl = m.Value;
 
                     urlChange = changeUrl(urlChange, radioButtonHiCms.Checked);
                     // One unconvertible link aborts the batch, and the links already converted are
