@@ -91,8 +91,7 @@ namespace 鹊桥采集
                     urlFormat = urlFormat.Replace("{activityId}", activityId).Replace(
                         "{sellerId}", itemSchAlimama.userNumberId).Replace("{itemId}", itemId);
 
-                    String tempStr = itemInfo.itemintrodesc;
-                    contentStr = tempStr.Replace("{couponItemUrl}", urlFormat);
+                    contentStr = itemInfo.itemintrodesc.Replace("{couponItemUrl}", urlFormat);
                 }
                 return contentStr;
             }
@@ -879,8 +878,7 @@ namespace 鹊桥采集
             string seller_id = Tools.getJsonValue(tempUrl, 0, "sellerId=", "&");
             string activity_id = Tools.getJsonValue(tempUrl, 0, "activityId=", "&");
             string sendContentFormat = "http://taoquan.taobao.com/coupon/unify_apply.htm?sellerId={seller_id}&activityId={activity_id}&scene=taobao_shop";
-            string sendContent = sendContentFormat.Replace("{seller_id}", seller_id).Replace("{activity_id}", activity_id);
-            return sendContent;
+            return sendContentFormat.Replace("{seller_id}", seller_id).Replace("{activity_id}", activity_id);
         }
         //生成手机端优惠券链接
         public string genMbCoupon(string url)
@@ -889,8 +887,7 @@ namespace 鹊桥采集
             string seller_id = Tools.getJsonValue(tempUrl, 0, "sellerId=", "&");
             string activity_id = Tools.getJsonValue(tempUrl, 0, "activityId=", "&");
             string sendContentFormat = "http://uland.taobao.com/quan/detail?sellerId={seller_id}&activityId={activity_id}";
-            string sendContent = sendContentFormat.Replace("{seller_id}", seller_id).Replace("{activity_id}", activity_id);
-            return sendContent;
+            return sendContentFormat.Replace("{seller_id}", seller_id).Replace("{activity_id}", activity_id);
         }
 
     }
