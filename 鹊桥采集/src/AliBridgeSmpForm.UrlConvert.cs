@@ -877,8 +877,8 @@ namespace 鹊桥采集
             string tempUrl = System.Web.HttpUtility.UrlDecode(url).Replace("seller_id=", "sellerId=").Replace("activity_id=", "activityId=");
             string seller_id = Tools.getJsonValue(tempUrl, 0, "sellerId=", "&");
             string activity_id = Tools.getJsonValue(tempUrl, 0, "activityId=", "&");
-            string sendContentFormat = "http://taoquan.taobao.com/coupon/unify_apply.htm?sellerId={seller_id}&activityId={activity_id}&scene=taobao_shop";
-            return sendContentFormat.Replace("{seller_id}", seller_id).Replace("{activity_id}", activity_id);
+            string couponUrlFormat = "http://taoquan.taobao.com/coupon/unify_apply.htm?sellerId={seller_id}&activityId={activity_id}&scene=taobao_shop";
+            return couponUrlFormat.Replace("{seller_id}", seller_id).Replace("{activity_id}", activity_id);
         }
         //生成手机端优惠券链接
         public string genMbCoupon(string url)
@@ -886,8 +886,8 @@ namespace 鹊桥采集
             string tempUrl = System.Web.HttpUtility.UrlDecode(url).Replace("seller_id=", "sellerId=").Replace("activity_id=", "activityId=");
             string seller_id = Tools.getJsonValue(tempUrl, 0, "sellerId=", "&");
             string activity_id = Tools.getJsonValue(tempUrl, 0, "activityId=", "&");
-            string sendContentFormat = "http://uland.taobao.com/quan/detail?sellerId={seller_id}&activityId={activity_id}";
-            return sendContentFormat.Replace("{seller_id}", seller_id).Replace("{activity_id}", activity_id);
+            string couponUrlFormat = "http://uland.taobao.com/quan/detail?sellerId={seller_id}&activityId={activity_id}";
+            return couponUrlFormat.Replace("{seller_id}", seller_id).Replace("{activity_id}", activity_id);
         }
 
     }
