@@ -911,9 +911,6 @@ namespace 鹊桥采集
                 }
 
                 string PID = BridgeFileUtil.PID;
-                DateTime ddd = System.DateTime.Now;
-                ddd=ddd.AddDays(-1);
-                string start_dayYMD =ddd.ToString("yyyyMMddHHmmss");
 
                 // 导出热推产品
                 if (File.Exists(basePath + "\\bridgeitem.txt"))
