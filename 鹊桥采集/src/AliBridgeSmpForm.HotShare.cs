@@ -28,15 +28,15 @@ namespace 鹊桥采集
             try
             {
                 string hids = "";
-                foreach (string str1 in hotShareStrs)
+                foreach (string hotShareStr in hotShareStrs)
                 {
-                    hids+=Tools.getJsonValue(str1, 0, "hid:", ",");
+                    hids+=Tools.getJsonValue(hotShareStr, 0, "hid:", ",");
                 }
                 string lids = "";
-                foreach (HotShare hs2 in tempList)
+                foreach (HotShare hs in tempList)
                 {
-                    if(hs2.title.Equals("")) return false;
-                    lids+=hs2.hid;
+                    if(hs.title.Equals("")) return false;
+                    lids+=hs.hid;
                 }
                 return hids.Equals(lids);
             }
@@ -57,9 +57,9 @@ namespace 鹊桥采集
                 {
                     string sfile = folder.Substring(folder.LastIndexOf("\\")+1);
                     bool isExist = false;
-                    foreach (HotShare hs2 in hotShareList)
+                    foreach (HotShare hs in hotShareList)
                     {
-                        if (sfile.Equals(hs2.hid))
+                        if (sfile.Equals(hs.hid))
                         {
                             isExist = true;
                             break;
@@ -81,9 +81,9 @@ namespace 鹊桥采集
         {
             try
             {
-                foreach (HotShare hs2 in hotShareList)
+                foreach (HotShare hs in hotShareList)
                 {
-                    if (hs2.hid.Equals(hid) && hs2.newFlg == false)
+                    if (hs.hid.Equals(hid) && hs.newFlg == false)
                     {
                         return false;
                     }
