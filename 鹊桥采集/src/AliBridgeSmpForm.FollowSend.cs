@@ -325,16 +325,16 @@ namespace 鹊桥采集
                     }
                     else
                     {
-                        bool bRsult = false;
+                        bool windowFound = false;
                         for (int i = 1; i < 100; i++)
                         {
                             if (FindWindow(null, "QQ群智能机器人V" + i) != IntPtr.Zero)
                             {
-                                bRsult = true;
+                                windowFound = true;
                                 break;
                             }
                         }
-                        if (!bRsult)
+                        if (!windowFound)
                         {
                             try
                             {
