@@ -855,10 +855,10 @@ namespace 鹊桥采集
                 if (!item.Trim().Equals(""))
                 {
                     string[] subItem = item.Split(new char[] { '\t' });
-                    DupFw iitem = new DupFw();
-                    iitem.itemid = subItem[0];
-                    iitem.fwsendtime = subItem[1];
-                    this.fwSendItemList.Add(iitem);
+                    DupFw dupFw = new DupFw();
+                    dupFw.itemid = subItem[0];
+                    dupFw.fwsendtime = subItem[1];
+                    this.fwSendItemList.Add(dupFw);
                 }
             }
         }
