@@ -217,8 +217,8 @@ namespace 鹊桥采集
                 isLoadHotShare = true;
                 string hotShareFolder = getHotShareFolder(hotShare.hottype);
                 string localFolder = getHotShareLocalFolder(hotShare.hottype);
-                string hotShareFolder2 = localFolder + "\\" + hotShare.hid;
-                if (!Directory.Exists(hotShareFolder2)) Directory.CreateDirectory(hotShareFolder2);
+                string localHotShareFolder = localFolder + "\\" + hotShare.hid;
+                if (!Directory.Exists(localHotShareFolder)) Directory.CreateDirectory(localHotShareFolder);
                 // 爆款文件是GB2312（Mono的默认编码是UTF-8）
                 webClient.Encoding = Encoding.GetEncoding("GB2312");
                 string hothtml = webClient.DownloadString(hotShareFolder + "/" + hotShare.hid + "/hot.html");
@@ -228,8 +228,8 @@ namespace 鹊桥采集
                 {
                     int eidx = hothtml.IndexOf("\"", curidx)-curidx-9;
                     string sFile = hothtml.Substring(curidx+9, eidx);
-                    string sLocaFile = hotShareFolder2 + "\\" + sFile;
-                    if (!isInsideFolder(hotShareFolder2, sLocaFile))
+                    string sLocaFile = localHotShareFolder + "\\" + sFile;
+                    if (!isInsideFolder(localHotShareFolder, sLocaFile))
                     {
                         curidx++;
                         continue;
@@ -238,10 +238,10 @@ namespace 鹊桥采集
                     webClient.DownloadFile(hotShareFolder + "/" + hotShare.hid + "/" + sFile, sLocaFile);
                     curidx++;
                 }
-                string navLocation = hotShareFolder2.Replace("\\", "/").Replace(" ", "%20");
+                string navLocation = localHotShareFolder.Replace("\\", "/").Replace(" ", "%20");
                 hothtml = hothtml.Replace("{LCL_DIR}", "file:///" + navLocation + "/");
                 hothtml = hothtml.Replace("<IMG", "<IMG width=\"100%\" ");
-                string hotSavedFile = hotShareFolder2 + "\\hot.html";
+                string hotSavedFile = localHotShareFolder + "\\hot.html";
                 FileUtil.writeToFile(hotSavedFile, hothtml, Encoding.GetEncoding("GB2312"));
                 isLoadHotShare = false;
             }
@@ -266,8 +266,8 @@ namespace 鹊桥采集
             {
                 if (isLoadHotShare) return;
                 isLoadHotShare = true;
-                string hotShareFolder2 = selhotShareLocalFolder + "\\" + hotShare.hid;
-                if (!Directory.Exists(hotShareFolder2)) Directory.CreateDirectory(hotShareFolder2);
+                string localHotShareFolder = selhotShareLocalFolder + "\\" + hotShare.hid;
+                if (!Directory.Exists(localHotShareFolder)) Directory.CreateDirectory(localHotShareFolder);
                 // 爆款文件是GB2312（Mono的默认编码是UTF-8）
                 webClient.Encoding = Encoding.GetEncoding("GB2312");
                 string hothtml = webClient.DownloadString(selhotShareFolderURL + "/" + hotShare.hid + "/hot.html");
@@ -285,11 +285,11 @@ namespace 鹊桥采集
                     int stIdx = hothtml.IndexOf("\"", temp) + 1;
                     int spIdx = hothtml.IndexOf("\"", stIdx);
                     string sFile = hothtml.Substring(stIdx, spIdx - stIdx);
-                    string sLocaFile = hotShareFolder2 + "\\" + System.DateTime.Now.ToString("yyyyMMddHHmmssfff") + sFile.Substring(sFile.LastIndexOf("."));
+                    string sLocaFile = localHotShareFolder + "\\" + System.DateTime.Now.ToString("yyyyMMddHHmmssfff") + sFile.Substring(sFile.LastIndexOf("."));
                     bool bl = File.Exists(sLocaFile);
                     while (bl)
                     {
-                        sLocaFile = hotShareFolder2 + "\\" + System.DateTime.Now.ToString("yyyyMMddHHmmss") + (int.Parse(System.DateTime.Now.ToString("fff")) + 1) + sFile.Substring(sFile.LastIndexOf("."));
+                        sLocaFile = localHotShareFolder + "\\" + System.DateTime.Now.ToString("yyyyMMddHHmmss") + (int.Parse(System.DateTime.Now.ToString("fff")) + 1) + sFile.Substring(sFile.LastIndexOf("."));
                         bl = File.Exists(sLocaFile);
                     }
                     webClient.DownloadFile(sFile, sLocaFile);
@@ -297,7 +297,7 @@ namespace 鹊桥采集
                     hothtml = hothtml.Replace(sFile, "file:///" + navLocation);
                     curidx++;
                 }
-                string hotSavedFile = hotShareFolder2 + "\\hot.html";
+                string hotSavedFile = localHotShareFolder + "\\hot.html";
                 FileUtil.writeToFile(hotSavedFile, hothtml, Encoding.GetEncoding("GB2312"));
                 isLoadHotShare = false;
             }
