@@ -153,7 +153,7 @@ namespace 鹊桥采集
         /// "161212". A value with fewer than eight digits makes Substring throw, and the method
         /// then returns "".
         /// </summary>
-        private string gST(int longDate)
+        private string getShortDate(int longDate)
         {
             try
             {
@@ -325,16 +325,16 @@ namespace 鹊桥采集
                     }
                     else
                     {
-                        bool bRsult = false;
+                        bool windowFound = false;
                         for (int i = 1; i < 100; i++)
                         {
                             if (FindWindow(null, "QQ群智能机器人V" + i) != IntPtr.Zero)
                             {
-                                bRsult = true;
+                                windowFound = true;
                                 break;
                             }
                         }
-                        if (!bRsult)
+                        if (!windowFound)
                         {
                             try
                             {
@@ -362,13 +362,13 @@ namespace 鹊桥采集
                     message("[checkQQPlusFollowProcess]出错1：" + exception.ToString());
                 }
             }
-            catch (Exception exception2)
+            catch (Exception ex)
             {
                 // ThreadAbortException is raised again at the end of the inner catch, so an abort
                 // reaches this handler and is not logged here.
-                if (!exception2.ToString().Contains("System.Threading.ThreadAbortException"))
+                if (!ex.ToString().Contains("System.Threading.ThreadAbortException"))
                 {
-                    message("[checkQQPlusFollowProcess]出错2：" + exception2.ToString());
+                    message("[checkQQPlusFollowProcess]出错2：" + ex.ToString());
                 }
             }
         }
@@ -661,23 +661,23 @@ namespace 鹊桥采集
                             Thread.Sleep(1000);
                         }
                     }
-                    catch (Exception exception2)
+                    catch (Exception ex)
                     {
                         // The stop button aborts this thread. The abort is kept out of the log
                         // here and in the outer handler.
-                        if (!exception2.ToString().Contains("System.Threading.ThreadAbortException"))
+                        if (!ex.ToString().Contains("System.Threading.ThreadAbortException"))
                         {
-                            message("跟发中出点问题ex1，" + exception2.ToString());
+                            message("跟发中出点问题ex1，" + ex.ToString());
                             this.clearDataGridViewFollowSnd();
                         }
                     }
                 }
             }
-            catch (Exception exception3)
+            catch (Exception ex)
             {
-                if (!exception3.ToString().Contains("System.Threading.ThreadAbortException"))
+                if (!ex.ToString().Contains("System.Threading.ThreadAbortException"))
                 {
-                    message("[followSend]出错：" + exception3.ToString());
+                    message("[followSend]出错：" + ex.ToString());
                 }
             }
         }
@@ -855,10 +855,10 @@ namespace 鹊桥采集
                 if (!item.Trim().Equals(""))
                 {
                     string[] subItem = item.Split(new char[] { '\t' });
-                    DupFw iitem = new DupFw();
-                    iitem.itemid = subItem[0];
-                    iitem.fwsendtime = subItem[1];
-                    this.fwSendItemList.Add(iitem);
+                    DupFw dupFw = new DupFw();
+                    dupFw.itemid = subItem[0];
+                    dupFw.fwsendtime = subItem[1];
+                    this.fwSendItemList.Add(dupFw);
                 }
             }
         }

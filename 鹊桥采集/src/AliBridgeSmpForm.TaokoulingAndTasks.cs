@@ -101,7 +101,7 @@ namespace 鹊桥采集 {
                         message("短链接转换出错重试【3】次失败，不发送！");
                         return null;
                     } else {
-                        return itemProUrl;;
+                        return itemProUrl;
                     }
                 } else {
                     itemDxCms = true;
@@ -194,7 +194,7 @@ namespace 鹊桥采集 {
                             }
                         }
                     }
-                    return itemProUrl;;
+                    return itemProUrl;
                 }
             } catch (Exception e) {
                 message("[itemUrlTrans]出错！需要转换的链接：【" + newUrl + "】，" + e.ToString());
@@ -223,9 +223,9 @@ namespace 鹊桥采集 {
                 if (url.Contains("uland.taobao.com/quan")) {
                     // Coupon links may use seller_id/activity_id or sellerId/activityId. Both are
                     // mapped to one spelling so a single extractor reads them.
-                    String tmp1 = url.Replace("seller_id=", "sellerId=").Replace("activity_id=", "activityId=");
-                    String sellerId = Tools.getJsonValue(tmp1, 0, "sellerId=", "&");
-                    String activityId = Tools.getJsonValue(tmp1, 0, "activityId=", "&");
+                    String unifiedUrl = url.Replace("seller_id=", "sellerId=").Replace("activity_id=", "activityId=");
+                    String sellerId = Tools.getJsonValue(unifiedUrl, 0, "sellerId=", "&");
+                    String activityId = Tools.getJsonValue(unifiedUrl, 0, "activityId=", "&");
                     postdata = "user={user}&type=coupon&coupontype={coupontype}&seller_id={seller_id}&activity_id={activity_id}";
                     postdata = postdata.Replace("{user}", userAgent.user).Replace("{coupontype}", "0").Replace("{seller_id}", sellerId).Replace("{activity_id}", activityId);
                 } else {
@@ -238,8 +238,7 @@ namespace 鹊桥采集 {
                     message("生成淘口令失败：" + (String)rsttbl["errmsg"] + ",原网址：" + url);
                     return null;
                 }
-                String taokouling = (String)rsttbl["taokouling"];
-                return taokouling;
+                return (String)rsttbl["taokouling"];
             } catch (Exception e) {
                 message("[getTaokouling]出错！原网址：【" + url + "】" + e.ToString());
                 return null;
@@ -264,8 +263,7 @@ namespace 鹊桥采集 {
                     message("生成淘口令失败：" + (String)rsttbl["errmsg"] + ",原网址：" + url);
                     return null;
                 }
-                String taokouling = (String)rsttbl["taokouling"];
-                return taokouling;
+                return (String)rsttbl["taokouling"];
             } catch (Exception e) {
                 message("[getTaokouling]出错！原网址：【" + url + "】" + e.ToString());
                 return null;

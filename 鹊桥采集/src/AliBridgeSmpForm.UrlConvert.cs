@@ -91,8 +91,7 @@ namespace 鹊桥采集
                     urlFormat = urlFormat.Replace("{activityId}", activityId).Replace(
                         "{sellerId}", itemSchAlimama.userNumberId).Replace("{itemId}", itemId);
 
-                    String tempStr = itemInfo.itemintrodesc;
-                    contentStr = tempStr.Replace("{couponItemUrl}", urlFormat);
+                    contentStr = itemInfo.itemintrodesc.Replace("{couponItemUrl}", urlFormat);
                 }
                 return contentStr;
             }
@@ -142,7 +141,7 @@ namespace 鹊桥采集
 
                 foreach (Match m in mc)
                 {
-                    string temUrl = m.Value.ToString();
+                    string temUrl = m.Value;
                     // A uland address is taken as it is; any other link is fetched to see where it
                     // leads. When several links lead to uland, the last one wins.
                     if (temUrl.Contains("uland.taobao.com"))
@@ -341,7 +340,7 @@ namespace 鹊桥采集
 
         public Coupon getCoupon(string couponUrl)
         {
-            return (Coupon)TaobaoSvc.getCoupon(couponUrl);
+            return TaobaoSvc.getCoupon(couponUrl);
         }
 
         public string getCouponCut(Coupon coupon)
@@ -564,7 +563,7 @@ namespace 鹊桥采集
                     message("正在处理第【" + count + "】个链接！");
 
                     UrlChange urlChange = new UrlChange();
-                    urlChange.orgUrl = m.Value.ToString();
+                    urlChange.orgUrl = m.Value;
 
                     urlChange = changeUrl(urlChange, radioButtonHiCms.Checked);
                     // One unconvertible link aborts the batch, and the links already converted are
@@ -878,9 +877,8 @@ namespace 鹊桥采集
             string tempUrl = System.Web.HttpUtility.UrlDecode(url).Replace("seller_id=", "sellerId=").Replace("activity_id=", "activityId=");
             string seller_id = Tools.getJsonValue(tempUrl, 0, "sellerId=", "&");
             string activity_id = Tools.getJsonValue(tempUrl, 0, "activityId=", "&");
-            string sendContentFormat = "http://taoquan.taobao.com/coupon/unify_apply.htm?sellerId={seller_id}&activityId={activity_id}&scene=taobao_shop";
-            string sendContent = sendContentFormat.Replace("{seller_id}", seller_id).Replace("{activity_id}", activity_id);
-            return sendContent;
+            string couponUrlFormat = "http://taoquan.taobao.com/coupon/unify_apply.htm?sellerId={seller_id}&activityId={activity_id}&scene=taobao_shop";
+            return couponUrlFormat.Replace("{seller_id}", seller_id).Replace("{activity_id}", activity_id);
         }
         //生成手机端优惠券链接
         public string genMbCoupon(string url)
@@ -888,9 +886,8 @@ namespace 鹊桥采集
             string tempUrl = System.Web.HttpUtility.UrlDecode(url).Replace("seller_id=", "sellerId=").Replace("activity_id=", "activityId=");
             string seller_id = Tools.getJsonValue(tempUrl, 0, "sellerId=", "&");
             string activity_id = Tools.getJsonValue(tempUrl, 0, "activityId=", "&");
-            string sendContentFormat = "http://uland.taobao.com/quan/detail?sellerId={seller_id}&activityId={activity_id}";
-            string sendContent = sendContentFormat.Replace("{seller_id}", seller_id).Replace("{activity_id}", activity_id);
-            return sendContent;
+            string couponUrlFormat = "http://uland.taobao.com/quan/detail?sellerId={seller_id}&activityId={activity_id}";
+            return couponUrlFormat.Replace("{seller_id}", seller_id).Replace("{activity_id}", activity_id);
         }
 
     }
