@@ -117,7 +117,7 @@ namespace tests
         [Fact]
         public void RefusedOrderUploadKeepsTheTask()
         {
-            string user = "odr8b" + DateTime.Now.Ticks, main = user + "m";
+            string user = WindowConvertTests.NewUser("odr"), main = user + "m";
             string odrApi = "http://" + CUtil.QY_SEVER_HOST + ":80/ordercmb.php", tmp = Path.Combine(BrdgWin.Config, "临时文件夹");
             HttpService http = new HttpService();
             AliBridgeSmpForm form = BrdgWin.Open(user, "");
