@@ -1,4 +1,4 @@
-using System;
+﻿using System;
 using System.Collections;
 using System.Diagnostics;
 using System.IO;
@@ -33,10 +33,11 @@ namespace tests
             return done();
         }
 
+        // A row the send worker read while it was being inserted can lack its item for a moment; the worker then clears the grid and the loader fills it again.
         static int Row(DataGridView grid, string text)
         {
             for (int i = 0; i < grid.Rows.Count; i++)
-                if (((FollowSendItem)grid[0, i].Tag).fcontent.Contains(text)) return i;
+                if (grid[0, i].Tag is FollowSendItem fsi && fsi.fcontent.Contains(text)) return i;
             return -1;
         }
 
